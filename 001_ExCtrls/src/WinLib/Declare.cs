@@ -1,0 +1,9 @@
+using System;
+
+namespace WinLib
+{
+	/// <summary>
+	/// Matches the Win32 window-enumeration callback signature.
+	/// </summary>
+	internal delegate int CallbackWNDENUMPROC(IntPtr hwnd, int lParam);
+}
