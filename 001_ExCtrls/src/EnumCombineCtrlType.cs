@@ -12,5 +12,9 @@ namespace ExCtrls
 		TypeComboBox,			// コンボボックス
 		TypeCheckBox,			// チェックボックス
         TypeNumericUpDown,      // ヌメリックアップダウン
+
+        TextBox = TypeTextBox,
+        ComboBox = TypeComboBox,
+        NumUpDown = TypeNumericUpDown,
 	}
 }

@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Tests
+{
+	/// <summary>
+	/// Shows forms under Xvfb and finds their controls by name.
+	/// </summary>
+	static class Ui
+	{
+		public static void ShowAndWait(Form form)
+		{
+			bool shown = false;
+			form.Shown += delegate { shown = true; };
+			form.Show();
+			Pump(() => shown, 10000);
+		}
+
+		public static bool Pump(Func<bool> done, int ms)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(ms);
+			while (!done())
+			{
+				if (DateTime.Now > end)
+				{
+					return false;
+				}
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+			return true;
+		}
+
+		public static Button Button(Control root, string name)
+		{
+			return (Button)root.Controls.Find(name, true).First();
+		}
+	}
+}
