@@ -113,6 +113,10 @@ namespace OMRON
         //***************************************
         // バックアップ
         //***************************************
+        public DataSelectFile[] Backups
+        {
+            get { return m_Backups; }
+        }
         public DataSelectFile get_Backups( int idx )
         {
             // The index is asserted in debug builds only. Out of range, or negative, it throws
@@ -128,6 +132,10 @@ namespace OMRON
         //***************************************
         // リストア
         //***************************************
+        public DataSelectFile[] Restores
+        {
+            get { return m_Restores; }
+        }
         public DataSelectFile get_Restores( int idx )
         {
             Debug.Assert( m_Restores.Length > idx );
@@ -141,6 +149,10 @@ namespace OMRON
         //***************************************
         // ファームウェア更新
         //***************************************
+        public DataSelectFile[] Updates
+        {
+            get { return m_Updates; }
+        }
         public DataSelectFile get_Updates( int idx )
         {
             Debug.Assert( m_Updates.Length > idx );
@@ -155,10 +167,12 @@ namespace OMRON
         //***************************************
         // 連動データ
         //***************************************
-        [IndexerName( "SaveData" )]
+        public DataSelectFile[] SaveData
+        {
+            get { return m_SaveData; }
+        }
         public DataSelectFile this[int idx]
         {
-            // This indexer is published as SaveData rather than Item.
             get
             {
                 Debug.Assert( m_SaveData.Length > idx );

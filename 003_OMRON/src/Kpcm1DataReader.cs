@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace OMRON
@@ -15,10 +16,115 @@ namespace OMRON
 		/// </summary>
 		private static byte[] setting = new byte[512];
 
-		private static byte[] data = new byte[1048575];
+		/// <summary>
+		/// The whole 20-bit address space of the ;HISTORY_ lines (0x00000 to 0xFFFFF).
+		/// </summary>
+		private static byte[] data = new byte[0x100000];
+
+		// KPCM1 memory map of the history area inside data (20-bit addresses of the ;HISTORY_
+		// lines). It is not documented anywhere: the addresses are those of the KPCM1 unit, and
+		// the record counts are the loop limits of the *FormatConvert methods.
+		//   0x00000  error history summary     100 records x 20 bytes
+		//   0x01000  voltage rise history      806 records x 30 bytes
+		//   0x07000  yearly summary            120 records x 40 bytes
+		//   0x09000  monthly summary           744 records x 40 bytes
+		//   0x11000  daily summary            1488 records x 40 bytes
+		private const int ErrorhistAddress = 0x00000;
+		private const int ErrorhistCount = 100;
+		private const int VolthistAddress = 0x01000;
+		private const int VolthistCount = 806;
+		private const int YearlyAddress = 0x07000;
+		private const int YearlyCount = 120;
+		private const int MonthlyAddress = 0x09000;
+		private const int MonthlyCount = 744;
+		private const int DailyAddress = 0x11000;
+		private const int DailyCount = 1488;
+
+		/// <summary>
+		/// Size of the D2 data image, the KPCM2_RESTORE_DATA without its 16-byte header.
+		/// </summary>
+		private const int D2DataSize = 85928;
+
+		private unsafe delegate int RecordComparator(void* a, void* b);
 
 		public Kpcm1DataReader()
 		{
+		}
+
+		/// <summary>
+		/// Reads an old-format (KPCM1) text data file and converts it into the D2 data image.
+		/// Returns the 85928-byte image, or null when the file is not in the old format, a line
+		/// is rejected, or kind is not "data". I/O exceptions are passed to the caller.
+		/// </summary>
+		public unsafe byte[] DataRead(string file, string kind)
+		{
+			if (kind != "data")
+			{
+				return null;
+			}
+			// Unwritten KPCM1 records stay 0x00, so they are never flagged EntryValid.
+			Array.Clear(setting, 0, setting.Length);
+			Array.Clear(data, 0, data.Length);
+			using (StreamReader sr = new StreamReader(file, Encoding.ASCII))
+			{
+				if (!CheckFileFormat(sr) || !ReadSetting(sr) || !ReadData(sr))
+				{
+					return null;
+				}
+			}
+			// Valid records ascending by their key, invalid ones last, as the converters expect.
+			SortRecords(ErrorhistAddress, ErrorhistCount, sizeof(KPCM1_ERRORHIST_SUMMARY), error_log_comparator);
+			SortRecords(VolthistAddress, VolthistCount, sizeof(KPCM1_VOLTHIST_SUMMARY), volt_log_comparator);
+			SortRecords(YearlyAddress, YearlyCount, sizeof(KPCM1_YEARLY_SUMMARY), yearly_log_comparator);
+			SortRecords(MonthlyAddress, MonthlyCount, sizeof(KPCM1_MONTHLY_SUMMARY), monthly_log_comparator);
+			SortRecords(DailyAddress, DailyCount, sizeof(KPCM1_DAILY_SUMMARY), daily_log_comparator);
+			// Slots the converters do not write keep 0xFF, the erased state of the unit's memory.
+			byte[] image = new byte[sizeof(KPCM2_RESTORE_DATA)];
+			for (int i = 0; i < image.Length; i++)
+			{
+				image[i] = 0xFF;
+			}
+			fixed (byte* dst = image, src = data)
+			{
+				KPCM2_RESTORE_DATA* restore = (KPCM2_RESTORE_DATA*)dst;
+				ErrorhistFormatConvert((D2ST_ERRHIST*)restore->ErrHist, (KPCM1_ERRORHIST_SUMMARY*)(src + ErrorhistAddress));
+				VolthistFormatConvert((D2ST_VOLTRISEHIST*)restore->VoltHist, (KPCM1_VOLTHIST_SUMMARY*)(src + VolthistAddress));
+				YearlyFormatConvert((D2ST_PASTLIST_MONTH*)restore->YearList, (KPCM1_YEARLY_SUMMARY*)(src + YearlyAddress));
+				MonthlyFormatConvert((D2ST_PASTLIST_MONTH*)restore->MonthList, (KPCM1_MONTHLY_SUMMARY*)(src + MonthlyAddress));
+				DailyFormatConvert((D2ST_PASTLIST_DAY*)restore->DayList, (KPCM1_DAILY_SUMMARY*)(src + DailyAddress));
+				OtherDataSet(restore);
+			}
+			byte[] body = new byte[D2DataSize];
+			Buffer.BlockCopy(image, 16, body, 0, D2DataSize);
+			return body;
+		}
+
+		/// <summary>
+		/// Sorts count records of size bytes at offset in data with a qsort-style comparator
+		/// (insertion sort, stable).
+		/// </summary>
+		private static unsafe void SortRecords(int offset, int count, int size, RecordComparator comparator)
+		{
+			byte[] record = new byte[size];
+			fixed (byte* p = data)
+			{
+				byte* first = p + offset;
+				for (int i = 1; i < count; i++)
+				{
+					int j = i;
+					while (j > 0 && comparator(first + (j - 1) * size, first + i * size) > 0)
+					{
+						j--;
+					}
+					if (j < i)
+					{
+						// Record i moves to slot j, and records j to i-1 move up by one.
+						Array.Copy(data, offset + i * size, record, 0, size);
+						Array.Copy(data, offset + j * size, data, offset + (j + 1) * size, (i - j) * size);
+						Array.Copy(record, 0, data, offset + j * size, size);
+					}
+				}
+			}
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -494,5 +600,107 @@ namespace OMRON
 			Dispose(true);
 			GC.SuppressFinalize((object)this);
 		}
+	}
+
+	/// <summary>
+	/// D2 error history record (16 bytes).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct D2ST_ERRHIST
+	{
+		public fixed byte Data[16];
+	}
+
+	/// <summary>
+	/// D2 voltage rise history record (24 bytes).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct D2ST_VOLTRISEHIST
+	{
+		public fixed byte Data[24];
+	}
+
+	/// <summary>
+	/// D2 day list record (20 bytes).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct D2ST_PASTLIST_DAY
+	{
+		public fixed byte Data[20];
+	}
+
+	/// <summary>
+	/// D2 month and year list record (32 bytes).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct D2ST_PASTLIST_MONTH
+	{
+		public fixed byte Data[32];
+	}
+
+	/// <summary>
+	/// KPCM1 error history summary record (20 bytes, EntryValid at +18).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM1_ERRORHIST_SUMMARY
+	{
+		public fixed byte Data[20];
+	}
+
+	/// <summary>
+	/// KPCM1 voltage rise history record (30 bytes, EntryValid at +28).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM1_VOLTHIST_SUMMARY
+	{
+		public fixed byte Data[30];
+	}
+
+	/// <summary>
+	/// KPCM1 yearly summary record (40 bytes, EntryValid at +38).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM1_YEARLY_SUMMARY
+	{
+		public fixed byte Data[40];
+	}
+
+	/// <summary>
+	/// KPCM1 monthly summary record (40 bytes, EntryValid at +38).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM1_MONTHLY_SUMMARY
+	{
+		public fixed byte Data[40];
+	}
+
+	/// <summary>
+	/// KPCM1 daily summary record (40 bytes, EntryValid at +38).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM1_DAILY_SUMMARY
+	{
+		public fixed byte Data[40];
+	}
+
+	/// <summary>
+	/// KPCM2 restore data: the 16-byte header and the 85928-byte D2 data image (85944 bytes).
+	/// The list addresses are those of Kpcm2ComD2.GetDataRanges, counted from the image start.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal unsafe struct KPCM2_RESTORE_DATA
+	{
+		public int Id;                          // "KPCM"
+		public int Type;                        // "D2DT"
+		public int Size;                        // 85928
+		public int Sum;                         // byte sum of the image
+		public fixed byte Info[8];              // image 0x00000, written by OtherDataSet
+		public fixed byte Reserved1[8];         // image 0x00008
+		public fixed byte ErrHist[50 * 16];     // image 0x00010, 50 x D2ST_ERRHIST
+		public fixed byte VoltHist[1985 * 24];  // image 0x00330, 1985 x D2ST_VOLTRISEHIST
+		public fixed byte DayList[768 * 20];    // image 0x0BD48, 768 x D2ST_PASTLIST_DAY
+		public fixed byte MonthList[403 * 32];  // image 0x0F948, 403 x D2ST_PASTLIST_MONTH
+		public fixed byte YearList[192 * 32];   // image 0x12BA8, 192 x D2ST_PASTLIST_MONTH
+		public fixed byte Reserved2[3072];      // image 0x143A8 up to 0x14FA8 (85928)
 	}
 }

@@ -1085,7 +1085,7 @@ namespace OMRON
 			else
 			{
 				// 設定データリストア完了
-				this.OnNotify(EKpcm2ComNotifyType.Send, 5, null);
+				this.OnNotify(EKpcm2ComNotifyType.Send, 6, null);
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1143,7 +1143,7 @@ namespace OMRON
 			else
 			{
 				// バックアップ終了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 6, arr.ToArray(typeof(byte)));
+				this.OnNotify(EKpcm2ComNotifyType.Receive, 5, arr.ToArray(typeof(byte)));
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{

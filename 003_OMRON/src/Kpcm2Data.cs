@@ -531,7 +531,7 @@ namespace OMRON
 
             if (m_SelectUnit == EUnitType.M2)
             {
-                SettingM2 setting = m_M2.m_SettingM2;
+                SettingM2 setting = m_M2.Setting;
                 m_ComM2.SendWriteSetting(setting.GetData());
             }
             else
@@ -573,12 +573,10 @@ namespace OMRON
         public event EventHandler DataChange;
 
         // 通信状態変更時発生するイベント
-        public delegate void ComStatusNotifyEventHandler(Object Sender, ENotifyComStatus ComStatus);
         [Category("Notify"), Browsable(true)]
         public event ComStatusNotifyEventHandler ComStatusNotify;
 
         // エラー発生時に発生するイベント
-        public delegate void ErrorNotifyEventHandler(Object Sender, EErrorNotifyStatus status);
         [Category("Notify"), Browsable(true)]
         public event ErrorNotifyEventHandler ErrorNotify;
 
@@ -832,7 +830,7 @@ namespace OMRON
                         // this notice ends a settings restore. When data restore is also selected,
                         // it is started only now, with the same header check and Kpcm1DataReader
                         // fallback as ExecRestore.
-                        case Kpcm2ComD2.ECommand.SettingBackup:
+                        case Kpcm2ComD2.ECommand.RestoreSet:
                             m_Progress = 100;
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
@@ -867,12 +865,12 @@ namespace OMRON
                                 m_ComD2.SendRestoreData(buf);
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.DataRestore:
+                        case Kpcm2ComD2.ECommand.RestoreData:
                             m_Progress = 100;
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
                             break;
-                        case Kpcm2ComD2.ECommand.OSUpdate:
+                        case Kpcm2ComD2.ECommand.UpdateOS:
                             // Only a reply byte of 0x30 moves the chain on. The order is OS, then
                             // firmware, then GUI, then SWReset once nothing more is selected. Any
                             // other byte raises OSUpdateError and ends the chain.
@@ -906,7 +904,7 @@ namespace OMRON
                                     ErrorNotify(this, EErrorNotifyStatus.OSUpdateError);
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.FWUpdate:
+                        case Kpcm2ComD2.ECommand.UpdateFirm:
                             // Same rule as the OS step: 0x30 continues to the GUI item or to
                             // SWReset, and anything else raises FirmUpdateError.
                             if ((byte)obj == 0x30)
@@ -929,7 +927,7 @@ namespace OMRON
                                     ErrorNotify(this, EErrorNotifyStatus.FirmUpdateError);
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.GuiUpdateEnd:
+                        case Kpcm2ComD2.ECommand.UpdateGui:
                             // GUI is the last step of the chain, so a good reply always ends with
                             // SWReset.
                             if ((byte)obj == 0x30)
@@ -945,7 +943,7 @@ namespace OMRON
                                     ErrorNotify(this, EErrorNotifyStatus.FirmUpdateError);
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.Image1Load:
+                        case Kpcm2ComD2.ECommand.UpdateImage:
                             m_Progress = 100;
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
@@ -965,7 +963,7 @@ namespace OMRON
                                     DataChange(this, new EventArgs());
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.GetOSVersion:
+                        case Kpcm2ComD2.ECommand.GetVersionOs:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 m_D2.VersionOs = obj as string;
@@ -973,7 +971,7 @@ namespace OMRON
                                     DataChange(this, new EventArgs());
                             }
                                break;
-                        case Kpcm2ComD2.ECommand.GetGUIVersion:
+                        case Kpcm2ComD2.ECommand.GetVersionGui:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 m_D2.VersionGui = obj as string;
@@ -981,7 +979,7 @@ namespace OMRON
                                     DataChange(this, new EventArgs());
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.Initialize:
+                        case Kpcm2ComD2.ECommand.InitSet:
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
                             break;
@@ -990,7 +988,7 @@ namespace OMRON
                         // settings restore entry then points at the new file. If data backup is
                         // also selected, its request goes out only now, so ExecBackup starts just
                         // the first item.
-                        case Kpcm2ComD2.ECommand.BackupFinished:
+                        case Kpcm2ComD2.ECommand.BackupSet:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 Boolean bRet = BinaryFileWrite(m_D2.Backups[0].FileName, obj as byte[], ResMng.Resource.GetString("MNT_D2_Backup_Item1_Type"));
@@ -1015,7 +1013,7 @@ namespace OMRON
                         // Num1 tells what the data reply is for. 0 is the backup file, 1 is the
                         // saving log CSV, and 2 is the day, month and year power CSVs. Any other
                         // value writes nothing but still raises DataChange.
-                        case Kpcm2ComD2.ECommand.DataBackup:
+                        case Kpcm2ComD2.ECommand.BackupData:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 if (obj == null)
@@ -1215,7 +1213,7 @@ namespace OMRON
                             }
                             break;
 
-                        case Kpcm2ComD2.ECommand.LogDataGet:
+                        case Kpcm2ComD2.ECommand.GetPowerLogAll:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 // obj is used as a PowerLogList and written with the month header
@@ -1242,7 +1240,7 @@ namespace OMRON
                             }
                             break;
 
-                        case Kpcm2ComD2.ECommand.ErrorLogGet:
+                        case Kpcm2ComD2.ECommand.GetErrorLogAll:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 ErrorLogList logs = obj as ErrorLogList;
@@ -1266,7 +1264,7 @@ namespace OMRON
                             }
                             break;
 
-                        case Kpcm2ComD2.ECommand.SavingLogGet:
+                        case Kpcm2ComD2.ECommand.GetSavingLogAll:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 SavingLogList logs = obj as SavingLogList;
@@ -1291,7 +1289,7 @@ namespace OMRON
                             }
                             break;
 
-                        case Kpcm2ComD2.ECommand.GetSettingEnd:
+                        case Kpcm2ComD2.ECommand.GetSetting:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 // When SetData rejects the received block, SettingRangeError is
@@ -1308,7 +1306,7 @@ namespace OMRON
                                 }
                             }
                             break;
-                        case Kpcm2ComD2.ECommand.SetSettingEnd:
+                        case Kpcm2ComD2.ECommand.GetData:
                             if (m_SelectUnit == EUnitType.D2)
                             {
                                 Kpcm2ComSendData sendData = obj as Kpcm2ComSendData;
@@ -1399,55 +1397,47 @@ namespace OMRON
                                 // itself.
                                 switch ((Kpcm2ComD2.ECommand)((Kpcm2ComSendData)obj).Command)
                                 {
-                                    case Kpcm2ComD2.ECommand.Backup:
-                                        if (ErrorNotify != null)
-                                            ErrorNotify(this, EErrorNotifyStatus.Error);
-                                        break;
                                     case Kpcm2ComD2.ECommand.GetVersion:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.GetVersionError);
-                                        break;
-                                    case Kpcm2ComD2.ECommand.Stop:
-                                        if (ErrorNotify != null)
-                                            ErrorNotify(this, EErrorNotifyStatus.Error);
                                         break;
                                     case Kpcm2ComD2.ECommand.SWReset:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.SWResetError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.Initialize:
-                                    case Kpcm2ComD2.ECommand.InitializeSetting:
+                                    case Kpcm2ComD2.ECommand.InitSet:
+                                    case Kpcm2ComD2.ECommand.InitData:
                                             if (ErrorNotify != null)
                                                 ErrorNotify(this, EErrorNotifyStatus.InitializeError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.BackupFinished:
+                                    case Kpcm2ComD2.ECommand.BackupSet:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.BackupSettingError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.SettingBackup:
+                                    case Kpcm2ComD2.ECommand.RestoreSet:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.RestoreSettingError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.DataBackup:
+                                    case Kpcm2ComD2.ECommand.BackupData:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.BackupDataError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.DataRestore:
+                                    case Kpcm2ComD2.ECommand.RestoreData:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.RestoreDataError);
                                         break;
+                                    case Kpcm2ComD2.ECommand.UpdateStartOS:
                                     case Kpcm2ComD2.ECommand.UpdateOS:
-                                    case Kpcm2ComD2.ECommand.OSUpdate:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.OSUpdateError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.FWUpdateStart:
-                                    case Kpcm2ComD2.ECommand.FWUpdate:
+                                    case Kpcm2ComD2.ECommand.UpdateStartFirm:
+                                    case Kpcm2ComD2.ECommand.UpdateFirm:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.FirmUpdateError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.GuiUpdate:
-                                    case Kpcm2ComD2.ECommand.GuiUpdateEnd:
+                                    case Kpcm2ComD2.ECommand.UpdateStartGui:
+                                    case Kpcm2ComD2.ECommand.UpdateGui:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.GuiUpdateError);
                                         break;
@@ -1455,18 +1445,18 @@ namespace OMRON
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.UpdateModeError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.LogDataGet:
-                                    case Kpcm2ComD2.ECommand.ErrorLogGet:
-                                    case Kpcm2ComD2.ECommand.SavingLogGet:
+                                    case Kpcm2ComD2.ECommand.GetPowerLogAll:
+                                    case Kpcm2ComD2.ECommand.GetErrorLogAll:
+                                    case Kpcm2ComD2.ECommand.GetSavingLogAll:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.DataSaveError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.ImageRequest:
-                                    case Kpcm2ComD2.ECommand.Image1Load:
+                                    case Kpcm2ComD2.ECommand.UpdateStartImage:
+                                    case Kpcm2ComD2.ECommand.UpdateImage:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.SetImageError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.GetSettingEnd:
+                                    case Kpcm2ComD2.ECommand.GetSetting:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.GetSettingError);
                                         break;
@@ -1474,7 +1464,7 @@ namespace OMRON
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.SetSettingError);
                                         break;
-                                    case Kpcm2ComD2.ECommand.SetSettingEnd:
+                                    case Kpcm2ComD2.ECommand.GetData:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.DataSaveError);
                                         break;
@@ -1514,7 +1504,7 @@ namespace OMRON
                 case EKpcm2ComNotifyType.Send:
                     switch ((Kpcm2ComM2.ECommand)code)
                     {
-                        case Kpcm2ComM2.ECommand.RestoreSetting:
+                        case Kpcm2ComM2.ECommand.RestoreSet:
                             m_Progress = 100;
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
@@ -1536,7 +1526,7 @@ namespace OMRON
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
                             break;
-                        case Kpcm2ComM2.ECommand.FirmversionUpdate:
+                        case Kpcm2ComM2.ECommand.UpdateFirm:
                             m_Progress = 100;
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
@@ -1557,7 +1547,7 @@ namespace OMRON
                             break;
                         // The M2 settings backup is saved first. The data backup request follows
                         // only after a successful write, in the same way as D2.
-                        case Kpcm2ComM2.ECommand.BackupSetting:
+                        case Kpcm2ComM2.ECommand.BackupSet:
                             if (m_SelectUnit == EUnitType.M2)
                             {
                                 Boolean bRet = BinaryFileWrite(m_M2.Backups[0].FileName, obj as byte[], ResMng.Resource.GetString("MNT_M2_Backup_Item1_Type"));
@@ -1598,10 +1588,10 @@ namespace OMRON
                             }
                             break;
 
-                        case Kpcm2ComM2.ECommand.GetSetting:
+                        case Kpcm2ComM2.ECommand.ReadSetting:
                             if (m_SelectUnit == EUnitType.M2)
                             {
-                                if (m_M2.m_SettingM2.SetData(obj as byte[]) == true)
+                                if (m_M2.Setting.SetData(obj as byte[]) == true)
                                 {
                                     if (DataChange != null)
                                         DataChange(this, new EventArgs());
@@ -1613,13 +1603,13 @@ namespace OMRON
                                 }
                             }
                             break;
-                        case Kpcm2ComM2.ECommand.InitialData:
+                        case Kpcm2ComM2.ECommand.InitData:
                             if (DataChange != null)
                                 DataChange(this, new EventArgs());
                             break;
                         // m_bInitNext is set by ExecInitialize when M2 data and settings are both
                         // requested.
-                        case Kpcm2ComM2.ECommand.InitialSetting:
+                        case Kpcm2ComM2.ECommand.InitSet:
                             if (m_bInitNext)
                                 m_ComM2.SendInitialSetting();
                             else
@@ -1661,11 +1651,11 @@ namespace OMRON
                                 // For M2, obj is the boxed ECommand, not a send-data object.
                                 switch ((Kpcm2ComM2.ECommand)obj)
                                 {
-                                    case Kpcm2ComM2.ECommand.Connect:
+                                    case Kpcm2ComM2.ECommand.OpenGetState:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.ConnectError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.Disconnect:
+                                    case Kpcm2ComM2.ECommand.SwReset:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.Error);
                                         break;
@@ -1673,11 +1663,11 @@ namespace OMRON
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.GetVersionError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.BackupSetting:
+                                    case Kpcm2ComM2.ECommand.BackupSet:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.BackupSettingError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.RestoreSetting:
+                                    case Kpcm2ComM2.ECommand.RestoreSet:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.RestoreSettingError);
                                         break;
@@ -1689,7 +1679,7 @@ namespace OMRON
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.RestoreDataError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.GetSetting:
+                                    case Kpcm2ComM2.ECommand.ReadSetting:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.GetSettingError);
                                         break;
@@ -1697,12 +1687,12 @@ namespace OMRON
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.SetSettingError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.FirmversionUpdate:
+                                    case Kpcm2ComM2.ECommand.UpdateFirm:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.FirmUpdateError);
                                         break;
-                                    case Kpcm2ComM2.ECommand.InitialData:
-                                    case Kpcm2ComM2.ECommand.InitialSetting:
+                                    case Kpcm2ComM2.ECommand.InitData:
+                                    case Kpcm2ComM2.ECommand.InitSet:
                                         if (ErrorNotify != null)
                                             ErrorNotify(this, EErrorNotifyStatus.InitializeError);
                                         break;

@@ -105,7 +105,6 @@ namespace OMRON
         }
 
         // 温度判定値
-        [IndexerName( "TimeZones" )]
         public int this[int idx] {
             get {
                 Debug.Assert( m_TimeZones.Length > idx );
@@ -115,6 +114,77 @@ namespace OMRON
                 Debug.Assert( m_TimeZones.Length > idx );
                 m_TimeZones[idx] = value;
             }
+        }
+
+        // 配列としての参照
+        public int[] Lcds { get { return m_Lcds; } }
+        public int[] Displays { get { return m_Displays; } }
+        public int[] PowerSaves { get { return m_PowerSaves; } }
+        public int[] Units { get { return m_Units; } }
+        public int[] Graphs { get { return m_Graphs; } }
+        public int[] TimeZones { get { return m_TimeZones; } }
+
+        //*************************************************
+        // 設定データ（80 バイト）の作成
+        //
+        // 各項目を宣言順に 1 バイト、255 を超える値を取る項目は 2 バイト（リトルエンディアン）で並べる：
+        // LCD(3) 表示系統(6) ブザー(1) 電力モード(1) 電力値(2) 単位(2×2) グラフ(3) 時間帯(24)。
+        // 項目のない 44 バイト目以降は最後に読んだデータのまま返す。
+        //*************************************************
+        public byte[] GetData() {
+            byte[] data = new byte[Kpcm2ComD2.SettingSize];
+            if ( m_GetData != null ) {
+                Array.Copy( m_GetData, data, Math.Min( m_GetData.Length, data.Length ) );
+            }
+            int pos = 0;
+            foreach ( int[] field in Fields() ) {
+                for ( int i = 0; i < field.Length; i++ ) {
+                    data[pos++] = (byte)field[i];
+                    if ( IsWide( field, i ) ) {
+                        data[pos++] = (byte)( field[i] >> 8 );
+                    }
+                }
+            }
+            return data;
+        }
+
+        //*************************************************
+        // 設定データ（80 バイト）の取込み
+        //
+        //戻値：bool(TRUE:正常 FALSE:長さ不足)
+        //*************************************************
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool SetData( byte[] data ) {
+            if ( data == null || data.Length < Kpcm2ComD2.SettingSize ) {
+                return false;
+            }
+            m_GetData = (byte[])data.Clone();
+            int pos = 0;
+            int[] buzzer = new int[1];
+            foreach ( int[] field in Fields( buzzer ) ) {
+                for ( int i = 0; i < field.Length; i++ ) {
+                    bool wide = IsWide( field, i );
+                    field[i] = data[pos++];
+                    if ( wide ) {
+                        field[i] |= data[pos++] << 8;
+                    }
+                }
+            }
+            m_Buzzer = buzzer[0];
+            return true;
+        }
+
+        // 並び順の項目（ブザーは 1 要素の配列として扱う）
+        private int[][] Fields( int[] buzzer ) {
+            return new int[][] { m_Lcds, m_Displays, buzzer, m_PowerSaves, m_Units, m_Graphs, m_TimeZones };
+        }
+        private int[][] Fields() {
+            return Fields( new int[] { m_Buzzer } );
+        }
+
+        // 2 バイトの項目：電力値（電力モードの次）と単位
+        private bool IsWide( int[] field, int idx ) {
+            return ( field == m_PowerSaves && idx == 1 ) || field == m_Units;
         }
 
         // メソッド

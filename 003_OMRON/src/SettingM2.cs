@@ -63,7 +63,9 @@ namespace OMRON
             Debug.Assert( m_DispUnits.Length > idx );
             m_DispUnits[idx] = value;
         }
-        [IndexerName( "DispIDs" )]
+        public NodeData[] PowerCons { get { return m_PowerCons; } }
+        public NodeData[] DispUnits { get { return m_DispUnits; } }
+        public byte[][] DispIDs { get { return m_DispIDs; } }
         public byte[] this[int idx] {
             get {
                 Debug.Assert( m_DispIDs.Length > idx );

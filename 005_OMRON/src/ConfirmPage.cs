@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
-using Kpcm2Data;
 
 namespace OMRON
 {
@@ -94,19 +93,19 @@ namespace OMRON
                     // DataSave is a flag set, so each type is tested on its own and any mix of
                     // them can be listed. Graph data always takes entries 0 to 2 of SaveData,
                     // model data entry 3 and unit data entry 4.
-                    if ((this.Kpcm2.D2.DataSave & EDataSaveType.Graph) == EDataSaveType.Graph)
+                    if ((this.Kpcm2.D2.DataSave & DataSaveType.PowerLog) == DataSaveType.PowerLog)
                     {
                         this.lblCon1.Text += this.Kpcm2.D2.SaveData[0].FileName + "\n";
                         this.lblCon1.Text += this.Kpcm2.D2.SaveData[1].FileName + "\n";
                         this.lblCon1.Text += this.Kpcm2.D2.SaveData[2].FileName + "\n";
                     }
 
-                    if ((this.Kpcm2.D2.DataSave & EDataSaveType.Model) == EDataSaveType.Model)
+                    if ((this.Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == DataSaveType.PowerSaveLog)
                     {
                         this.lblCon1.Text += this.Kpcm2.D2.SaveData[3].FileName + "\n";
                     }
 
-                    if ((this.Kpcm2.D2.DataSave & EDataSaveType.Unit) == EDataSaveType.Unit)
+                    if ((this.Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == DataSaveType.ErrorLog)
                     {
                         this.lblCon1.Text += this.Kpcm2.D2.SaveData[4].FileName + "\n";
                     }
@@ -344,7 +343,7 @@ namespace OMRON
                     #endregion
 
                     #region [増設ユニット設定]
-                    if (this.Kpcm2.SelectUnit == EUnitType.UUM)
+                    if (this.Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         this.lblComment.Text = ResMng.Resource.GetString("MNT_M2_SetConf_Comment");
 

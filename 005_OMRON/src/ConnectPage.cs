@@ -123,7 +123,7 @@ namespace OMRON
         public override bool IsDisplay(int no)
         {
             // This page is only shown for the Connect step.
-            if (no != (int)EDispNo.Connect) { return false; }
+            if (no != (int)EDispNo.ConnectSelect) { return false; }
 
             return true;
         }
@@ -142,10 +142,10 @@ namespace OMRON
                 cmbD2.ValueMember = "Value";
             }
 
-            if (Kpcm2.Mode == EMode.Mainte)
+            if (Kpcm2.Mode == EMode.Maintenance)
             {
-                // The same list object is filled again and bound to the M2 box as well; what D2
-                // then shows depends on GetComDeviceList, which is not shown here.
+                // The M2 box gets a list of its own, so the D2 box keeps the D2 ports.
+                alCom = new System.Collections.ArrayList();
                 Kpcm2.ComM2.GetComDeviceList(ref alCom);
                 cmbM2.DataSource = alCom;
                 cmbM2.DisplayMember = "Display";
@@ -258,7 +258,7 @@ namespace OMRON
             {
                 if (cmbM2.SelectedItem == null)
                 {
-                    ResMng.ShowMsg(EMsgType.Alert, ResMng.Resource.GetString("MSG_SelectPortError"));
+                    ResMng.ShowMsg(EMsgType.Warning, ResMng.Resource.GetString("MSG_SelectPortError"));
                     return;
                 }
                 Kpcm2.SelectUnit = EUnitType.M2;
@@ -274,7 +274,7 @@ namespace OMRON
             {
                 if (cmbD2.SelectedItem == null)
                 {
-                    ResMng.ShowMsg(EMsgType.Alert, ResMng.Resource.GetString("MSG_SelectPortError"));
+                    ResMng.ShowMsg(EMsgType.Warning, ResMng.Resource.GetString("MSG_SelectPortError"));
                     return;
                 }
                 Kpcm2.SelectUnit = EUnitType.D2;

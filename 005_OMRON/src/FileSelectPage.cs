@@ -11,9 +11,9 @@ namespace OMRON
     public partial class FileSelectPage : WizardControl
     {
         /// <summary>
-        /// 画面Noの基準値
+        /// 画面Noの基準値（画面NoはEDispNoの値そのもの）
         /// </summary>
-        private const Int32 BASE_NO = 3;
+        private const Int32 BASE_NO = 0;
 
         /// <summary>
         /// データ保存画面のコメント下端位置
@@ -69,11 +69,11 @@ namespace OMRON
         /// </summary>
         public override Boolean IsDisplay(Int32 no)
         {
-            // Screen numbers are offset by BASE_NO. EDispNo value v belongs to screen v + 3, and
-            // every switch in this class subtracts the same base.
+            // Screen numbers are the EDispNo values themselves (BASE_NO is 0); every switch in
+            // this class subtracts the same base.
             switch (no - BASE_NO)
             {
-                case (int)EDispNo.DataSave:                             //  2010/04/19
+                case (int)EDispNo.DataSaveFileSelect:                             //  2010/04/19
                 case (int)EDispNo.BackupSelect:                         //  2010/04/25
                 case (int)EDispNo.BackupConfirm:
                 case (int)EDispNo.RestoreSelect:
@@ -96,12 +96,12 @@ namespace OMRON
 
             // Every time this page is shown, the save type is reset to none, whichever screen it
             // is entered on.
-            Kpcm2.CurExecSaveType = DataSaveType.DataSaveNone;             // 2010/05/10
+            Kpcm2.CurExecSaveType = DataSaveType.None;             // 2010/05/10
 
             DataUnit unit;
             String fnameBackupData;
             String fnameBackupSetting;
-            if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+            if (Kpcm2.SelectUnit == EUnitType.M2)
             {
                 unit = Kpcm2.M2;
                 //ファイル名取得
@@ -120,7 +120,7 @@ namespace OMRON
             //バックアップ初期ファイル設定
             switch (no - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     if (!string.IsNullOrEmpty(unit.SaveDataDir))
                     {
                         // A trailing backslash is removed, so SaveData can add exactly one
@@ -129,7 +129,6 @@ namespace OMRON
                     }
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:
                     if (!string.IsNullOrEmpty(unit.BackupDir))
@@ -172,11 +171,10 @@ namespace OMRON
             //画面コントロールへの初期値設定
             switch (no - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     lblNameItem2.Text = unit.SaveDataDir;
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:
                     chkItem1.Checked = unit.Backups[INDEX_DATA].Select;
@@ -228,11 +226,10 @@ namespace OMRON
                 // null instead.
                 switch (DispNo - BASE_NO)
                 {
-                    case (int)EDispNo.DataSave:
+                    case (int)EDispNo.DataSaveFileSelect:
                         title = ResMng.Resource.GetString("USR_DataSaveFile_Title");
                         break;
                     case (int)EDispNo.MainteMenu:
-                    case (int)EDispNo.MainteYesNo:
                         break;
                     case (int)EDispNo.BackupSelect:
                     case (int)EDispNo.BackupConfirm:
@@ -262,11 +259,10 @@ namespace OMRON
 
                 switch (DispNo - BASE_NO)
                 {
-                    case (int)EDispNo.DataSave:
+                    case (int)EDispNo.DataSaveFileSelect:
                         prevbtntext = ResMng.Resource.GetString("USR_DataSaveFile_BtnPrev");
                         break;
                     case (int)EDispNo.MainteMenu:
-                    case (int)EDispNo.MainteYesNo:
                         break;
                     case (int)EDispNo.BackupSelect:
                         prevbtntext = ResMng.Resource.GetString("MNT_Backup_BtnPrev");
@@ -302,11 +298,10 @@ namespace OMRON
 
                 switch (DispNo - BASE_NO)
                 {
-                    case (int)EDispNo.DataSave:
+                    case (int)EDispNo.DataSaveFileSelect:
                         nextbtntext = ResMng.Resource.GetString("USR_DataSaveFile_BtnNext");
                         break;
                     case (int)EDispNo.MainteMenu:
-                    case (int)EDispNo.MainteYesNo:
                         break;
                     case (int)EDispNo.BackupSelect:
                         nextbtntext = ResMng.Resource.GetString("MNT_Backup_BtnNext");
@@ -338,11 +333,10 @@ namespace OMRON
         {
             switch (DispNo - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     OnNotify(this, ENotifyType.ENotifyChangePageType, (Object)EDispNo.DataSave);
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:             //  2010/04/25
                 case (int)EDispNo.RestoreSelect:
@@ -372,7 +366,7 @@ namespace OMRON
         {
             switch (DispNo - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     // Selections are checked first. Only then are they stored, and only then does
                     // the page move on. When the check fails, the page stays on the same screen
                     // and nothing is saved.
@@ -387,7 +381,6 @@ namespace OMRON
                     }
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:
                     if (CheckSelectData())
@@ -444,7 +437,7 @@ namespace OMRON
             get
             {
                 DataUnit unit;
-                if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                if (Kpcm2.SelectUnit == EUnitType.M2)
                 {
                     unit = Kpcm2.M2;
                 }
@@ -471,7 +464,7 @@ namespace OMRON
             checkCheckedFlag = false;
             switch (DispNo - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     checkCheckedFlag = true;
                     // On DataSave the folder label is always counted as a choice. The only check
                     // is that the folder exists.
@@ -576,7 +569,7 @@ namespace OMRON
                 }
                 // On any failure the message is shown and false is returned, so the caller leaves
                 // the screen and the stored data untouched.
-                ResMng.ShowMsg(EMsgType.MSG_TYPE_OK, errorMsg);
+                ResMng.ShowMsg(EMsgType.Error, errorMsg);
                 return false;
             }
 
@@ -585,7 +578,7 @@ namespace OMRON
             {
                 switch (DispNo - BASE_NO)
                 {
-                    case (int)EDispNo.DataSave:
+                    case (int)EDispNo.DataSaveFileSelect:
                         errorMsg = ResMng.Resource.GetString("USR_DataSaveFile_FileError");
                         break;
                     case (int)EDispNo.BackupSelect:
@@ -598,7 +591,7 @@ namespace OMRON
                         errorMsg = ResMng.Resource.GetString("MNT_Update_FileError");
                         break;
                 }
-                ResMng.ShowMsg(EMsgType.MSG_TYPE_OK, errorMsg);
+                ResMng.ShowMsg(EMsgType.Error, errorMsg);
                 return false;
             }
 
@@ -617,10 +610,10 @@ namespace OMRON
 
             switch (DispNo - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     // Each flag group turns on its own SaveData entries. Entries for groups that
                     // are not set keep whatever Select and FileName they had before.
-                    if ((Kpcm2.D2.DataSave & DataSaveFlag.DATA_OPERATION) == DataSaveFlag.DATA_OPERATION)
+                    if ((Kpcm2.D2.DataSave & DataSaveType.PowerLog) == DataSaveType.PowerLog)
                     {
                         unit.SaveData[SAVE_OPERATION].Select = true;
                         // The name is the folder label, a backslash, and a resource pattern
@@ -636,14 +629,14 @@ namespace OMRON
                                             + String.Format(ResMng.Resource.GetString("USR_D2_DataSaveFile_FileName_Year"), dt);
                     }
                     
-                    if ((Kpcm2.D2.DataSave & DataSaveFlag.DATA_LOG) == DataSaveFlag.DATA_LOG)
+                    if ((Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == DataSaveType.PowerSaveLog)
                     {
                         unit.SaveData[SAVE_SAVELOG].Select = true;
                         unit.SaveData[SAVE_SAVELOG].FileName = lblNameItem2.Text + "\\"
                                             + String.Format(ResMng.Resource.GetString("USR_D2_DataSaveFile_FileName_SaveLog"), dt);
                     }
 
-                    if ((Kpcm2.D2.DataSave & DataSaveFlag.DATA_ERRORLOG) == DataSaveFlag.DATA_ERRORLOG)
+                    if ((Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == DataSaveType.ErrorLog)
                     {
                         unit.SaveData[SAVE_ERRORLOG].Select = true;
                         unit.SaveData[SAVE_ERRORLOG].FileName = lblNameItem2.Text + "\\"
@@ -651,7 +644,6 @@ namespace OMRON
                     }
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:
                     // The check state and the label text are both stored, even for unchecked
@@ -706,7 +698,7 @@ namespace OMRON
 
             switch (no - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     lblComment.Text = ResMng.Resource.GetString("USR_DataSaveFile_Comment");
 
                     btnItem2.Text = ResMng.Resource.GetString("USR_DataSaveFile_ItemBtn1");
@@ -714,12 +706,11 @@ namespace OMRON
                     ofsX = HEIGHT2_OFS_Y;
                     break;
                 case (int)EDispNo.MainteMenu:
-                case (int)EDispNo.MainteYesNo:
                     break;
                 case (int)EDispNo.BackupSelect:
                     lblComment.Text = ResMng.Resource.GetString("MNT_Backup_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         chkItem1.Text = ResMng.Resource.GetString("MNT_M2_Backup_Item1");
                         chkItem2.Text = ResMng.Resource.GetString("MNT_M2_Backup_Item2");
@@ -735,7 +726,7 @@ namespace OMRON
                 case (int)EDispNo.BackupConfirm:
                     lblComment.Text = ResMng.Resource.GetString("MNT_BkConf_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         lblItem1.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item1");
                         lblItem2.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item2");
@@ -750,7 +741,7 @@ namespace OMRON
                 case (int)EDispNo.RestoreSelect:
                     lblComment.Text = ResMng.Resource.GetString("MNT_Restore_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         chkItem1.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item1");
                         chkItem2.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item2");
@@ -766,7 +757,7 @@ namespace OMRON
                 case (int)EDispNo.RestoreConfirm:
                     lblComment.Text = ResMng.Resource.GetString("MNT_RsConf_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         lblItem1.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item1");
                         lblItem2.Text = ResMng.Resource.GetString("MNT_M2_Restore_Item2");
@@ -780,7 +771,7 @@ namespace OMRON
                 case (int)EDispNo.UpdateSelect:
                     lblComment.Text = ResMng.Resource.GetString("MNT_Update_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         chkItem1.Text = ResMng.Resource.GetString("MNT_M2_Update_Item1");
                     }
@@ -794,7 +785,7 @@ namespace OMRON
                 case (int)EDispNo.UpdateConfirm:
                     lblComment.Text = ResMng.Resource.GetString("MNT_UpConf_Comment");
 
-                    if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         lblItem1.Text = ResMng.Resource.GetString("MNT_M2_Update_Item1");
                     }
@@ -827,7 +818,7 @@ namespace OMRON
             }
             lblComment.Left = p;
 
-            Boolean isDp = Kpcm2.SelectUnit == EUnitType.UNIT_D2;
+            Boolean isDp = Kpcm2.SelectUnit == EUnitType.D2;
 
             bool check1 = false;
             bool check2 = false;
@@ -875,7 +866,7 @@ namespace OMRON
 
             switch (DispNo - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                     numNo = 0;
                     break;
                 case (int)EDispNo.BackupSelect:
@@ -923,7 +914,7 @@ namespace OMRON
 
             switch (no - BASE_NO)
             {
-                case (int)EDispNo.DataSave:
+                case (int)EDispNo.DataSaveFileSelect:
                 case (int)EDispNo.BackupSelect:
                 case (int)EDispNo.RestoreSelect:
                 case (int)EDispNo.UpdateSelect:
@@ -1003,7 +994,7 @@ namespace OMRON
                     case (int)EDispNo.RestoreSelect:
                         //復元時、復元ファイル指定の場合
                         //ファイル種類別フィルタ設定
-                        if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             openFileDialog1.Filter = string.Format(ResMng.Resource.GetString("MNT_M2_Backup_Item1_Filter"), ResMng.Resource.GetString("MNT_M2_Backup_Item1_Ext"));
                             openFileDialog1.DefaultExt = ResMng.Resource.GetString("MNT_M2_Backup_Item1_Ext");
@@ -1040,7 +1031,7 @@ namespace OMRON
                     case (int)EDispNo.UpdateSelect:
                         //更新時、更新ファイル指定の場合
                         //ファイル種類別フィルタ設定
-                        if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             openFileDialog1.Filter = ResMng.Resource.GetString("MNT_M2_Update_Filter1");
                             openFileDialog1.DefaultExt = ResMng.Resource.GetString("MNT_M2_Update_Item1_Ext");
@@ -1076,7 +1067,7 @@ namespace OMRON
 
                     case (int)EDispNo.BackupSelect:
                         //バックアップ対象ファイル名の設定
-                        if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             saveFileDialog1.Filter = string.Format(ResMng.Resource.GetString("MNT_M2_Backup_Item1_Filter"), ResMng.Resource.GetString("MNT_M2_Backup_Item1_Ext"));
                             saveFileDialog1.DefaultExt = ResMng.Resource.GetString("MNT_M2_Backup_Item1_Ext");
@@ -1140,7 +1131,7 @@ namespace OMRON
                 //ファイル名フルパスに設定する
                 switch (DispNo - BASE_NO)
                 {
-                    case (int)EDispNo.DataSave:
+                    case (int)EDispNo.DataSaveFileSelect:
                         // The folder dialog starts at the stored save folder. The label and
                         // SaveDataDir change only when a short enough folder is chosen.
                         folderBrowserDialog1.SelectedPath = unit.SaveDataDir;
@@ -1160,7 +1151,7 @@ namespace OMRON
                         }
                         break;
                     case (int)EDispNo.BackupSelect:
-                        if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             saveFileDialog1.Filter = string.Format(ResMng.Resource.GetString("MNT_M2_Backup_Item2_Filter"), ResMng.Resource.GetString("MNT_M2_Backup_Item2_Ext"));
                             saveFileDialog1.DefaultExt = ResMng.Resource.GetString("MNT_M2_Backup_Item2_Ext");
@@ -1204,7 +1195,7 @@ namespace OMRON
                     case (int)EDispNo.BackupConfirm:
                         break;
                     case (int)EDispNo.RestoreSelect:
-                        if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             openFileDialog1.Filter = string.Format(ResMng.Resource.GetString("MNT_M2_Backup_Item2_Filter"), ResMng.Resource.GetString("MNT_M2_Backup_Item2_Ext"));
                             openFileDialog1.DefaultExt = ResMng.Resource.GetString("MNT_M2_Backup_Item2_Ext");

@@ -502,15 +502,15 @@ namespace OMRON
 
                         this.AddColumnConnectNoText();
                         SetConnectNoRowText(0, ResMng.Resource.GetString("MNT_M2_SetDisp_Item1"), Kpcm2.M2.Setting.get_DispUnits(0).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(0).UnitNo, Kpcm2.M2.Setting.get_DispIDs(0));
+                            Kpcm2.M2.Setting.get_DispUnits(0).UnitNo, Kpcm2.M2.Setting.DispIDs[0]);
                         SetConnectNoRowText(1, ResMng.Resource.GetString("MNT_M2_SetDisp_Item2"), Kpcm2.M2.Setting.get_DispUnits(1).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(1).UnitNo, Kpcm2.M2.Setting.get_DispIDs(1));
+                            Kpcm2.M2.Setting.get_DispUnits(1).UnitNo, Kpcm2.M2.Setting.DispIDs[1]);
                         SetConnectNoRowText(2, ResMng.Resource.GetString("MNT_M2_SetDisp_Item3"), Kpcm2.M2.Setting.get_DispUnits(2).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(2).UnitNo, Kpcm2.M2.Setting.get_DispIDs(2));
+                            Kpcm2.M2.Setting.get_DispUnits(2).UnitNo, Kpcm2.M2.Setting.DispIDs[2]);
                         SetConnectNoRowText(3, ResMng.Resource.GetString("MNT_M2_SetDisp_Item4"), Kpcm2.M2.Setting.get_DispUnits(3).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(3).UnitNo, Kpcm2.M2.Setting.get_DispIDs(3));
+                            Kpcm2.M2.Setting.get_DispUnits(3).UnitNo, Kpcm2.M2.Setting.DispIDs[3]);
                         SetConnectNoRowText(4, ResMng.Resource.GetString("MNT_M2_SetDisp_Item5"), Kpcm2.M2.Setting.get_DispUnits(4).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(4).UnitNo, Kpcm2.M2.Setting.get_DispIDs(4));
+                            Kpcm2.M2.Setting.get_DispUnits(4).UnitNo, Kpcm2.M2.Setting.DispIDs[4]);
                         break;
                     #endregion
 
@@ -837,6 +837,105 @@ namespace OMRON
             // This uses step 1 with plain formatting, so both ends are included: 1..3 gives "1",
             // "2", "3".
             return CreateNumItems(st, ed, 1, "{0}");
+        }
+
+        /// <summary>
+        /// 行を作り直している間の値変更は設定に戻さない
+        /// </summary>
+        private bool m_bRefreshRow = false;
+
+        /// <summary>
+        /// DataGridViewのCellValueChangedイベントをハンドルする
+        /// 編集された値を表示中の画面の設定（D2.Setting / M2.Setting）に保存する
+        /// </summary>
+        private void dgvData_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            if (m_bRefreshRow || e.RowIndex < 0 || e.ColumnIndex < 0 || Kpcm2 == null)
+            {
+                return;
+            }
+            int row = e.RowIndex;
+            DataGridViewColumn col = dgvData.Columns[e.ColumnIndex];
+            object value = dgvData.Rows[row].Cells[e.ColumnIndex].Value;
+            if (value == null)
+            {
+                return;
+            }
+            SettingD2 d2 = Kpcm2.D2.Setting;
+            SettingM2 m2 = Kpcm2.M2.Setting;
+
+            switch (base.DispNo)
+            {
+                case (int)SetNo.D2_SetLcd:
+                    d2.set_Lcds(row, (int)value);
+                    break;
+                case (int)SetNo.D2_SetBuzzer:
+                    d2.Buzzer = (int)value;
+                    break;
+                case (int)SetNo.D2_SetDisp:
+                    d2.set_Displays((int)EDisplay.Num + row, (int)value);
+                    break;
+                case (int)SetNo.D2_SetEvent:
+                    d2.set_Displays((int)EDisplay.Event1 + row, (int)value);
+                    break;
+                case (int)SetNo.D2_SetGraph:
+                    d2.set_Graphs(row, (int)value + 1);
+                    break;
+                case (int)SetNo.D2_SetPSave:
+                    d2.set_PowerSaves(row, Convert.ToInt32(value));
+                    break;
+                case (int)SetNo.D2_SetUnit:
+                    // 表示値を 10 倍（1 行目）または 1000 倍（2 行目）して保存する
+                    d2.set_Units(row, (int)Math.Round(Convert.ToDecimal(value) * (row == 0 ? 10 : 1000)));
+                    break;
+                case (int)SetNo.D2_SetCtrlDisp:
+                    d2.set_Displays((int)EDisplay.ControlLed1 + row, (int)value);
+                    break;
+                case (int)SetNo.M2_SetPwr:
+                    if (col == colConnect)
+                    {
+                        m2.get_PowerCons(row).Connect = (bool)value ? 1 : 0;
+                    }
+                    else if (col == colUnitNo)
+                    {
+                        m2.get_PowerCons(row).UnitNo = int.Parse(value.ToString());
+                    }
+                    break;
+                case (int)SetNo.M2_SetDisp:
+                    if (col == colCmbConnect)
+                    {
+                        // 接続の種類でユニット番号の範囲が変わるので行を作り直す
+                        NodeData node = m2.get_DispUnits(row);
+                        node.Connect = colCmbConnect.Items.IndexOf(value);
+                        m_bRefreshRow = true;
+                        SetConnectNoRowText(row, dgvData.Rows[row].Cells[colTitle.Index].Value as string, node.Connect, node.UnitNo, m2.DispIDs[row]);
+                        m_bRefreshRow = false;
+                        object unitNo = dgvData.Rows[row].Cells[colUnitNo.Index].Value;
+                        node.UnitNo = (node.Connect == 0 || unitNo == null) ? 0 : int.Parse(unitNo.ToString());
+                    }
+                    else if (col == colUnitNo)
+                    {
+                        m2.get_DispUnits(row).UnitNo = int.Parse(value.ToString());
+                    }
+                    else if (col == colIdentNum)
+                    {
+                        // "01 02 03 04 05 FF" の 16 進 6 バイト。形式が違う入力は保存しない
+                        string[] hex = value.ToString().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        byte[] id = new byte[6];
+                        for (int i = 0; i < id.Length; i++)
+                        {
+                            if (hex.Length != id.Length || !byte.TryParse(hex[i], System.Globalization.NumberStyles.HexNumber, null, out id[i]))
+                            {
+                                return;
+                            }
+                        }
+                        m2.DispIDs[row] = id;
+                    }
+                    break;
+                case (int)SetNo.M2_SetChnnel:
+                    m2.WirelessCH = Array.IndexOf(ItemLists.WirelessItems, value) + 1;
+                    break;
+            }
         }
 
         /// <summary>

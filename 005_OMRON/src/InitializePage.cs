@@ -2,7 +2,6 @@ using System.Text;
 using System.Windows.Forms;
 
 using ExCtrls;
-using KpcmCs;
 
 namespace OMRON
 {
@@ -178,7 +177,7 @@ namespace OMRON
                         // On the main unit, item 1 and item 2 map to the first and second
                         // arguments. On any other unit, the first argument is always false and its
                         // single item goes in the second argument.
-                        if (Kpcm2.SelectUnit == EUnitType.KPCM2Main)
+                        if (Kpcm2.SelectUnit == EUnitType.M2)
                         {
                             result = Kpcm2.ExecInitialize(chkItem1.Checked, chkItem2.Checked);
                         }
@@ -212,7 +211,7 @@ namespace OMRON
             // This runs on the completion notice. For the main unit it lists the checked item
             // names joined by "、", so both checked gives "Item1、Item2" and one checked gives that
             // name alone. The message resource is expected to hold a {0} placeholder.
-            if (Kpcm2.SelectUnit == EUnitType.KPCM2Main)
+            if (Kpcm2.SelectUnit == EUnitType.M2)
             {
                 string msg = "";
                 string tempFormat = "";
@@ -248,11 +247,11 @@ namespace OMRON
                 }
                 msg = string.Format("{0}{1}{2}", itemName1, tempFormat, itemName2);
                 msg = string.Format(ResMng.Resource.GetString("MSG_M2_Init_Complete"), msg);
-                ResMng.ShowMsg(EMsgType.Msg, msg);
+                ResMng.ShowMsg(EMsgType.Info, msg);
             }
             else
             {
-                ResMng.ShowMsg(EMsgType.Msg, ResMng.Resource.GetString("MSG_D2_Init_Complete"));
+                ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_D2_Init_Complete"));
             }
             // This pairs with the disable in NextBtnClick. The form must be enabled again before
             // moving to the menu, or the user is left with a locked window.
@@ -278,7 +277,7 @@ namespace OMRON
                     // is never carried into a new reset.
                     chkItem1.Checked = false;
                     chkItem2.Checked = false;
-                    if (Kpcm2.SelectUnit == EUnitType.KPCM2Main)
+                    if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         lblAttention.Text = ResMng.Resource.GetString("MNT_Init_Attention2");
                         chkItem1.Text = ResMng.Resource.GetString("MNT_M2_Init_Item1");

@@ -112,7 +112,7 @@ namespace OMRON
 		{
 			// This is an inclusive numeric range, so any EDispNo value whose number lies between
 			// UserMenu and MaintenanceMenu is also accepted. The order of the enum matters here.
-			if( no >= ( int )EDispNo.UserMenu && no <= ( int )EDispNo.MaintenanceMenu )
+			if( no >= ( int )EDispNo.UserMenu && no <= ( int )EDispNo.MainteMenu )
 			{
 				return true;
 			}
@@ -133,20 +133,21 @@ namespace OMRON
 			if( no == ( int )EDispNo.UserMenu )
 			{
 				// ユーザメニュー一覧
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item1" ), ( int )EDispNo.MonitorMenu, ResMng.Resource.GetString( "USR_MainMenu_ItemComent1" ) ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item1" ), ( int )EDispNo.DataSave, ResMng.Resource.GetString( "USR_MainMenu_ItemComent1" ) ) );
 				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item2" ), ( int )EDispNo.SettingMenu, ResMng.Resource.GetString( "USR_MainMenu_ItemComent2" ) ) );
 				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item3" ), ( int )EDispNo.VersionInfo, ResMng.Resource.GetString( "USR_MainMenu_ItemComent3" ) ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item4" ), ( int )EDispNo.ChangeImageBack, ResMng.Resource.GetString( "USR_MainMenu_ItemComent4" ) ) );
                 lblExplanation.Text = ResMng.Resource.GetString( "USR_MenuExplanation" );
 
 			}
-            else if( no == (int)EDispNo.MaintenanceMenu )
+            else if( no == (int)EDispNo.MainteMenu )
 			{
 				// メンテナンスメニュー一覧
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item1" ), ( int )EDispNo.ConnectSelect ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item2" ), ( int )EDispNo.DataTrace ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item3" ), ( int )EDispNo.ParameterTransmission ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item4" ), ( int )EDispNo.SaveLoad ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item5" ), ( int )EDispNo.ParameterChange ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item1" ), ( int )EDispNo.BackupSelect ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item2" ), ( int )EDispNo.RestoreSelect ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item3" ), ( int )EDispNo.SettingMenu ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item4" ), ( int )EDispNo.UpdateSelect ) );
+				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item5" ), ( int )EDispNo.InitializeSelect ) );
 				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item6" ), ( int )EDispNo.VersionInfo ) );
                 lblExplanation.Text = ResMng.Resource.GetString( "MNT_MenuExplanation" );
 			}
@@ -171,7 +172,7 @@ namespace OMRON
 			{
 				string sRet = null;
 				if( DispNo == ( int )EDispNo.UserMenu ||
-					DispNo == ( int )EDispNo.MaintenanceMenu )
+					DispNo == ( int )EDispNo.MainteMenu )
 				{
 					// This is the same connection check as in PrevBtnClick, so the button label
 					// matches what the click will do.
@@ -197,7 +198,7 @@ namespace OMRON
 			{
 				string sRet = null;
 				if ( DispNo == ( int )EDispNo.UserMenu ||
-					 DispNo == ( int )EDispNo.MaintenanceMenu )
+					 DispNo == ( int )EDispNo.MainteMenu )
 				{
 					sRet = ResMng.Resource.GetString( "CMN_MainMenu_BtnNext" );
 				}
@@ -222,7 +223,7 @@ namespace OMRON
 					if( this.Kpcm2.IsConnect )
 					{
 						// M2通信
-						if( this.Kpcm2.SelectUnit == EUnitType.UNIT_M2 )
+						if( this.Kpcm2.SelectUnit == EUnitType.M2 )
 						{
 							this.Kpcm2.ComM2.Close();
 						}
@@ -244,7 +245,7 @@ namespace OMRON
 				}
 				// Same as the user menu, except that a D2 link is reset with SendSWReset rather
 				// than closed.
-				case ( int )EDispNo.MaintenanceMenu:
+				case ( int )EDispNo.MainteMenu:
 				{
 					// メンテナンスメニュー
 
@@ -252,7 +253,7 @@ namespace OMRON
 					if( this.Kpcm2.IsConnect )
 					{
 						// M2通信
-						if( this.Kpcm2.SelectUnit == EUnitType.UNIT_M2 )
+						if( this.Kpcm2.SelectUnit == EUnitType.M2 )
 						{
 							this.Kpcm2.ComM2.Close();
 						}
@@ -285,7 +286,7 @@ namespace OMRON
 			{
 				case ( int )EDispNo.UserMenu:
 				// Both menus request a move to -1, which ends the application.
-				case ( int )EDispNo.MaintenanceMenu:
+				case ( int )EDispNo.MainteMenu:
 				{
 					//アプリケーションの終了
 					raise_Notify( this, ENotifyType.REQUEST_MOVE, -1 );
@@ -320,7 +321,7 @@ namespace OMRON
             // with whatever version data Data already holds.
             if (MenuInfos[nIndex].DispNo == (int)EDispNo.VersionInfo)
             {
-                if (Kpcm2.SelectUnit == EUnitType.UNIT_M2)
+                if (Kpcm2.SelectUnit == EUnitType.M2)
                 {
                     // M2通信
                     if (Kpcm2.ComM2.IsOpen)

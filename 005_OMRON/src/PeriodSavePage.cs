@@ -47,9 +47,9 @@ namespace OMRON
                 cbxError.Text = ResMng.Resource.GetString("USR_DataSave_Item3");
 
                 // チェックボタンにデータを設定
-                cbxPower.Tag = DataSaveType.OP;
-                cbxSave.Tag = DataSaveType.OVER;
-                cbxError.Tag = DataSaveType.ERR;
+                cbxPower.Tag = DataSaveType.PowerLog;
+                cbxSave.Tag = DataSaveType.PowerSaveLog;
+                cbxError.Tag = DataSaveType.ErrorLog;
             }
             catch
             {
@@ -314,7 +314,7 @@ namespace OMRON
         private void SetDataSelect()
         {
             // 発電
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.OP) == (int)DataSaveType.OP)
+            if ((int)(Kpcm2.D2.DataSave & DataSaveType.PowerLog) == (int)DataSaveType.PowerLog)
             {
                 // Changing Checked raises cbxDataSelect_CheckedChanged, which writes the same bit
                 // back, so this sync does not alter DataSave.
@@ -326,7 +326,7 @@ namespace OMRON
             }
 
             // 過電圧
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.OVER) == (int)DataSaveType.OVER)
+            if ((int)(Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == (int)DataSaveType.PowerSaveLog)
             {
                 cbxSave.Checked = true;
             }
@@ -336,7 +336,7 @@ namespace OMRON
             }
 
             // エラー履歴
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.ERR) == (int)DataSaveType.ERR)
+            if ((int)(Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == (int)DataSaveType.ErrorLog)
             {
                 cbxError.Checked = true;
             }
@@ -346,7 +346,7 @@ namespace OMRON
             }
 
             // 次へボタン制御
-            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.NONE));
+            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.None));
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace OMRON
             }
 
             // 次へボタン制御
-            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.NONE));
+            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.None));
         }
 
         #endregion

@@ -142,7 +142,7 @@ namespace OMRON
         /// </returns>
         public override bool IsDisplay(int no)
         {
-            if (no == (int)EDispNo.ChangeImageConf)
+            if (no == (int)EDispNo.ChangeImagePreview)
             {
                 return true;
             }
@@ -175,9 +175,10 @@ namespace OMRON
                 {
                     // This line is reached only when GetBitmapData returns 0 and sets a non-null
                     // pointer. The Bitmap reads m_BitmapData directly instead of copying the
-                    // pixels, so the buffer must stay allocated while this image is shown. With a
-                    // 2560-byte stride, the 480 rows span 1,228,800 bytes.
-                    pbPreview.BackgroundImage = new Bitmap(640, 480, 2560, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_BitmapData);
+                    // pixels, so the buffer must stay allocated while this image is shown. The
+                    // data holds four bytes a pixel, so the 2560-byte stride is one row of 640
+                    // pixels and the 480 rows span 1,228,800 bytes.
+                    pbPreview.BackgroundImage = new Bitmap(640, 480, 2560, System.Drawing.Imaging.PixelFormat.Format32bppRgb, m_BitmapData);
                 }
             }
             catch (Exception)

@@ -126,9 +126,9 @@ namespace OMRON
             {
                 // This page serves three screens: log save, background image change and settings
                 // change. Show and UpdateDisplay branch on the same three numbers.
-                case EDispNo.UserProgress:
-                case EDispNo.UserChgImgPrgs:
-                case EDispNo.MainteProgress:
+                case EDispNo.DataSaveProgress:
+                case EDispNo.ChangeImageProgress:
+                case EDispNo.SettingProgress:
                     return true;
             }
             return false;
@@ -151,7 +151,7 @@ namespace OMRON
             lblComment2.Text = "";
             switch ((EDispNo)no)
             {
-                case EDispNo.UserProgress:
+                case EDispNo.DataSaveProgress:
                     // ユーザーによるデータの保存
                     this.lblComment.Text = ResMng.Resource.GetString("USR_DataSavePrgs_Comment");
                     this.pbSrc.BackgroundImage = ResMng.Resource.GetObject("D2UnitImg") as Image;
@@ -160,7 +160,7 @@ namespace OMRON
                     // UpdateDisplay each time progress reaches 100.
                     this.ExecuteNextDataSave();
                     break;
-                case EDispNo.UserChgImgPrgs:
+                case EDispNo.ChangeImageProgress:
                     // 背景画像の変更
                     this.lblComment.Text = ResMng.Resource.GetString("USR_BkImgChgPrgs_Comment");
                     this.pbSrc.BackgroundImage = ResMng.Resource.GetObject("PCIcon") as Image;
@@ -181,7 +181,7 @@ namespace OMRON
                         this.SetControlBox(false);
                     }
                     break;
-                case EDispNo.MainteProgress:
+                case EDispNo.SettingProgress:
                     // 設定の変更
                     this.lblComment.Text = ResMng.Resource.GetString("CMN_SetChgPrgs_Comment");
                     this.pbSrc.BackgroundImage = ResMng.Resource.GetObject("PCIcon") as Image;
@@ -214,13 +214,13 @@ namespace OMRON
                 string title = "";
                 switch ((EDispNo)base.DispNo)
                 {
-                    case EDispNo.UserProgress:
+                    case EDispNo.DataSaveProgress:
                         title = ResMng.Resource.GetString("USR_MainMenu_Item1");
                         break;
-                    case EDispNo.UserChgImgPrgs:
-                        title = ResMng.Resource.GetString("USR_MainMenu_Item2");
+                    case EDispNo.ChangeImageProgress:
+                        title = ResMng.Resource.GetString("USR_MainMenu_Item4");
                         break;
-                    case EDispNo.MainteProgress:
+                    case EDispNo.SettingProgress:
                         title = ResMng.Resource.GetString("MNT_MainMenu_Item3");
                         break;
                 }
@@ -280,13 +280,13 @@ namespace OMRON
                     EDispNo dispNo = Kpcm2.Mode == EMode.User ? EDispNo.UserMenu : EDispNo.MainteMenu;
                     switch ((EDispNo)base.DispNo)
                     {
-                        case EDispNo.UserProgress:
+                        case EDispNo.DataSaveProgress:
                             strMsg = ResMng.Resource.GetString("MSG_DataSave_Complete");
                             break;
-                        case EDispNo.UserChgImgPrgs:
+                        case EDispNo.ChangeImageProgress:
                             strMsg = ResMng.Resource.GetString("MSG_BkImgChg_Complete");
                             break;
-                        case EDispNo.MainteProgress:
+                        case EDispNo.SettingProgress:
                             strMsg = ResMng.Resource.GetString("MSG_SetChg_Complete");
                             break;
                     }
@@ -313,31 +313,7 @@ namespace OMRON
             //フォームのコントロールボックスを使用不可にする
             //（×ボタンを押せなくする）
             Form pForm = this.FindForm();
-            {
-                IntPtr pMenu;
-                uint dwStyle;
-                //ウィンドウのクラススタイルを取得
-                dwStyle = Module1.GetClassLong(pForm.Handle, GCL_STYLE);
-
-                //システムメニューのハンドルを取得
-                pMenu = Module1.GetSystemMenu(pForm.Handle, 0);
-
-                // Both the class style and the system menu item must change together. The style
-                // only greys the title-bar button, and the menu item also blocks Alt+F4 and the
-                // system menu's Close.
-                if (bState)
-                {
-                    // The int cast keeps the bit pattern. CS_NOCLOSE is 0x200, so clearing it
-                    // leaves all other style bits unchanged.
-                    Module1.SetClassLong(pForm.Handle, GCL_STYLE, (int)(dwStyle & ~CS_NOCLOSE));	//「閉じる」ボタンのクリックを有効
-                    Module1.EnableMenuItem(pMenu, SC_CLOSE, MF_BYCOMMAND | MF_ENABLED);	//「閉じる」メニューを有効
-                }
-                else
-                {
-                    Module1.SetClassLong(pForm.Handle, GCL_STYLE, (int)(dwStyle | CS_NOCLOSE));		//「閉じる」ボタンのクリックを無効
-                    Module1.EnableMenuItem(pMenu, SC_CLOSE, MF_BYCOMMAND | MF_GRAYED | MF_DISABLED);		//「閉じる」メニューを無効
-                }
-            }
+            pForm.ControlBox = bState;
         }
 
         /// <summary>
@@ -348,7 +324,7 @@ namespace OMRON
         private bool ExecuteNextDataSave()
         {
             //ユーザーの場合
-            if (base.DispNo != (int)EDispNo.UserProgress)
+            if (base.DispNo != (int)EDispNo.DataSaveProgress)
                 return false;
 
             //データ保存の場合
@@ -365,27 +341,27 @@ namespace OMRON
                 // first kind.
                 case DataSaveType.None:
                     //データ保存を設定リミットログ→計量記録→計量変更の時間順序で行う
-                    if ((Kpcm2.D2.DataSave & DataSaveType.SetMaxMinLog) == DataSaveType.SetMaxMinLog)
+                    if ((Kpcm2.D2.DataSave & DataSaveType.PowerLog) == DataSaveType.PowerLog)
                     {
-                        bSuccess = Kpcm2.ExecSaveLog(DataSaveType.SetMaxMinLog);
+                        bSuccess = Kpcm2.ExecSaveLog(DataSaveType.PowerLog);
                         // The arrow is cleared for the new kind, and the shared progress is
                         // expected to restart from zero in ExecSaveLog.
                         arrowProgress1.Value = 0;
                         lblComment2.Text = string.Format(ResMng.Resource.GetString("USR_DataSavePrgs_Comment2"), ResMng.Resource.GetString("USR_DataSave_Item1"));
                         break;
                     }
-                    goto case DataSaveType.SetMaxMinLog;
+                    goto case DataSaveType.PowerLog;
 
-                case DataSaveType.SetMaxMinLog:
-                    if ((Kpcm2.D2.DataSave & DataSaveType.JudgeLog) == DataSaveType.JudgeLog)
+                case DataSaveType.PowerLog:
+                    if ((Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == DataSaveType.PowerSaveLog)
                     {
-                        bSuccess = Kpcm2.ExecSaveLog(DataSaveType.JudgeLog);
+                        bSuccess = Kpcm2.ExecSaveLog(DataSaveType.PowerSaveLog);
                         arrowProgress1.Value = 0;
                         lblComment2.Text = string.Format(ResMng.Resource.GetString("USR_DataSavePrgs_Comment2"), ResMng.Resource.GetString("USR_DataSave_Item2"));
                         break;
                     }
-                    goto case DataSaveType.JudgeLog;
-                case DataSaveType.JudgeLog:
+                    goto case DataSaveType.PowerSaveLog;
+                case DataSaveType.PowerSaveLog:
                     if ((Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == DataSaveType.ErrorLog)
                     {
                         bSuccess = Kpcm2.ExecSaveLog(DataSaveType.ErrorLog);

@@ -177,9 +177,9 @@ namespace OMRON
             {
                 // This page serves backup, restore and whole-machine update. The rows are laid out
                 // as item 1, item 2 and item 3 in this fixed order.
-                case EDispNo.MainteBackupProgress:
-                case EDispNo.MainteRestoreProgress:
-                case EDispNo.MainteUpdateProgress:
+                case EDispNo.BackupProgress:
+                case EDispNo.RestoreProgress:
+                case EDispNo.UpdateProgress:
                     return true;
             }
             return false;
@@ -194,7 +194,7 @@ namespace OMRON
 
             switch ((EDispNo)no)
             {
-                case EDispNo.MainteBackupProgress:
+                case EDispNo.BackupProgress:
                     // バックアップの実行
                     lblComment.Text = ResMng.Resource.GetString("MNT_BkPrgs_Comment");
                     // The M2 and D2 units have different item labels. For update, M2 sets only
@@ -211,7 +211,7 @@ namespace OMRON
                     }
                     break;
 
-                case EDispNo.MainteRestoreProgress:
+                case EDispNo.RestoreProgress:
                     // リストアの実行
                     lblComment.Text = ResMng.Resource.GetString("MNT_RsPrgs_Comment");
                     if (Kpcm2.SelectUnit == EUnitType.M2)
@@ -226,7 +226,7 @@ namespace OMRON
                     }
                     break;
 
-                case EDispNo.MainteUpdateProgress:
+                case EDispNo.UpdateProgress:
                     // 機械ごと保存の実行
                     lblComment.Text = ResMng.Resource.GetString("MNT_UpPrgs_Comment");
                     if (Kpcm2.SelectUnit == EUnitType.M2)
@@ -267,7 +267,7 @@ namespace OMRON
             {
                 // A row is shown only if its item was selected. Row 3 exists only for update;
                 // backup and restore hide it.
-                case EDispNo.MainteBackupProgress:
+                case EDispNo.BackupProgress:
                     prgbItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
                     lblPrgItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
                     lblItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
@@ -279,7 +279,7 @@ namespace OMRON
                     lblItem3.Visible = false;
                     break;
 
-                case EDispNo.MainteRestoreProgress:
+                case EDispNo.RestoreProgress:
                     prgbItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
                     lblPrgItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
                     lblItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
@@ -291,7 +291,7 @@ namespace OMRON
                     lblItem3.Visible = false;
                     break;
 
-                case EDispNo.MainteUpdateProgress:
+                case EDispNo.UpdateProgress:
                     prgbItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
                     lblPrgItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
                     lblItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
@@ -307,7 +307,7 @@ namespace OMRON
 
             switch ((EDispNo)no)
             {
-                case EDispNo.MainteUpdateProgress:
+                case EDispNo.UpdateProgress:
                     if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         // An unselected or nonexistent item starts at 100, so UpdateDisplay skips
@@ -340,7 +340,7 @@ namespace OMRON
                     }
                     break;
 
-                case EDispNo.MainteRestoreProgress:
+                case EDispNo.RestoreProgress:
                     if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         prgbItem1.Value = Kpcm2.M2.get_Restores((int)EResotre.SelValue).Select ? 0 : 100;
@@ -364,7 +364,7 @@ namespace OMRON
                     }
                     break;
 
-                case EDispNo.MainteBackupProgress:
+                case EDispNo.BackupProgress:
                     if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
                         prgbItem1.Value = Kpcm2.M2.get_Backups((int)EBackup.SelValue).Select ? 0 : 100;
@@ -406,9 +406,9 @@ namespace OMRON
                 string title = "";
                 switch ((EDispNo)base.DispNo)
                 {
-                    case EDispNo.MainteBackupProgress: title = ResMng.Resource.GetString("MNT_Backup_Title"); break;
-                    case EDispNo.MainteRestoreProgress: title = ResMng.Resource.GetString("MNT_Restore_Title"); break;
-                    case EDispNo.MainteUpdateProgress: title = ResMng.Resource.GetString("MNT_Update_Title"); break;
+                    case EDispNo.BackupProgress: title = ResMng.Resource.GetString("MNT_Backup_Title"); break;
+                    case EDispNo.RestoreProgress: title = ResMng.Resource.GetString("MNT_Restore_Title"); break;
+                    case EDispNo.UpdateProgress: title = ResMng.Resource.GetString("MNT_Update_Title"); break;
                 }
                 return title;
             }
@@ -490,16 +490,16 @@ namespace OMRON
                 // message is shown.
                 switch ((EDispNo)base.DispNo)
                 {
-                    case EDispNo.MainteBackupProgress:
-                        ResMng.ShowMsg(EMsgType.Information, ResMng.Resource.GetString("MSG_BkPrgs_Complete"));
+                    case EDispNo.BackupProgress:
+                        ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_BkPrgs_Complete"));
                         ChangeToMenu();
                         break;
-                    case EDispNo.MainteRestoreProgress:
-                        ResMng.ShowMsg(EMsgType.Information, ResMng.Resource.GetString("MSG_RsPrgs_Complete"));
+                    case EDispNo.RestoreProgress:
+                        ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_RsPrgs_Complete"));
                         ChangeToMenu();
                         break;
-                    case EDispNo.MainteUpdateProgress:
-                        ResMng.ShowMsg(EMsgType.Information, ResMng.Resource.GetString("MSG_UpPrgs_Complete"));
+                    case EDispNo.UpdateProgress:
+                        ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_UpPrgs_Complete"));
                         ChangeToMenu();
                         break;
                     default:
@@ -532,28 +532,7 @@ namespace OMRON
             //フォームのコントロールボックスを使用不可にする
             //（×ボタンを押せなくする）
             Form form = this.FindForm();
-            {
-                IntPtr menu;
-                uint style;
-                //ウィンドウのクラススタイルを取得
-                style = Module1.GetClassLong(form.Handle, GCL_STYLE);
-
-                //システムメニューのハンドルを取得
-                menu = Module1.GetSystemMenu(form.Handle, 0);
-
-                // The class style and the system menu item change together: the style greys the
-                // title-bar button, and the menu item blocks Alt+F4 and the system menu's Close.
-                if (bState)
-                {
-                    Module1.SetClassLong(form.Handle, GCL_STYLE, (int)(style & ~CS_NOCLOSE));	//「閉じる」ボタンのクリックを有効
-                    Module1.EnableMenuItem(menu, SC_CLOSE, MF_BYCOMMAND | MF_ENABLED);	//「閉じる」メニューを有効
-                }
-                else
-                {
-                    Module1.SetClassLong(form.Handle, GCL_STYLE, (int)(style | CS_NOCLOSE));		//「閉じる」ボタンのクリックを無効
-                    Module1.EnableMenuItem(menu, SC_CLOSE, MF_BYCOMMAND | MF_GRAYED | MF_DISABLED);		//「閉じる」メニューを無効
-                }
-            }
+            form.ControlBox = bState;
         }
 
 

@@ -136,7 +136,7 @@ namespace OMRON
             {
                 // The Back button returns to the menu that matches the current mode: the user menu
                 // for M2User, the maintenance menu for every other mode.
-                if (Kpcm2.Mode == EMode.M2User)
+                if (Kpcm2.Mode == EMode.User)
                 {
                     //ユーザメニュー画面へ
                     raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.UserMenu);

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 
-using KpcmCs;
 
 namespace OMRON
 {
@@ -86,7 +85,7 @@ namespace OMRON
                 // When connected with the PC application selected, the OS and GUI versions held in
                 // D2 are cleared before UpdateDisplay, so values from an earlier read are not
                 // shown.
-                if (Data.IsConnect && Data.SelectUnit == EUnitType.PCApl)
+                if (Data.IsConnect && Data.SelectUnit == EUnitType.D2)
                 {
                     Data.D2.VersionOs = null;
                     Data.D2.VersionGui = null;
@@ -109,6 +108,57 @@ namespace OMRON
         /// <param name="e"></param>
         private void VersionForm_KeyUp(object sender, KeyEventArgs e)
         {
+        }
+
+        #endregion
+
+        #region 表示
+
+        /// <summary>
+        /// 文字列に合わせてラベルを並べる
+        /// 項目名の右に種別名（APP・OS・GUI）、その右にバージョンの列を置き、フォームの幅をそれに合わせる。
+        /// </summary>
+        private void ChangeVersionLocation()
+        {
+            int left = Math.Max(lblPCVerTitle.Right, lblUnitVerTitle.Right) + 6;
+            lblAppVerTitle.Left = left;
+            lblOsVerTitle.Left = left;
+            lblGuiVerTitle.Left = left;
+
+            int valueLeft = Math.Max(lblTelTitle.Right, Math.Max(lblAppVerTitle.Right, Math.Max(lblOsVerTitle.Right, lblGuiVerTitle.Right))) + 6;
+            foreach (Label value in new Label[] { lblTel, lblPCVer, lblUnitVer, lblOsVer, lblGuiVer })
+            {
+                value.Left = valueLeft;
+            }
+            this.ClientSize = new Size(Math.Max(this.ClientSize.Width, lblUnitVer.Right + lblTelTitle.Left), this.ClientSize.Height);
+            btnOK.Left = (this.ClientSize.Width - btnOK.Width) / 2;
+        }
+
+        /// <summary>
+        /// バージョンの表示を更新する
+        /// ツール自身のバージョンと、接続中のユニットのバージョン（D2 は本体・OS・GUI、M2 は本体）を表示する。
+        /// 未接続や未取得の項目は空欄。
+        /// </summary>
+        public void UpdateDisplay()
+        {
+            Version ver = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
+            lblPCVer.Text = string.Format("Ver. {0:00}.{1:00}.{2:00}", ver.Major, ver.Minor, ver.Build);
+
+            bool connected = Data != null && Data.IsConnect;
+            bool isD2 = connected && Data.SelectUnit == EUnitType.D2;
+            DataUnit unit = (Data == null) ? null : (Data.SelectUnit == EUnitType.M2 ? (DataUnit)Data.M2 : Data.D2);
+            lblUnitVer.Text = connected ? VersionText(unit.Version) : "";
+            lblOsVer.Text = isD2 ? VersionText(unit.VersionOs) : "";
+            lblGuiVer.Text = isD2 ? VersionText(unit.VersionGui) : "";
+            lblOsVerTitle.Visible = isD2;
+            lblOsVer.Visible = isD2;
+            lblGuiVerTitle.Visible = isD2;
+            lblGuiVer.Visible = isD2;
+        }
+
+        private static string VersionText(string version)
+        {
+            return string.IsNullOrEmpty(version) ? "" : "Ver. " + version;
         }
 
         #endregion

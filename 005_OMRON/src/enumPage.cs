@@ -49,7 +49,9 @@ namespace OMRON
         UpdateProgress = 21,
         InitializeSelect = 22,
         InitializeConfirm = 23,
-        ConnectSelect = 24
+        ConnectSelect = 24,
+        // バージョン情報（画面はなく、メニューがバージョン情報フォームを開く）
+        VersionInfo = 25
     };
     public enum ENotifyCommand
     {
@@ -67,5 +69,111 @@ namespace OMRON
         TimeZoneC = 2,
         TimeZoneB = 1,
         TimeZoneA = 0,
+    }
+    /// <summary>
+    /// GridPanel の画面番号（EPanelNo の値）
+    /// </summary>
+    public enum SetNo
+    {
+        D2_SetLcd = EPanelNo.SettingLiquidCrystal,
+        D2_SetBuzzer = EPanelNo.SettingBuzzer,
+        D2_SetDisp = EPanelNo.SettingDisplay,
+        D2_SetEvent = EPanelNo.SettingEvent,
+        D2_SetGraph = EPanelNo.SettingGraphScale,
+        D2_SetPSave = EPanelNo.SettingPowerSaving,
+        D2_SetUnit = EPanelNo.SettingUnitConversion,
+        D2_SetCtrlRelay = EPanelNo.SettingTimeZone,
+        D2_SetCtrlDisp = EPanelNo.SettingControlDisplay,
+        M2_SetPwr = EPanelNo.SettingPowerCon,
+        M2_SetDisp = EPanelNo.SettingDisplayUnit,
+        M2_SetChnnel = EPanelNo.SettingCh,
+    }
+    /// <summary>
+    /// SettingD2 の表示系統（Displays）の添字
+    /// </summary>
+    public enum EDisplay
+    {
+        ControlLed1 = 0,
+        ControlLed2 = 1,
+        Num = 2,
+        OpenMode = 3,
+        Event1 = 4,
+        Event2 = 5,
+    }
+    /// <summary>
+    /// SettingD2 のグラフ設定（Graphs）の番号（1 から）
+    /// </summary>
+    public enum EGraph
+    {
+        BaseTime = 1,
+        DemandHand = 2,
+        GraphMode = 3,
+    }
+    /// <summary>
+    /// SettingD2 の省エネ設定（PowerSaves）の添字
+    /// </summary>
+    public enum EPowerSave
+    {
+        Mode = 0,
+        Time = 1,
+    }
+    /// <summary>
+    /// SettingD2 の単位設定（Units）の添字
+    /// </summary>
+    public enum EUnit
+    {
+        PS = 0,
+        UUM = 1,
+    }
+    /// <summary>
+    /// 契約時間帯の数と時間（スロット）の数
+    /// </summary>
+    public enum ETimeZone
+    {
+        Num = 4,
+        SlotNum = 24,
+    }
+    /// <summary>
+    /// M2 の電力接続の数
+    /// </summary>
+    public enum EPwc
+    {
+        Num = 5,
+    }
+    /// <summary>
+    /// M2 の表示器接続（DispConnectItems の順）
+    /// </summary>
+    public enum EDispConnect
+    {
+        None = 0,
+        D2 = 1,
+        AlarmPanel = 2,
+    }
+    /// <summary>
+    /// M2 の表示器接続の種類（ユニット番号の重複チェック用）
+    /// </summary>
+    public enum ECommConnect
+    {
+        emCommConnect_COMMON_MAH = EDispConnect.D2,
+        emCommConnect_COMMON_CONT_MAH = EDispConnect.AlarmPanel,
+    }
+    /// <summary>
+    /// バックアップ・リストア・更新の項目（Kpcm2Data の添字：0 設定値、1 データ、2 GUI）
+    /// </summary>
+    public enum EBackup
+    {
+        SelValue = 0,
+        Data = 1,
+    }
+    public enum EResotre
+    {
+        SelValue = 0,
+        Data = 1,
+    }
+    public enum EUpdate
+    {
+        SelValue = 0,
+        Data = 1,
+        ImagePath = 2,
     }
 }

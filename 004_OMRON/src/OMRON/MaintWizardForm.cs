@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using ExCtrls;
-using WizardPages;
 
 namespace OMRON
 {
@@ -40,7 +39,7 @@ namespace OMRON
                 InitializeComponent();
 
                 //データ格納のインスタンス化
-                m_Kpcm2Data = new Kpcm2Data(EMode.Mnt);
+                m_Kpcm2Data = new Kpcm2Data(EMode.Maintenance);
                 //通信データ変更イベントの登録
                 m_Kpcm2Data.DataChange += new EventHandler(Kpcm2_DataChange);
                 //通信ステータス通知イベントの登録
@@ -57,7 +56,7 @@ namespace OMRON
                 this.FormTitle = ResMng.Resource.GetString("MNT_Title");
 
                 //各WizardPageのインスタンスを作成し、ウィザードフォームのリストに登録する
-                this.Pages.Add(new MainMenuPage(EMode.Mnt));
+                this.Pages.Add(new MainMenuPage(EMode.Maintenance));
                 // Index 1, the page InitialDispNo and ShowDisconnectMsg return to; keep this order
                 // when adding pages.
                 this.Pages.Add(new SettingPage());
@@ -183,16 +182,16 @@ namespace OMRON
                 //enum型
                 switch ((ENotifyCommand)command)
                 {
-                    case ENotifyCommand.CONNECT:
+                    case ENotifyCommand.ConnectStart:
                         //MSGダイアログの表示
                         m_MsgDlg = new MessageDlg();
                         // A new dialog replaces any earlier one held in m_MsgDlg without closing
                         // it here.
                         m_MsgDlg.ShowMessage(this.FindForm(), ResMng.Resource.GetString("MSG_Connecting"));
                         break;
-                    case ENotifyCommand.SET_CONNECT_UNIT:
+                    case ENotifyCommand.ConnectUnit:
                     // Both commands rebuild and reconnect the unit through the same path.
-                    case ENotifyCommand.CHANGE_UNIT:
+                    case ENotifyCommand.DisconnectUnit:
                         //通信ユニットの生成と接続
                         SetConnectUnit();
                         break;
@@ -235,6 +234,113 @@ namespace OMRON
             UpdateDisplay();
         }
 
+        #region 通信状態・エラー通知
+
+        /// <summary>
+        /// 通信ステータス通知イベント
+        /// 接続中ダイアログを閉じてフォームを有効に戻し、接続・切断の結果を表示する。
+        /// </summary>
+        protected void Kpcm2_ComStatusNotify(object sender, ENotifyComStatus status)
+        {
+            this.Enabled = true;
+            CloseMessageDlg();
+            switch (status)
+            {
+                case ENotifyComStatus.Open:
+                case ENotifyComStatus.OpenLoder:
+                    //接続できたのでメニューへ
+                    SetConnectUnit();
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case ENotifyComStatus.OpenError:
+                    //接続失敗
+                    ShowConnectErrorMsg();
+                    SetConnectUnit();
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case ENotifyComStatus.Close:
+                case ENotifyComStatus.CloseError:
+                    //切断
+                    SetConnectUnit();
+                    UpdateDisplay();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// エラー通知イベント
+        /// ファイルのエラーはメッセージを出してメニューへ、通信のエラーは回線を閉じてメニューへ戻る。
+        /// </summary>
+        protected void Kpcm2_ErrorNotify(object sender, EErrorNotifyStatus status)
+        {
+            this.Enabled = true;
+            this.ControlBox = true;
+            CloseMessageDlg();
+            switch (status)
+            {
+                case EErrorNotifyStatus.FileReadError:
+                    ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Read_Error"));
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case EErrorNotifyStatus.FileHeaderError:
+                case EErrorNotifyStatus.RestoreHeaderError:
+                    ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Header_Error"));
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case EErrorNotifyStatus.FileWriteError:
+                    ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_FileWrite_Error"));
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case EErrorNotifyStatus.ConnectError:
+                    ShowConnectErrorMsg();
+                    SetConnectUnit();
+                    ChangeDisplay((int)EPageNo.Connect);
+                    break;
+                case EErrorNotifyStatus.Error:
+                    //送信エラー
+                    ShowDisconnectMsg(1);
+                    break;
+                case EErrorNotifyStatus.SettingRangeError:
+                    //受信データの異常
+                    ShowDisconnectMsg(0);
+                    break;
+                default:
+                    //コマンドに応答がない
+                    ShowDisconnectMsg(2);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 接続中ダイアログを閉じる
+        /// </summary>
+        private void CloseMessageDlg()
+        {
+            if (m_MsgDlg != null)
+            {
+                m_MsgDlg.Close();
+                m_MsgDlg = null;
+            }
+        }
+
+        /// <summary>
+        /// 接続中のユニットを表示し、前へボタン（接続・切断）のテキストを更新する
+        /// </summary>
+        protected void SetConnectUnit()
+        {
+            if (m_Kpcm2Data.IsConnect)
+            {
+                pbUnit.Image = ResMng.Resource.GetObject(m_Kpcm2Data.SelectUnit == EUnitType.M2 ? "M2ConnectImg" : "D2ConnectImg") as Image;
+            }
+            else
+            {
+                pbUnit.Image = null;
+            }
+            SetPrevBtnText();
+        }
+
+        #endregion
+
         #region メッセージ表示
 
         /// <summary>
@@ -252,8 +358,8 @@ namespace OMRON
         /// </summary>
         protected string GetUnitName()
         {
-            // Any unit type other than Om2Unit is treated as the D2 unit.
-            if (m_Kpcm2Data.SelectUnit == EUnitType.Om2Unit)
+            // Any unit type other than M2 is treated as the D2 unit.
+            if (m_Kpcm2Data.SelectUnit == EUnitType.M2)
             {
                 return ResMng.Resource.GetString("CMN_M2_UnitName");
             }
@@ -285,7 +391,7 @@ namespace OMRON
             }
 
             // Only the link of the selected unit is closed; the other one is left as it is.
-            if (m_Kpcm2Data.SelectUnit == EUnitType.Om2Unit)
+            if (m_Kpcm2Data.SelectUnit == EUnitType.M2)
             {
                 m_Kpcm2Data.ComM2.Close();
             }
