@@ -32,6 +32,12 @@ namespace Tests
 			return true;
 		}
 
+		/// <summary>The page the wizard shows.</summary>
+		public static ExCtrls.WizardControl Shown(ExCtrls.WizardForm form)
+		{
+			return form.Pages.Cast<ExCtrls.WizardControl>().Single(p => p.Visible);
+		}
+
 		public static Button Button(Control root, string name)
 		{
 			return (Button)root.Controls.Find(name, true).First();

@@ -155,9 +155,9 @@ namespace OMRON
                 }
             }
 
-            // The box is bound to ItemData objects while the port name is a string, so this lookup
-            // can return -1 and then falls back to the first entry.
-            int IndexD2 = cmbD2.Items.IndexOf(Kpcm2.ComD2.PortName);
+            // The boxes start at the port used last (read from the settings file), else at the
+            // first entry.
+            int IndexD2 = IndexOfPort(cmbD2, Kpcm2.D2.PortName);
             if (IndexD2 == -1) { IndexD2 = 0; }
             // Setting SelectedIndex on an empty list throws, so the selection is only made when
             // there are entries.
@@ -166,7 +166,7 @@ namespace OMRON
                 cmbD2.SelectedIndex = IndexD2;
             }
 
-            int IndexM2 = cmbM2.Items.IndexOf(Kpcm2.ComM2.PortName);
+            int IndexM2 = IndexOfPort(cmbM2, Kpcm2.M2.PortName);
             if (IndexM2 == -1) { IndexM2 = 0; }
             if (cmbM2.Items.Count > 0)
             {
@@ -284,6 +284,21 @@ namespace OMRON
                 raise_Notify(this, ENotifyType.Command, ENotifyCommand.ConnectStart);
                 Kpcm2.ComD2.Open();
             }
+        }
+
+        /// <summary>
+        /// ポート名が一致する項目の位置（なければ -1）
+        /// </summary>
+        private static int IndexOfPort(System.Windows.Forms.ComboBox cmb, string port)
+        {
+            for (int i = 0; i < cmb.Items.Count; i++)
+            {
+                if ((cmb.Items[i] as ItemData).Value == port)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         private void rbD2_CheckedChanged(object sender, System.EventArgs e)

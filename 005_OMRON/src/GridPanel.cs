@@ -864,6 +864,11 @@ namespace OMRON
             SettingD2 d2 = Kpcm2.D2.Setting;
             SettingM2 m2 = Kpcm2.M2.Setting;
 
+            // D2 の画面は値の列だけ、M2 の画面は項目名以外の列を保存する
+            if (col == colTitle || (col != colValue && base.DispNo < (int)SetNo.M2_SetPwr && base.DispNo != (int)SetNo.D2_SetCtrlDisp))
+            {
+                return;
+            }
             switch (base.DispNo)
             {
                 case (int)SetNo.D2_SetLcd:

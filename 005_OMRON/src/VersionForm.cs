@@ -141,7 +141,7 @@ namespace OMRON
         /// </summary>
         public void UpdateDisplay()
         {
-            Version ver = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
+            Version ver = GetType().Assembly.GetName().Version;
             lblPCVer.Text = string.Format("Ver. {0:00}.{1:00}.{2:00}", ver.Major, ver.Minor, ver.Build);
 
             bool connected = Data != null && Data.IsConnect;

@@ -18,6 +18,8 @@ namespace Stubs
 			Port = port;
 		}
 
+		public string PortName { get { return Port.PortName; } }
+
 		/// <summary>Writes one line a request, so a run shows what the program sent.</summary>
 		public Action<string> Log = Console.WriteLine;
 

@@ -292,9 +292,9 @@ namespace OMRON
                     ChangeDisplay((int)EPageNo.Connect);
                     break;
                 case EErrorNotifyStatus.ConnectError:
+                    //未接続のまま実行しようとした：画面はそのまま
                     ShowConnectErrorMsg();
                     SetConnectUnit();
-                    ChangeDisplay((int)EPageNo.Connect);
                     break;
                 case EErrorNotifyStatus.Error:
                     //送信エラー
