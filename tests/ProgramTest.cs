@@ -38,17 +38,21 @@ namespace Tests
 		public void ASecondStartOpensNoSecondWindow()
 		{
 			string dir = Path.GetTempPath();
+			// Lets windows of forms closed by earlier tests in this process go away first.
+			Ui.Pump(() => false, 2000);
+			int before = MainWindows();
 			using (Process first = Start(dir))
 			{
 				Process second = null;
 				try
 				{
-					Assert.True(Ui.Pump(() => MainWindows() == 1, 30000), "the tool did not open");
+					Assert.True(Ui.Pump(() => MainWindows() == before + 1, 30000), "the tool did not open");
 					second = Start(dir);
 					Thread.Sleep(6000);
 					// The second one waits at its message and opens no window of its own.
 					Assert.False(second.HasExited);
-					Assert.Equal(1, MainWindows());
+					int windows = MainWindows();
+					Assert.Equal(before + 1, windows);
 				}
 				finally
 				{
