@@ -56,7 +56,7 @@ namespace Tests
 				Assert.True(data.ComD2.IsOpen);
 				Assert.NotNull(((PictureBox)form.Controls.Find("pbUnit", true).Single()).Image);
 				Assert.Equal(Res("CMN_MainMenu_BtnPrev2"), Ui.Button(form, "btnPrev").Text);
-				Assert.False(Application.OpenForms.OfType<MessageDlg>().Any(f => f.Visible));
+				Assert.DoesNotContain(Application.OpenForms.OfType<MessageDlg>(), f => f.Visible);
 
 				// Prev while connected: the D2 gets its software reset and the line closes.
 				Ui.Button(form, "btnPrev").PerformClick();
