@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,18 +9,26 @@ using OMRON;
 using Xunit;
 using Xunit.Abstractions;
 
-// The stand-ins link their ports in the current folder, and the forms share one UI thread.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
+	/// <summary>The tests that show forms run one at a time, on this collection.</summary>
+	[CollectionDefinition("UI")]
+	public class UiCollection
+	{
+	}
+
 	/// <summary>
-	/// A fresh working folder with unit stand-ins on their ports, where the programs find them, and
-	/// a watcher that records and closes the message boxes and dialogs the program opens.
+	/// Unit stand-ins on their own ports in the tests' working folder, where the programs find them,
+	/// and a watcher that records and closes the message boxes and dialogs the program opens.
+	/// With ui false the program's notifications are delivered by a plain queue, so tests that show
+	/// no form can run beside the others.
 	/// </summary>
 	sealed class Bench : IDisposable
 	{
 		private static int s_NextPort = 10;
+		/// <summary>The one working folder (the ports are paths relative to it).</summary>
+		public static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wizard-tests")).FullName;
+		/// <summary>This bench's own folder for files.</summary>
 		public readonly string Dir;
 		public readonly Stubs.D2Unit D2;
 		public readonly Stubs.M2Unit M2;
@@ -32,27 +41,34 @@ namespace Tests
 		private readonly System.Windows.Forms.Timer m_Watch;
 		private readonly List<Kpcm2Data> m_Data = new List<Kpcm2Data>();
 
-		public Bench(ITestOutputHelper log, bool d2 = true, bool m2 = false)
+		public Bench(ITestOutputHelper log, bool d2 = true, bool m2 = false, bool ui = true)
 		{
-			Dir = Path.Combine(Path.GetTempPath(), "bench" + Guid.NewGuid().ToString("N").Substring(0, 8));
-			Directory.CreateDirectory(Dir);
-			Environment.CurrentDirectory = Dir;
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			Environment.CurrentDirectory = Folder;
+			Dir = Directory.CreateDirectory(Path.Combine(Folder, Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
+			Action<string> print = s => { log.WriteLine(s); lock (Requests) Requests.Add(s); };
 			if (d2)
 			{
-				D2 = new Stubs.D2Unit("COM" + s_NextPort++);
-				D2.Log = s => { log.WriteLine(s); lock (Requests) Requests.Add(s); };
+				D2 = new Stubs.D2Unit("COM" + Interlocked.Increment(ref s_NextPort));
+				D2.Log = print;
 				D2.Start();
 			}
 			if (m2)
 			{
-				M2 = new Stubs.M2Unit("COM" + s_NextPort++);
-				M2.Log = s => { log.WriteLine(s); lock (Requests) Requests.Add(s); };
+				M2 = new Stubs.M2Unit("COM" + Interlocked.Increment(ref s_NextPort));
+				M2.Log = print;
 				M2.Start();
 			}
-			m_Watch = new System.Windows.Forms.Timer { Interval = 100 };
-			m_Watch.Tick += delegate { CloseDialogs(); };
-			m_Watch.Start();
+			if (ui)
+			{
+				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+				m_Watch = new System.Windows.Forms.Timer { Interval = 100 };
+				m_Watch.Tick += delegate { CloseDialogs(); };
+				m_Watch.Start();
+			}
+			else
+			{
+				SynchronizationContext.SetSynchronizationContext(new QueueContext());
+			}
 		}
 
 		private void CloseDialogs()
@@ -92,18 +108,21 @@ namespace Tests
 			return data;
 		}
 
-		/// <summary>Pumps until the job's progress reaches 100, or an error is reported.</summary>
+		/// <summary>Pumps until the job's progress reaches 100; fails on an error report.</summary>
 		public static void WaitDone(Kpcm2Data data, int ms)
 		{
-			bool error = false;
-			data.ErrorNotify += delegate { error = true; };
-			Assert.True(Ui.Pump(() => data.Progress == 100 || error, ms), "no end");
-			Assert.False(error, "error reported");
+			EErrorNotifyStatus? error = null;
+			data.ErrorNotify += (s, e) => error = e;
+			Assert.True(Ui.Pump(() => data.Progress == 100 || error != null, ms), "no end");
+			Assert.Null(error);
 		}
 
 		public void Dispose()
 		{
-			m_Watch.Stop();
+			if (m_Watch != null)
+			{
+				m_Watch.Stop();
+			}
 			foreach (Kpcm2Data data in m_Data)
 			{
 				data.ComD2.Close();
@@ -118,13 +137,38 @@ namespace Tests
 			{
 				M2.Dispose();
 			}
-			Environment.CurrentDirectory = Path.GetTempPath();
 			try
 			{
 				Directory.Delete(Dir, true);
 			}
 			catch (IOException)
 			{
+			}
+		}
+	}
+
+	/// <summary>Delivers posted callbacks when the test thread pumps them (Ui.Pump).</summary>
+	sealed class QueueContext : SynchronizationContext
+	{
+		private readonly BlockingCollection<KeyValuePair<SendOrPostCallback, object>> m_Queue = new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			m_Queue.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
+		}
+
+		public override SynchronizationContext CreateCopy()
+		{
+			return this;
+		}
+
+		public void Run(int waitMs)
+		{
+			KeyValuePair<SendOrPostCallback, object> item;
+			while (m_Queue.TryTake(out item, waitMs))
+			{
+				item.Key(item.Value);
+				waitMs = 0;
 			}
 		}
 	}

@@ -9,6 +9,7 @@ using Xunit.Abstractions;
 namespace Tests
 {
 	/// <summary>The maintenance tool's connect, disconnect, version info and exit, against the stand-ins.</summary>
+	[Collection("UI")]
 	public class ConnectTest
 	{
 		private readonly ITestOutputHelper m_Log;
@@ -24,7 +25,7 @@ namespace Tests
 		}
 
 		/// <summary>Connect page → unit box → Next, until the menu shows the connection.</summary>
-		private static void ConnectFromMenu(MaintWizardForm form, EUnitType unit, string port)
+		internal static void ConnectFromMenu(MaintWizardForm form, EUnitType unit, string port)
 		{
 			Ui.Button(form, "btnPrev").PerformClick();
 			ConnectPage page = (ConnectPage)Ui.Shown(form);
@@ -47,8 +48,11 @@ namespace Tests
 				ConnectPage page = (ConnectPage)Ui.Shown(form);
 				ComboBox d2 = (ComboBox)page.Controls.Find("cmbD2", true).Single();
 				ComboBox m2 = (ComboBox)page.Controls.Find("cmbM2", true).Single();
-				Assert.Equal(new[] { bench.D2.PortName }, d2.Items.Cast<ItemData>().Select(i => i.Value));
-				Assert.Equal(new[] { bench.M2.PortName }, m2.Items.Cast<ItemData>().Select(i => i.Value));
+				// Other tests' stand-ins may be registered too.
+				Assert.Contains(bench.D2.PortName, d2.Items.Cast<ItemData>().Select(i => i.Value));
+				Assert.DoesNotContain(bench.M2.PortName, d2.Items.Cast<ItemData>().Select(i => i.Value));
+				Assert.Contains(bench.M2.PortName, m2.Items.Cast<ItemData>().Select(i => i.Value));
+				Assert.DoesNotContain(bench.D2.PortName, m2.Items.Cast<ItemData>().Select(i => i.Value));
 				Ui.Button(form, "btnPrev").PerformClick();
 
 				ConnectFromMenu(form, EUnitType.D2, bench.D2.PortName);

@@ -11,13 +11,6 @@ namespace Tests
 	/// <summary>Rules of the unit data part: backup files, frames, settings block, CSV lines.</summary>
 	public class FormatTest
 	{
-		private static object Call(object target, string name, params object[] args)
-		{
-			MethodInfo m = target.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
-				.Single(x => x.Name == name && x.GetParameters().Select(p => p.ParameterType).SequenceEqual(args.Select(a => a.GetType())));
-			return m.Invoke(target, args);
-		}
-
 		[Fact]
 		public void BackupFileKeepsItsHeaderAndRefusesABadSumOrAnotherType()
 		{
@@ -28,20 +21,20 @@ namespace Tests
 			byte[] payload = { 1, 2, 3, 250 };
 			try
 			{
-				Assert.True((bool)Call(data, "BinaryFileWrite", file, payload, "D2ST"));
+				Assert.True((bool)Ui.Call(data, "BinaryFileWrite", file, payload, "D2ST"));
 				byte[] raw = File.ReadAllBytes(file);
 				Assert.Equal("KPCMD2ST", Encoding.ASCII.GetString(raw, 0, 8));
 				Assert.Equal(new byte[] { 4, 0, 0, 0, 0, 1, 0, 0 }, raw.Skip(8).Take(8));
-				Assert.Equal(payload, (byte[])Call(data, "BinaryFileRead", file, "D2ST"));
+				Assert.Equal(payload, (byte[])Ui.Call(data, "BinaryFileRead", file, "D2ST"));
 				Assert.Null(error);
 
-				Assert.Null(Call(data, "BinaryFileRead", file, "M2ST"));
+				Assert.Null(Ui.Call(data, "BinaryFileRead", file, "M2ST"));
 				Assert.Equal(EErrorNotifyStatus.FileHeaderError, error);
 
 				raw[16] = 9;
 				File.WriteAllBytes(file, raw);
 				error = null;
-				Assert.Null(Call(data, "BinaryFileRead", file, "D2ST"));
+				Assert.Null(Ui.Call(data, "BinaryFileRead", file, "D2ST"));
 				Assert.Equal(EErrorNotifyStatus.FileHeaderError, error);
 			}
 			finally
@@ -82,7 +75,7 @@ namespace Tests
 		public void D2FrameAndItsReply()
 		{
 			Kpcm2ComD2 com = new Kpcm2ComD2(EMode.Maintenance);
-			byte[] request = (byte[])Call(com, "CreateCommand", Kpcm2ComD2.ECommand.GetSetting, (byte)0x30, (byte)80);
+			byte[] request = (byte[])Ui.Call(com, "CreateCommand", Kpcm2ComD2.ECommand.GetSetting, (byte)0x30, (byte)80);
 			Assert.Equal(new byte[] { 0x02, 0x71, 0x30, 80, 0x03, 0x02 ^ 0x71 ^ 0x30 ^ 80 ^ 0x03 }, request);
 
 			byte[] reply = new byte[85];
@@ -91,9 +84,9 @@ namespace Tests
 			reply[2] = 0x30;
 			reply[83] = 0x03;
 			reply[84] = (byte)reply.Take(84).Aggregate(0, (x, b) => x ^ b);
-			Assert.True((bool)Call(com, "ChkRcvData", reply, Kpcm2ComD2.ECommand.GetSetting));
+			Assert.True((bool)Ui.Call(com, "ChkRcvData", reply, Kpcm2ComD2.ECommand.GetSetting));
 			reply[84] ^= 0x40;
-			Assert.False((bool)Call(com, "ChkRcvData", reply, Kpcm2ComD2.ECommand.GetSetting));
+			Assert.False((bool)Ui.Call(com, "ChkRcvData", reply, Kpcm2ComD2.ECommand.GetSetting));
 		}
 
 		[Fact]
@@ -117,15 +110,15 @@ namespace Tests
 		[Fact]
 		public void CsvLineOfEachLogKind()
 		{
-			byte[] day1 = { 20, 24, 6, 1, 100, 0, 0, 0, 80, 0, 0, 0, 40, 0, 0, 0, 20, 0, 0, 0 };
-			byte[] day2 = { 20, 24, 6, 2, 250, 0, 0, 0, 170, 0, 0, 0, 100, 0, 0, 0, 0xFF, 0xFF, 0xFF, 0xFF };
+			byte[] day1 = { 24, 6, 1, 0, 100, 0, 0, 0, 80, 0, 0, 0, 40, 0, 0, 0, 20, 0, 0, 0 };
+			byte[] day2 = { 24, 6, 2, 0, 250, 0, 0, 0, 170, 0, 0, 0, 100, 0, 0, 0, 0xFF, 0xFF, 0xFF, 0xFF };
 			PowerLog first = new PowerLog(PowerLog.EPowerLogType.Day, day1, 0);
 			PowerLog second = new PowerLog(PowerLog.EPowerLogType.Day, day2, 0);
 			Assert.Equal("2024/06/02,15.0,9.0,6.0,--", second.ToCsvString(PowerLog.EPowerLogType.Day, first));
 			Assert.Null(second.ToCsvString(PowerLog.EPowerLogType.Day, second));
 
 			byte[] month = new byte[32];
-			new byte[] { 20, 23, 11, 1 }.CopyTo(month, 0);
+			new byte[] { 23, 11, 1, 0 }.CopyTo(month, 0);
 			for (int i = 0; i < 7; i++)
 			{
 				BitConverter.GetBytes(10 * (i + 1)).CopyTo(month, 4 + i * 4);

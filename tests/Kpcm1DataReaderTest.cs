@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection("Kpcm1")]
 	public class Kpcm1DataReaderTest
 	{
 		const ushort EntryValid = 0x7EFE;
@@ -13,7 +14,7 @@ namespace Tests
 		/// <summary>
 		/// One ;HISTORY_ line: 8 address digits, ':' and 1024 bytes as 2048 hex digits.
 		/// </summary>
-		static string HistoryLine(int address, byte[] bytes)
+		internal static string HistoryLine(int address, byte[] bytes)
 		{
 			StringBuilder sb = new StringBuilder(address.ToString("X8") + ":");
 			for (int i = 0; i < 1024; i++)
@@ -23,7 +24,7 @@ namespace Tests
 			return sb.ToString();
 		}
 
-		static string OldFile(params string[] history)
+		internal static string OldFile(params string[] history)
 		{
 			return ";VER_\r\n1.00\r\n;_VER\r\n;TOOLVER_\r\n1.00\r\n;_TOOLVER\r\n;SETTING_\r\n1A:BEEF\r\n;_SETTING\r\n"
 				+ ";HISTORY_\r\n" + string.Join("\r\n", history) + "\r\n;_HISTORY\r\n";
@@ -32,7 +33,7 @@ namespace Tests
 		/// <summary>
 		/// A KPCM1 record: BCD date bytes at 0, ints from intOffset on, EntryValid at flagOffset.
 		/// </summary>
-		static byte[] Record(int size, int flagOffset, byte[] head, int intOffset, params int[] values)
+		internal static byte[] Record(int size, int flagOffset, byte[] head, int intOffset, params int[] values)
 		{
 			byte[] r = new byte[size];
 			head.CopyTo(r, 0);

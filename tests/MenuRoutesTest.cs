@@ -8,6 +8,7 @@ using Xunit.Abstractions;
 namespace Tests
 {
 	/// <summary>The maintenance tool's menu routes (no unit connected).</summary>
+	[Collection("UI")]
 	public class MenuRoutesTest
 	{
 		private readonly ITestOutputHelper m_Log;

@@ -8,6 +8,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>The maintenance tool started as a program (its own runtime copy, under the test's display).</summary>
+	[Collection("UI")]
 	public class ProgramTest
 	{
 		private static readonly string Bin = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ProgramTest).Assembly.CodeBase).LocalPath), "../../../../004_OMRON/bin/Debug/net48"));

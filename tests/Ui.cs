@@ -26,8 +26,16 @@ namespace Tests
 				{
 					return false;
 				}
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(10);
+				QueueContext queue = System.Threading.SynchronizationContext.Current as QueueContext;
+				if (queue != null)
+				{
+					queue.Run(10);
+				}
+				else
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(10);
+				}
 			}
 			return true;
 		}
@@ -36,6 +44,14 @@ namespace Tests
 		public static ExCtrls.WizardControl Shown(ExCtrls.WizardForm form)
 		{
 			return form.Pages.Cast<ExCtrls.WizardControl>().Single(p => p.Visible);
+		}
+
+		/// <summary>Calls a private method of the program.</summary>
+		public static object Call(object target, string name, params object[] args)
+		{
+			System.Reflection.MethodInfo m = target.GetType().GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Single(x => x.Name == name && x.GetParameters().Select(p => p.ParameterType).SequenceEqual(args.Select(a => a.GetType())));
+			return m.Invoke(target, args);
 		}
 
 		public static Button Button(Control root, string name)

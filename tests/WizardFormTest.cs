@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection("UI")]
 	public class WizardFormTest
 	{
 		class Page : WizardControl

@@ -1513,7 +1513,9 @@ namespace OMRON
                             if (m_M2.Restores[1].Select)
                             {
                                 byte[] buf = BinaryFileRead(m_M2.Restores[1].FileName, ResMng.Resource.GetString("MNT_M2_Backup_Item2_Type"));
-                                m_ComM2.SendRestoreData(buf);
+                                // BinaryFileRead has raised the file error when the header is bad.
+                                if (buf != null)
+                                    m_ComM2.SendRestoreData(buf);
                             }
                             break;
                         case Kpcm2ComM2.ECommand.RestoreData:

@@ -7,7 +7,7 @@ namespace OMRON
     /// 発電・消費・売電・買電の記録（日・月・年）のレコード構造体
     /// </summary>
     /// <remarks>
-    /// 日レコード 20 バイト: [0]西暦上 2 桁 [1]下 2 桁 [2]月 [3]日, [4]発電量 [8]消費量 [12]売電量 [16]買電量（累計値）
+    /// 日レコード 20 バイト: [0]西暦下 2 桁 [1]月 [2]日 [3]未使用, [4]発電量 [8]消費量 [12]売電量 [16]買電量（累計値）
     /// 月・年レコード 32 バイト: 日付 4 バイト, [4]発電量 [8]～[20]時間帯 A～D の消費量 [24]売電量 [28]買電量
     /// 値はすべて 0.1kWh 単位のリトルエンディアン 4 バイト。0xFFFFFFFF はデータなし（Int32.MaxValue）。
     /// </remarks>
@@ -72,10 +72,10 @@ namespace OMRON
             {
                 return;
             }
-            int year = data[idx] * 100 + data[idx + 1];
-            int month = (m_Type == EPowerLogType.Year) ? 1 : data[idx + 2];
-            int day = (m_Type == EPowerLogType.Day) ? data[idx + 3] : 1;
-            if (year >= 1 && year <= 9999 && month >= 1 && month <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
+            int year = 2000 + data[idx];
+            int month = (m_Type == EPowerLogType.Year) ? 1 : data[idx + 1];
+            int day = (m_Type == EPowerLogType.Day) ? data[idx + 2] : 1;
+            if (month >= 1 && month <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
             {
                 m_Date = new DateTime(year, month, day);
             }

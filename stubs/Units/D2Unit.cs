@@ -70,13 +70,13 @@ namespace Stubs
 			// 省エネログ (0x330, 24 bytes): y m d h, count, seconds, energy, voltage, max voltage, min sec kind
 			Put(d, 0x330, new byte[] { 24, 6, 1, 10 }, Le(1), Le(120), Le(15), new byte[] { 0x33, 0x04, 0x44, 0x04, 30, 0, 1, 0 });
 			Put(d, 0x348, new byte[] { 24, 6, 2, 13 }, Le(2), Le(300), Le(42), new byte[] { 0x35, 0x04, 0x4A, 0x04, 5, 10, 1, 0 });
-			// 日 (0xBD48, 20 bytes, running totals): 20 yy mm dd, generation, consumption, sold, bought
-			Put(d, 0xBD48, new byte[] { 20, 24, 6, 1 }, Le(100), Le(80), Le(40), Le(20));
-			Put(d, 0xBD5C, new byte[] { 20, 24, 6, 2 }, Le(250), Le(170), Le(100), Le(40));
-			Put(d, 0xBD70, new byte[] { 20, 24, 6, 3 }, Le(380), Le(260), Le(150), Le(60));
+			// 日 (0xBD48, 20 bytes, running totals): yy mm dd 0, generation, consumption, sold, bought
+			Put(d, 0xBD48, new byte[] { 24, 6, 1, 0 }, Le(100), Le(80), Le(40), Le(20));
+			Put(d, 0xBD5C, new byte[] { 24, 6, 2, 0 }, Le(250), Le(170), Le(100), Le(40));
+			Put(d, 0xBD70, new byte[] { 24, 6, 3, 0 }, Le(380), Le(260), Le(150), Le(60));
 			// 月 (0xF948) と 年 (0x12BA8), 32 bytes: date, generation, zones A-D, sold, bought
-			Put(d, 0xF948, new byte[] { 20, 24, 6, 1 }, Le(3000), Le(500), Le(600), Le(700), Le(800), Le(1200), Le(900));
-			Put(d, 0x12BA8, new byte[] { 20, 23, 1, 1 }, Le(36000), Le(6000), Le(7000), Le(8000), Le(9000), Le(15000), Le(11000));
+			Put(d, 0xF948, new byte[] { 24, 6, 1, 0 }, Le(3000), Le(500), Le(600), Le(700), Le(800), Le(1200), Le(900));
+			Put(d, 0x12BA8, new byte[] { 23, 1, 1, 0 }, Le(36000), Le(6000), Le(7000), Le(8000), Le(9000), Le(15000), Le(11000));
 			return d;
 		}
 
