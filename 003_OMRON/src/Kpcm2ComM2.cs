@@ -230,7 +230,7 @@ namespace OMRON
 			new Kpcm2CmdM2(ECmdTypeM2.WriteParam, "4000",  0x0B0,  8, 60),
 			new Kpcm2CmdM2(ECmdTypeM2.WriteParam, "4000",  0x0C0,  8, 76),
 			new Kpcm2CmdM2(ECmdTypeM2.WriteParam, "4000",  0x0D0,  1, 92),
-			new Kpcm2CmdM2(ECmdTypeM2.WriteParam, "4000",  0x0D1,  1, 93),
+			new Kpcm2CmdM2(ECmdTypeM2.WriteParam, "4000",  0x0D1,  1, 94),
 		};
 
 		// ファーム書换え

@@ -114,8 +114,13 @@ namespace OMRON
                 Panels.Add(new GridPanel());
                 Panels.Add(new TimeZonePanel());
             }
-            // Settings are read before base.Show so the panels display current values.
-            Kpcm2.ExecGetSetting();
+            // Settings are read before base.Show so the panels display current values; back from
+            // the confirm page the changes made on the panels are kept instead.
+            if (!m_bToConfirm)
+            {
+                Kpcm2.ExecGetSetting();
+            }
+            m_bToConfirm = false;
             base.Show(no);
 
         }
@@ -159,6 +164,7 @@ namespace OMRON
                     return;
                 }
                 // 変更反映確認画面へ
+                m_bToConfirm = true;
                 raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.SettingConfirm);
             }
         }
@@ -180,6 +186,11 @@ namespace OMRON
         /// データモジュールプロパティ
         /// </summary>
         private Kpcm2Data Kpcm2 { get { return Data as Kpcm2Data; } }
+
+        /// <summary>
+        /// 確認画面へ進んだ（戻ってきたときは設定を読み直さない）
+        /// </summary>
+        private bool m_bToConfirm;
 
         #endregion
 

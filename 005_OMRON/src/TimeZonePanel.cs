@@ -50,7 +50,8 @@ namespace OMRON
             this.dgvData.RowTemplate.Height = 30;
             this.dgvData.Size = new Size(420, 150);
             this.dgvData.ScrollBars = ScrollBars.None;
-            this.dgvData.CellContentClick += new DataGridViewCellEventHandler(this.dgvData_CellContentClick);
+            this.dgvData.CurrentCellDirtyStateChanged += new EventHandler(this.dgvData_CurrentCellDirtyStateChanged);
+            this.dgvData.CellValueChanged += new DataGridViewCellEventHandler(this.dgvData_CellValueChanged);
             // 
             // TimeZonePanel
             // 
@@ -82,6 +83,7 @@ namespace OMRON
         /// </summary>
         public override void UpdateDisplay()
         {
+            m_bRefresh = true;
             if (dgvData.Columns.Count == 0)
             {
                 DataGridViewTextBoxColumn title = new DataGridViewTextBoxColumn();
@@ -105,19 +107,38 @@ namespace OMRON
                     dgvData.Rows[row].Cells[hour + 1].Value = (Kpcm2.D2.Setting[hour] == row);
                 }
             }
+            m_bRefresh = false;
         }
 
         /// <summary>
-        /// チェックした時刻をその行の時間帯に移す
+        /// 行を作り直している間の値変更は設定に戻さない
         /// </summary>
-        private void dgvData_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        private bool m_bRefresh = false;
+
+        /// <summary>
+        /// チェックはクリックしたときに確定させる
+        /// </summary>
+        private void dgvData_CurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
-            if (e.RowIndex < 0 || e.ColumnIndex < 1)
+            if (dgvData.IsCurrentCellDirty)
+            {
+                dgvData.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+        }
+
+        /// <summary>
+        /// チェックした時刻をその行の時間帯に移す（チェックを外しても時刻は今の時間帯に残る）
+        /// </summary>
+        private void dgvData_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            if (m_bRefresh || e.RowIndex < 0 || e.ColumnIndex < 1)
             {
                 return;
             }
-            dgvData.EndEdit();
-            Kpcm2.D2.Setting[e.ColumnIndex - 1] = e.RowIndex;
+            if (true.Equals(dgvData.Rows[e.RowIndex].Cells[e.ColumnIndex].Value))
+            {
+                Kpcm2.D2.Setting[e.ColumnIndex - 1] = e.RowIndex;
+            }
             UpdateDisplay();
         }
     }
