@@ -1605,20 +1605,23 @@ namespace OMRON
                                 }
                             }
                             break;
-                        case Kpcm2ComM2.ECommand.InitData:
-                            if (DataChange != null)
-                                DataChange(this, new EventArgs());
-                            break;
                         // m_bInitNext is set by ExecInitialize when M2 data and settings are both
-                        // requested.
-                        case Kpcm2ComM2.ECommand.InitSet:
+                        // requested: the settings initialize follows the data one, once.
+                        case Kpcm2ComM2.ECommand.InitData:
                             if (m_bInitNext)
+                            {
+                                m_bInitNext = false;
                                 m_ComM2.SendInitialSetting();
+                            }
                             else
                             {
                                 if (DataChange != null)
                                     DataChange(this, new EventArgs());
                             }
+                            break;
+                        case Kpcm2ComM2.ECommand.InitSet:
+                            if (DataChange != null)
+                                DataChange(this, new EventArgs());
                             break;
                     }
                     break;
