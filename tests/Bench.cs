@@ -34,8 +34,12 @@ namespace Tests
 		public readonly Stubs.M2Unit M2;
 		/// <summary>Texts of the message boxes shown so far.</summary>
 		public readonly List<string> Messages = new List<string>();
-		/// <summary>Lines the stand-ins printed (one a request).</summary>
-		public readonly List<string> Requests = new List<string>();
+		/// <summary>Lines the stand-ins printed so far (one a request).</summary>
+		public List<string> Requests
+		{
+			get { lock (m_Requests) return new List<string>(m_Requests); }
+		}
+		private readonly List<string> m_Requests = new List<string>();
 		/// <summary>Called with each modal dialog other than a message box; it is closed when this returns true.</summary>
 		public Func<Form, bool> OnDialog = f => true;
 		private readonly System.Windows.Forms.Timer m_Watch;
@@ -45,7 +49,7 @@ namespace Tests
 		{
 			Environment.CurrentDirectory = Folder;
 			Dir = Directory.CreateDirectory(Path.Combine(Folder, Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
-			Action<string> print = s => { log.WriteLine(s); lock (Requests) Requests.Add(s); };
+			Action<string> print = s => { log.WriteLine(s); lock (m_Requests) m_Requests.Add(s); };
 			if (d2)
 			{
 				D2 = new Stubs.D2Unit("COM" + Interlocked.Increment(ref s_NextPort));

@@ -54,6 +54,15 @@ namespace Tests
 			return m.Invoke(target, args);
 		}
 
+		/// <summary>Types a path into a file dialog's file name box and clicks its Open button.</summary>
+		public static bool ChooseFile(Form dialog, string path)
+		{
+			ComboBox name = dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+			name.Text = path;
+			dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+			return false;
+		}
+
 		public static Button Button(Control root, string name)
 		{
 			return (Button)root.Controls.Find(name, true).First();

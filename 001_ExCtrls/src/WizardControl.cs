@@ -74,7 +74,7 @@ namespace ExCtrls
 		}
 
 		/// <summary>
-		/// 画面を表示し、ウィザードのボタンにこのページのテキストを表示させます。
+		/// 画面を表示し、ウィザードのボタンにこのページのテキストを表示させ、使用可能にします。
 		/// </summary>
 		public virtual void Show(int no)
 		{
@@ -82,6 +82,8 @@ namespace ExCtrls
 			base.Show();
 			raise_Notify(this, ENotifyType.PrevBtnTextChange, null);
 			raise_Notify(this, ENotifyType.NextBtnTextChange, null);
+			raise_Notify(this, ENotifyType.PrevBtnEnableChange, true);
+			raise_Notify(this, ENotifyType.NextBtnEnableChange, true);
 		}
 
 		public virtual string TitleText

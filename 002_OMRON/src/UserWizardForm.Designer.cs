@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Kpcm2Data;
-using WizardPages;
 
 #endregion
 
@@ -25,7 +23,7 @@ namespace OMRON
         /// </summary>
         private IContainer components = null;
 
-        private Kpcm2Data.Kpcm2Data m_Kpcm2Data;
+        private Kpcm2Data m_Kpcm2Data;
 
         private MessageDlg m_MsgDlg;
 
@@ -35,7 +33,7 @@ namespace OMRON
                 // Display Containerのdesignerがdesignでも、constructorで作った物は見えない。
                 InitializeComponent();
 
-                m_Kpcm2Data = new Kpcm2Data.Kpcm2Data(EMode.Usr);
+                m_Kpcm2Data = new Kpcm2Data(EMode.User);
                 m_Kpcm2Data.DataChange += Kpcm2_DataChange;
                 m_Kpcm2Data.ComStatusNotify += Kpcm2_ComStatusNotify;
                 m_Kpcm2Data.ErrorNotify += Kpcm2_ErrorNotify;
@@ -45,7 +43,7 @@ namespace OMRON
                 m_Kpcm2Data.LoadXml();
 
                 this.FormTitle = ResMng.Resource.GetString("USR_Title");
-                this.Pages.Add(new MainMenuPage(EMode.Usr));
+                this.Pages.Add(new MainMenuPage(EMode.User));
                 this.Pages.Add(new PeriodSavePage());
                 this.Pages.Add(new SettingPage());
                 this.Pages.Add(new FileSelectPage());
@@ -162,12 +160,12 @@ namespace OMRON
         protected override void OnNotifyCommand(object command) {
             if (command.GetType() == typeof(ENotifyCommand)) {
                 switch ((ENotifyCommand)command) {
-                    case ENotifyCommand.ShowConnectMsg:
+                    case ENotifyCommand.ConnectStart:
                         m_MsgDlg = new MessageDlg();
                         m_MsgDlg.ShowMessage(this.FindForm(), ResMng.Resource.GetString("MSG_Connecting"));
                         break;
-                    case ENotifyCommand.ResetTimer:
-                    case ENotifyCommand.CloseMessageWindow:
+                    case ENotifyCommand.ConnectUnit:
+                    case ENotifyCommand.DisconnectUnit:
                         SetConnectUnit();                        //接続状態によってボタンの表示を変更する
                         break;
                     default:
@@ -187,13 +185,13 @@ namespace OMRON
         /// <param name="sender"><c>System.Object</c></param>
         /// <param name="e"><c>System.EventArgs</c></param>
         private void UserWizardForm_Shown(object sender, EventArgs e) {
-            if (m_Kpcm2Data.Mode == EMode.Usr) {
+            if (m_Kpcm2Data.Mode == EMode.User) {
                 // 接続確認1
                 m_Kpcm2Data.SelectUnit = EUnitType.D2;
                 if (m_Kpcm2Data.ComD2.DeviceCheck(m_Kpcm2Data.D2.PortName)) {
                     m_Kpcm2Data.ComD2.PortName = m_Kpcm2Data.D2.PortName;
                     m_Kpcm2Data.SelectUnit = EUnitType.D2;
-                    OnNotifyCommand(ENotifyCommand.ShowConnectMsg);
+                    OnNotifyCommand(ENotifyCommand.ConnectStart);
                     this.FindForm().Enabled = false;
                     m_Kpcm2Data.ComD2.Open();
                 }
@@ -229,10 +227,10 @@ namespace OMRON
         /// <param name="status"><c>ENotifyComStatus</c></param>
         private void Kpcm2_ComStatusNotify(object sender, ENotifyComStatus status) {
             switch (status) {
-                case ENotifyComStatus.ConnectOk:
+                case ENotifyComStatus.Open:
                     // 接続できたので状態遷移
                     this.FindForm().Enabled = true;
-                    ResMng.ShowMsg(EMsgType.Normal, ResMng.Resource.GetString("MSG_Connected"));
+                    ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_Connected"));
                     SetConnectUnit();
                     ChangeDisplay(0);
                     if (m_MsgDlg != null && m_MsgDlg.Visible) {
@@ -241,15 +239,15 @@ namespace OMRON
                         m_MsgDlg = null;
                     }
                     break;
-                case ENotifyComStatus.Disconnect:
+                case ENotifyComStatus.Close:
                     // 切断通知には対応しない（再度の接続はユーザのタイミングで行う、とする）
                     this.FindForm().Enabled = true;
-                    ResMng.ShowMsg(EMsgType.Normal, ResMng.Resource.GetString("MSG_Disconnected"));
+                    ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_Disconnected"));
                     SetPrevBtnText();
                     SetConnectUnit();
                     UpdateDisplay();
                     break;
-                case ENotifyComStatus.ConnnectTimeout:
+                case ENotifyComStatus.OpenError:
                     // 接続に失敗したので、エラーメッセージを表示。
                     this.FindForm().Enabled = true;
                     ShowConnectErrorMsg();
@@ -259,9 +257,6 @@ namespace OMRON
                         m_MsgDlg.Close();
                     }
                     break;
-                case ENotifyComStatus.ReceiveOk:
-                    this.FindForm().Enabled = true;
-                    break;
             }
         }
 
@@ -270,45 +265,29 @@ namespace OMRON
         /// <param name="status"><c>EErrorNotifyStatus</c></param>
         private void Kpcm2_ErrorNotify(object sender, EErrorNotifyStatus status) {
             switch (status) {
-                case EErrorNotifyStatus.FILE_READ:  // ファイル読み込み失敗発生
+                case EErrorNotifyStatus.FileReadError:  // ファイル読み込み失敗発生
                     ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Read_Error"));
                     break;
-                case EErrorNotifyStatus.FILE_HEADER:    // ファイルヘッダ読み込み失敗発生
+                case EErrorNotifyStatus.FileHeaderError:    // ファイルヘッダ読み込み失敗発生
                     ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Header_Error"));
                     break;
-                case EErrorNotifyStatus.TIMEOUT:    // 接続エラー発生
+                case EErrorNotifyStatus.ConnectError:    // 接続エラー発生
                     ShowConnectErrorMsg();
                     ChangeDisplay(0);
                     break;
-                case EErrorNotifyStatus.FREAM_HEADER:
-                case EErrorNotifyStatus.SUM:
-                case EErrorNotifyStatus.ILLEGAL_RECEIVE:
-                case EErrorNotifyStatus.CRC:
+                case EErrorNotifyStatus.SettingRangeError:
                     // 受信エラー発生
                     ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_Receive_ConnectError"), GetUnitName()));
                     ChangeDisplay(0);
                     m_Kpcm2Data.ComD2.Close();                   // 異常が発生
                     break;
-                case EErrorNotifyStatus.SEND_FAIL:
-                case EErrorNotifyStatus.BUSMISS:
+                case EErrorNotifyStatus.Error:
                     // 送信エラー発生
                     ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_Send_ConnectError"), GetUnitName()));
                     ChangeDisplay(0);
                     m_Kpcm2Data.ComD2.Close();                   // 異常が発生
                     break;
-
-                case EErrorNotifyStatus.COMM_ERR_BUFFER_OVERFLOW:
-                case EErrorNotifyStatus.COMM_ERR_CHANGE_INPUT_BUFFER:
-                case EErrorNotifyStatus.COMM_ERR_CHANGE_OUTPUT_BUFFER:
-                case EErrorNotifyStatus.COMM_ERR_FRAMING:
-                case EErrorNotifyStatus.COMM_ERR_IO:
-                case EErrorNotifyStatus.COMM_ERR_OVERRUN:
-                case EErrorNotifyStatus.COMM_ERR_SERIAL_OVERRUN:
-                case EErrorNotifyStatus.COMM_ERR_TIMEOUT:
-                case EErrorNotifyStatus.COMM_ERR_TX_FULL:
-                case EErrorNotifyStatus.COMM_ERR_UNKNOWN:
-                    break;
-                case EErrorNotifyStatus.FILE_WRITE:
+                case EErrorNotifyStatus.FileWriteError:
                     ResMng.ShowMsg(EMsgType.Warning, ResMng.Resource.GetString("MSG_FileWrite_Error"));
                     ChangeDisplay(0);
                     break;
@@ -320,6 +299,16 @@ namespace OMRON
         #region "The portable UI's code"
         private void ShowConnectErrorMsg() {
             ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_CannotConnect"), GetUnitName()));
+        }
+
+        /// <summary>接続中のユニットを表示し、前へボタン（接続・切断）のテキストを更新します。</summary>
+        private void SetConnectUnit() {
+            if (m_Kpcm2Data.IsConnect) {
+                pbUnit.Image = ResMng.Resource.GetObject("D2ConnectImg") as Image;
+            } else {
+                pbUnit.Image = null;
+            }
+            SetPrevBtnText();
         }
 
         private string GetUnitName() {

@@ -75,7 +75,7 @@ namespace OMRON
             int year = 2000 + data[idx];
             int month = (m_Type == EPowerLogType.Year) ? 1 : data[idx + 1];
             int day = (m_Type == EPowerLogType.Day) ? data[idx + 2] : 1;
-            if (month >= 1 && month <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
+            if (data[idx] < 100 && month >= 1 && month <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
             {
                 m_Date = new DateTime(year, month, day);
             }

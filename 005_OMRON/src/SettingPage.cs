@@ -114,14 +114,15 @@ namespace OMRON
                 Panels.Add(new GridPanel());
                 Panels.Add(new TimeZonePanel());
             }
-            // Settings are read before base.Show so the panels display current values; back from
-            // the confirm page the changes made on the panels are kept instead.
+            base.Show(no);
+            // The settings are read after the page is shown (the panels are refreshed when the
+            // reply comes, and a page the error handler moves to is not covered); back from the
+            // confirm page the changes made on the panels are kept instead.
             if (!m_bToConfirm)
             {
                 Kpcm2.ExecGetSetting();
             }
             m_bToConfirm = false;
-            base.Show(no);
 
         }
 

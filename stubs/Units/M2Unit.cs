@@ -24,7 +24,6 @@ namespace Stubs
 		public Dictionary<int, byte> General = InitialGeneral();
 		public bool Loader;
 
-		private bool m_HostWasConnected;
 		private DateTime m_EventAt = DateTime.MaxValue;
 
 		public M2Unit(string portName)
@@ -91,15 +90,14 @@ namespace Stubs
 		}
 
 		/// <summary>EventReq once the port is opened, and when a firmware run has ended.</summary>
+		protected override void HostOpened()
+		{
+			m_EventAt = DateTime.Now.AddMilliseconds(500);
+		}
+
 		protected override void Idle()
 		{
-			bool connected = Port.HostConnected;
-			if (connected && !m_HostWasConnected)
-			{
-				m_EventAt = DateTime.Now.AddMilliseconds(500);
-			}
-			m_HostWasConnected = connected;
-			if (connected && DateTime.Now >= m_EventAt)
+			if (DateTime.Now >= m_EventAt)
 			{
 				m_EventAt = DateTime.MaxValue;
 				Log("M2 " + Port.PortName + ": EventReq");

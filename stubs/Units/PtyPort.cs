@@ -21,6 +21,7 @@ namespace Stubs
 		private readonly string m_DeviceId;
 		private readonly string m_DeviceName;
 		private int m_Master = -1;
+		private string m_Slave;
 		private static readonly object s_ListLock = new object();
 
 		public PtyPort(string portName, string deviceId, string deviceName)
@@ -42,20 +43,10 @@ namespace Stubs
 			{
 				throw new IOException("cannot open a pseudo-terminal");
 			}
-			string slave = Marshal.PtrToStringAnsi(ptsname(fd));
-			// Raw mode before anyone opens the slave, so nothing is echoed or translated.
-			int s = open(slave, O_RDWR | O_NOCTTY);
-			if (s >= 0)
-			{
-				byte[] tio = new byte[256];
-				if (tcgetattr(s, tio) == 0)
-				{
-					cfmakeraw(tio);
-					tcsetattr(s, 0, tio);
-				}
-				close(s);
-			}
+			m_Slave = Marshal.PtrToStringAnsi(ptsname(fd));
 			m_Master = fd;
+			ResetLine();
+			string slave = m_Slave;
 			if (File.Exists(m_PortName) || IsLink(m_PortName))
 			{
 				File.Delete(m_PortName);
@@ -65,6 +56,26 @@ namespace Stubs
 				throw new IOException("cannot link " + m_PortName + " to " + slave);
 			}
 			Register(true);
+		}
+
+		/// <summary>
+		/// Puts the line in raw mode at 38400 baud, as a new pty is: before a program opens it, and
+		/// after it closed it, since Mono refuses to open a port again at the speed it already has.
+		/// </summary>
+		public void ResetLine()
+		{
+			int s = open(m_Slave, O_RDWR | O_NOCTTY);
+			if (s >= 0)
+			{
+				byte[] tio = new byte[256];
+				if (tcgetattr(s, tio) == 0)
+				{
+					cfmakeraw(tio);
+					cfsetspeed(tio, B38400);
+					tcsetattr(s, 0, tio);
+				}
+				close(s);
+			}
 		}
 
 		/// <summary>
@@ -194,6 +205,7 @@ namespace Stubs
 		private const int O_NOCTTY = 0x100;
 		private const short POLLIN = 1;
 		private const short POLLHUP = 0x10;
+		private const uint B38400 = 0xF;
 
 		[DllImport("libc", SetLastError = true)] private static extern int posix_openpt(int flags);
 		[DllImport("libc")] private static extern int grantpt(int fd);
@@ -208,5 +220,6 @@ namespace Stubs
 		[DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
 		[DllImport("libc")] private static extern int tcsetattr(int fd, int action, byte[] termios);
 		[DllImport("libc")] private static extern void cfmakeraw(byte[] termios);
+		[DllImport("libc")] private static extern int cfsetspeed(byte[] termios, uint speed);
 	}
 }

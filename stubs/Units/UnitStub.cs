@@ -12,6 +12,7 @@ namespace Stubs
 		private readonly List<byte> m_Received = new List<byte>();
 		private Thread m_Thread;
 		private volatile bool m_Stop;
+		private bool m_Connected;
 
 		protected UnitStub(PtyPort port)
 		{
@@ -45,6 +46,19 @@ namespace Stubs
 		{
 			while (!m_Stop)
 			{
+				bool connected = Port.HostConnected;
+				if (connected != m_Connected)
+				{
+					m_Connected = connected;
+					if (connected)
+					{
+						HostOpened();
+					}
+					else
+					{
+						Port.ResetLine();
+					}
+				}
 				Idle();
 				byte[] data = Port.Read(50);
 				m_Received.AddRange(data);
@@ -54,6 +68,11 @@ namespace Stubs
 					Answer(frame);
 				}
 			}
+		}
+
+		/// <summary>Called when a program has opened the port.</summary>
+		protected virtual void HostOpened()
+		{
 		}
 
 		/// <summary>Called between reads (unsolicited frames, leaving and coming back to the line).</summary>
