@@ -148,6 +148,10 @@ namespace Tests
 						Kpcm2Data data = (Kpcm2Data)again.Data;
 						Assert.Equal(bench.D2.PortName, data.D2.PortName);
 						Assert.Equal(bench.Dir, data.D2.BackupDir);
+						Ui.ShowAndWait(again);
+						Ui.Button(again, "btnPrev").PerformClick();
+						ComboBox box = (ComboBox)Ui.Shown(again).Controls.Find("cmbD2", true).Single();
+						Assert.Equal(bench.D2.PortName, ((ItemData)box.SelectedItem).Value);
 					}
 				}
 				finally

@@ -826,7 +826,7 @@ namespace OMRON
                 case EKpcm2ComNotifyType.Send:
                     switch ((Kpcm2ComD2.ECommand)code)
                     {
-                        // SettingBackup maps to RestoreSettingError in the error switch below, so
+                        // RestoreSet maps to RestoreSettingError in the error switch below, so
                         // this notice ends a settings restore. When data restore is also selected,
                         // it is started only now, with the same header check and Kpcm1DataReader
                         // fallback as ExecRestore.

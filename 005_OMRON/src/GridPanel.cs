@@ -865,7 +865,7 @@ namespace OMRON
             SettingM2 m2 = Kpcm2.M2.Setting;
 
             // D2 の画面は値の列だけ、M2 の画面は項目名以外の列を保存する
-            if (col == colTitle || (col != colValue && base.DispNo < (int)SetNo.M2_SetPwr && base.DispNo != (int)SetNo.D2_SetCtrlDisp))
+            if (col == colTitle || (base.DispNo < (int)SetNo.M2_SetPwr && col != colValue))
             {
                 return;
             }

@@ -111,7 +111,7 @@ namespace OMRON
 		public override bool IsDisplay( int no )
 		{
 			// This is an inclusive numeric range, so any EDispNo value whose number lies between
-			// UserMenu and MaintenanceMenu is also accepted. The order of the enum matters here.
+			// UserMenu and MainteMenu is also accepted. The order of the enum matters here.
 			if( no >= ( int )EDispNo.UserMenu && no <= ( int )EDispNo.MainteMenu )
 			{
 				return true;

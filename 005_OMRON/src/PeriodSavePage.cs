@@ -302,7 +302,7 @@ namespace OMRON
                 {
                     // 定期データ保存ファイル選択画面に遷移
                     raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.DataSaveFileSelect);
-                    // The BTNCTRL notices enable Next only while DataSave is not NONE.
+                    // The BTNCTRL notices enable Next only while DataSave is not None.
                     break;
                 }
             }
@@ -365,13 +365,13 @@ namespace OMRON
 
             if (cbx.Checked)
             {
-                // For example, if DataSave is OP and cbxError is checked, the result is OP | ERR.
+                // For example, if DataSave is PowerLog and cbxError is checked, the result is PowerLog | ErrorLog.
                 Kpcm2.D2.DataSave |= type;
             }
             else
             {
-                // ~type clears only this flag. OP | ERR with ERR unchecked gives OP, and
-                // unchecking the last flag gives NONE, which disables Next.
+                // ~type clears only this flag. PowerLog | ErrorLog with ErrorLog unchecked gives PowerLog, and
+                // unchecking the last flag gives None, which disables Next.
                 Kpcm2.D2.DataSave &= (~type);
             }
 

@@ -332,8 +332,8 @@ namespace OMRON
                 return false;
 
             // CurExecSaveType holds the kind saved last, so each call resumes after it. The goto
-            // chain skips kinds not flagged in DataSave. Example: with DataSave = SetMaxMinLog |
-            // ErrorLog and cur = SetMaxMinLog, JudgeLog is skipped and ErrorLog is saved.
+            // chain skips kinds not flagged in DataSave. Example: with DataSave = PowerLog |
+            // ErrorLog and cur = PowerLog, PowerSaveLog is skipped and ErrorLog is saved.
             bool bSuccess = false;
             switch (Kpcm2.CurExecSaveType)
             {
