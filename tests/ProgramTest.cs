@@ -58,9 +58,11 @@ namespace Tests
 				finally
 				{
 					first.Kill();
+					first.WaitForExit();
 					if (second != null)
 					{
 						second.Kill();
+						second.WaitForExit();
 					}
 				}
 			}

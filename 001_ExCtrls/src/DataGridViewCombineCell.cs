@@ -249,6 +249,18 @@ namespace ExCtrls
         }
 
         /// <summary>
+        /// 表示する値を取得する（ドロップダウンは保存した位置の項目の文字列）
+        /// </summary>
+        protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+        {
+            if (m_CtrlType == EnumCombineCtrlType.TypeComboBox && value is int && (int)value >= 0 && (int)value < m_Items.Count)
+            {
+                return m_Items[(int)value].ToString();
+            }
+            return base.GetFormattedValue(value, rowIndex, ref cellStyle, valueTypeConverter, formattedValueTypeConverter, context);
+        }
+
+        /// <summary>
         /// 値を解析する
         /// </summary>
         public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
