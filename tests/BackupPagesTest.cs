@@ -18,30 +18,20 @@ namespace Tests
 			m_Log = log;
 		}
 
-		private static string Res(string key)
-		{
-			return ResMng.Resource.GetString(key);
-		}
-
-		private static T Find<T>(Control page, string name) where T : Control
-		{
-			return (T)page.Controls.Find(name, true).Single();
-		}
-
 		/// <summary>Menu line → select screen with the items ticked and the files named → Next.</summary>
 		private static FileSelectPage Select(MaintWizardForm form, Button line, string file1, string file2)
 		{
 			line.PerformClick();
 			FileSelectPage page = (FileSelectPage)Ui.Shown(form);
-			Find<CheckBox>(page, "chkItem1").Checked = file1 != null;
-			Find<CheckBox>(page, "chkItem2").Checked = file2 != null;
+			Ui.Find<CheckBox>(page, "chkItem1").Checked = file1 != null;
+			Ui.Find<CheckBox>(page, "chkItem2").Checked = file2 != null;
 			if (file1 != null && file1.Length > 0)
 			{
-				Find<Label>(page, "lblNameItem1").Text = file1;
+				Ui.Find<Label>(page, "lblNameItem1").Text = file1;
 			}
 			if (file2 != null && file2.Length > 0)
 			{
-				Find<Label>(page, "lblNameItem2").Text = file2;
+				Ui.Find<Label>(page, "lblNameItem2").Text = file2;
 			}
 			Ui.Button(form, "btnNext").PerformClick();
 			return page;
@@ -59,14 +49,14 @@ namespace Tests
 				MainMenuPage menu = form.Pages.OfType<MainMenuPage>().Single();
 
 				menu.btnMenu1.PerformClick();
-				string file = Find<Label>(Ui.Shown(form), "lblNameItem1").Text;
+				string file = Ui.Find<Label>(Ui.Shown(form), "lblNameItem1").Text;
 				Assert.StartsWith(bench.Dir, file);
 				Ui.Button(form, "btnPrev").PerformClick();
 				FileSelectPage page = Select(form, menu.btnMenu1, "", null);
 				Assert.Equal((int)EDispNo.BackupConfirm, page.DispNo);
 				Ui.Button(form, "btnNext").PerformClick();
 				Assert.IsType<ProgressPage>(Ui.Shown(form));
-				Assert.True(Ui.Pump(() => bench.Messages.Contains(Res("MSG_BkPrgs_Complete")), 20000));
+				Assert.True(Ui.Pump(() => bench.Messages.Contains(Ui.Res("MSG_BkPrgs_Complete")), 20000));
 				Assert.IsType<MainMenuPage>(Ui.Shown(form));
 				Assert.Equal(bench.D2.Settings, BackupRestoreTest.Payload(file, "D2ST"));
 			}
@@ -82,12 +72,12 @@ namespace Tests
 				MainMenuPage menu = form.Pages.OfType<MainMenuPage>().Single();
 				Select(form, menu.btnMenu1, null, null);
 				Assert.Equal((int)EDispNo.BackupSelect, Ui.Shown(form).DispNo);
-				Assert.Equal(Res("MNT_Backup_SelectError"), bench.Messages.Last());
+				Assert.Equal(Ui.Res("MNT_Backup_SelectError"), bench.Messages.Last());
 				Ui.Button(form, "btnPrev").PerformClick();
 
 				Select(form, menu.btnMenu2, Path.Combine(bench.Dir, "none.bin"), null);
 				Assert.Equal((int)EDispNo.RestoreSelect, Ui.Shown(form).DispNo);
-				Assert.Equal(Res("MNT_Restore_FileError"), bench.Messages.Last());
+				Assert.Equal(Ui.Res("MNT_Restore_FileError"), bench.Messages.Last());
 			}
 		}
 
@@ -113,7 +103,7 @@ namespace Tests
 					Select(form, menu.btnMenu2, file, null);
 					Ui.Button(form, "btnNext").PerformClick();
 					Assert.True(Ui.Pump(() => Ui.Shown(form) is MainMenuPage && form.Enabled, 5000));
-					Assert.Contains(Res("MSG_File_Header_Error"), bench.Messages);
+					Assert.Contains(Ui.Res("MSG_File_Header_Error"), bench.Messages);
 				}
 				Assert.DoesNotContain(bench.Requests, r => r.Contains("0x3B"));
 			}

@@ -19,11 +19,6 @@ namespace Tests
 			m_Log = log;
 		}
 
-		private static string Res(string key)
-		{
-			return ResMng.Resource.GetString(key);
-		}
-
 		/// <summary>Connect page → unit box → Next, until the menu shows the connection.</summary>
 		internal static void ConnectFromMenu(MaintWizardForm form, EUnitType unit, string port)
 		{
@@ -59,14 +54,14 @@ namespace Tests
 				Kpcm2Data data = (Kpcm2Data)form.Data;
 				Assert.True(data.ComD2.IsOpen);
 				Assert.NotNull(((PictureBox)form.Controls.Find("pbUnit", true).Single()).Image);
-				Assert.Equal(Res("CMN_MainMenu_BtnPrev2"), Ui.Button(form, "btnPrev").Text);
+				Assert.Equal(Ui.Res("CMN_MainMenu_BtnPrev2"), Ui.Button(form, "btnPrev").Text);
 				Assert.DoesNotContain(Application.OpenForms.OfType<MessageDlg>(), f => f.Visible);
 
 				// Prev while connected: the D2 gets its software reset and the line closes.
 				Ui.Button(form, "btnPrev").PerformClick();
 				Assert.True(Ui.Pump(() => form.Enabled && !data.IsConnect, 10000));
 				Assert.Contains(bench.Requests, r => r.Contains("request 0x35"));
-				Assert.Equal(Res("CMN_MainMenu_BtnPrev1"), Ui.Button(form, "btnPrev").Text);
+				Assert.Equal(Ui.Res("CMN_MainMenu_BtnPrev1"), Ui.Button(form, "btnPrev").Text);
 				Assert.Null(((PictureBox)form.Controls.Find("pbUnit", true).Single()).Image);
 			}
 		}
@@ -81,7 +76,7 @@ namespace Tests
 				ConnectFromMenu(form, EUnitType.M2, bench.M2.PortName);
 				Kpcm2Data data = (Kpcm2Data)form.Data;
 				Assert.True(data.ComM2.IsOpen);
-				Assert.Equal(Res("CMN_MainMenu_BtnPrev2"), Ui.Button(form, "btnPrev").Text);
+				Assert.Equal(Ui.Res("CMN_MainMenu_BtnPrev2"), Ui.Button(form, "btnPrev").Text);
 
 				Ui.Button(form, "btnPrev").PerformClick();
 				Assert.True(Ui.Pump(() => form.Enabled && !data.IsConnect, 10000));
@@ -100,7 +95,7 @@ namespace Tests
 				Ui.ShowAndWait(form);
 				ConnectFromMenu(form, EUnitType.D2, "COM9");
 				Assert.False(((Kpcm2Data)form.Data).IsConnect);
-				Assert.Contains(string.Format(Res("MSG_CannotConnect"), Res("CMN_D2_UnitName")), bench.Messages);
+				Assert.Contains(string.Format(Ui.Res("MSG_CannotConnect"), Ui.Res("CMN_D2_UnitName")), bench.Messages);
 			}
 		}
 

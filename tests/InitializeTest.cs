@@ -17,22 +17,17 @@ namespace Tests
 			m_Log = log;
 		}
 
-		private static T Find<T>(Control page, string name) where T : Control
-		{
-			return (T)page.Controls.Find(name, true).Single();
-		}
-
 		/// <summary>Menu → items ticked → Next → Yes → Next.</summary>
 		private static void Initialize(MaintWizardForm form, bool item1, bool item2)
 		{
 			form.Pages.OfType<MainMenuPage>().Single().btnMenu5.PerformClick();
 			InitializePage page = (InitializePage)Ui.Shown(form);
-			Find<CheckBox>(page, "chkItem1").Checked = item1;
-			Find<CheckBox>(page, "chkItem2").Checked = item2;
+			Ui.Find<CheckBox>(page, "chkItem1").Checked = item1;
+			Ui.Find<CheckBox>(page, "chkItem2").Checked = item2;
 			Ui.Button(form, "btnNext").PerformClick();
 			if (page.DispNo == (int)EDispNo.InitializeConfirm)
 			{
-				Find<RadioButton>(page, "rbYes").Checked = true;
+				Ui.Find<RadioButton>(page, "rbYes").Checked = true;
 				Ui.Button(form, "btnNext").PerformClick();
 			}
 		}
@@ -70,7 +65,7 @@ namespace Tests
 				Initialize(form, true, true);
 				Assert.True(Ui.Pump(() => Ui.Shown(form) is MainMenuPage && form.Enabled, 60000));
 				InitializePage page = form.Pages.OfType<InitializePage>().Single();
-				string both = Find<CheckBox>(page, "chkItem1").Text + "、" + Find<CheckBox>(page, "chkItem2").Text;
+				string both = Ui.Find<CheckBox>(page, "chkItem1").Text + "、" + Ui.Find<CheckBox>(page, "chkItem2").Text;
 				Assert.Contains(string.Format(ResMng.Resource.GetString("MSG_M2_Init_Complete"), both), bench.Messages);
 				Assert.Equal(new[] { "3005 0600", "3005 0700", "3006 22", "3006 20", "3006 21", "3005 0500" },
 					bench.Requests.Where(r => r.Contains("request 300")).Select(r => r.Substring(r.IndexOf("request ") + 8)));

@@ -29,7 +29,7 @@ namespace Tests
 				Button[] lines = { menu.btnMenu1, menu.btnMenu2, menu.btnMenu3, menu.btnMenu4, menu.btnMenu5, menu.btnMenu6 };
 				Assert.Equal((int)EDispNo.MainteMenu, Ui.Shown(form).DispNo);
 				Assert.All(lines, l => Assert.True(l.Visible));
-				Assert.Equal(Res("MNT_MainMenu_Item3"), menu.btnMenu3.Text);
+				Assert.Equal(Ui.Res("MNT_MainMenu_Item3"), menu.btnMenu3.Text);
 
 				EDispNo[] screens = { EDispNo.BackupSelect, EDispNo.RestoreSelect, EDispNo.SettingMenu, EDispNo.UpdateSelect, EDispNo.InitializeSelect };
 				for (int i = 0; i < screens.Length; i++)
@@ -40,7 +40,7 @@ namespace Tests
 					Assert.Equal((int)EDispNo.MainteMenu, Ui.Shown(form).DispNo);
 				}
 				// The settings screen reads the unit's settings, which needs a connection.
-				Assert.Contains(string.Format(Res("MSG_CannotConnect"), Res("CMN_D2_UnitName")), bench.Messages);
+				Assert.Contains(string.Format(Ui.Res("MSG_CannotConnect"), Ui.Res("CMN_D2_UnitName")), bench.Messages);
 
 				Form dialog = null;
 				bench.OnDialog = f => (dialog = f) != null;
@@ -55,11 +55,6 @@ namespace Tests
 				Ui.Button(form, "btnNext").PerformClick();
 				Assert.True(Ui.Pump(() => !form.Visible, 5000));
 			}
-		}
-
-		private static string Res(string key)
-		{
-			return ResMng.Resource.GetString(key);
 		}
 	}
 }

@@ -40,6 +40,18 @@ namespace Tests
 			return true;
 		}
 
+		/// <summary>A text of the program's resource file.</summary>
+		public static string Res(string key)
+		{
+			return OMRON.ResMng.Resource.GetString(key);
+		}
+
+		/// <summary>The control of that name under root.</summary>
+		public static T Find<T>(Control root, string name) where T : Control
+		{
+			return (T)root.Controls.Find(name, true).Single();
+		}
+
 		/// <summary>The page the wizard shows.</summary>
 		public static ExCtrls.WizardControl Shown(ExCtrls.WizardForm form)
 		{

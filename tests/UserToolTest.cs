@@ -21,11 +21,6 @@ namespace Tests
 			m_Log = log;
 		}
 
-		private static string Res(string key)
-		{
-			return ResMng.Resource.GetString(key);
-		}
-
 		private static Button Line(UserWizardForm form, int n)
 		{
 			MainMenuPage menu = form.Pages.OfType<MainMenuPage>().Single();
@@ -38,7 +33,7 @@ namespace Tests
 			File.WriteAllText(Path.Combine(Application.StartupPath, "pctool.xml"), "<OMRON><D2><PortName>" + bench.D2.PortName + "</PortName></D2></OMRON>");
 			UserWizardForm form = new UserWizardForm();
 			Ui.ShowAndWait(form);
-			Assert.True(Ui.Pump(() => ((Kpcm2Data)form.Data).IsConnect && form.Enabled && bench.Messages.Contains(Res("MSG_Connected")), 20000), "not connected at start");
+			Assert.True(Ui.Pump(() => ((Kpcm2Data)form.Data).IsConnect && form.Enabled && bench.Messages.Contains(Ui.Res("MSG_Connected")), 20000), "not connected at start");
 			Assert.Equal((int)EDispNo.UserMenu, Ui.Shown(form).DispNo);
 			return form;
 		}
@@ -54,7 +49,7 @@ namespace Tests
 				{
 					UserWizardForm form = new UserWizardForm();
 					Ui.ShowAndWait(form);
-					Assert.Equal(new[] { "USR_MainMenu_Item1", "USR_MainMenu_Item2", "USR_MainMenu_Item3", "USR_MainMenu_Item4" }.Select(Res), Enumerable.Range(1, 4).Select(i => Line(form, i).Text));
+					Assert.Equal(new[] { "USR_MainMenu_Item1", "USR_MainMenu_Item2", "USR_MainMenu_Item3", "USR_MainMenu_Item4" }.Select(Ui.Res), Enumerable.Range(1, 4).Select(i => Line(form, i).Text));
 					Ui.Button(form, "btnPrev").PerformClick();
 					ConnectPage page = (ConnectPage)Ui.Shown(form);
 					Assert.False(page.Controls.Find("cmbM2", true).Single().Visible);
@@ -71,7 +66,7 @@ namespace Tests
 					bench.Messages.Clear();
 					using (UserWizardForm again = Start(bench))
 					{
-						Assert.Equal(Res("CMN_MainMenu_BtnPrev2"), Ui.Button(again, "btnPrev").Text);
+						Assert.Equal(Ui.Res("CMN_MainMenu_BtnPrev2"), Ui.Button(again, "btnPrev").Text);
 					}
 				}
 				finally
@@ -103,11 +98,11 @@ namespace Tests
 				Ui.Button(form, "btnNext").PerformClick();
 				Assert.Equal((int)EDispNo.DataSaveConfirm, Ui.Shown(form).DispNo);
 				Ui.Button(form, "btnNext").PerformClick();
-				Assert.True(Ui.Pump(() => bench.Messages.Contains(Res("MSG_DataSave_Complete")), 30000));
+				Assert.True(Ui.Pump(() => bench.Messages.Contains(Ui.Res("MSG_DataSave_Complete")), 30000));
 				Assert.IsType<MainMenuPage>(Ui.Shown(form));
 
 				string[] lines = File.ReadAllLines(data.D2.SaveData[4].FileName, System.Text.Encoding.Default);
-				Assert.Equal(new[] { Res("USR_DataSaveFile_Error_Fmt"), "1,E5-2,2024/06/01,09:15:00", "2,E1-1,2024/06/02,18:40:30" }, lines);
+				Assert.Equal(new[] { Ui.Res("USR_DataSaveFile_Error_Fmt"), "1,E5-2,2024/06/01,09:15:00", "2,E1-1,2024/06/02,18:40:30" }, lines);
 				Assert.StartsWith(Path.Combine(bench.Dir, "Error_"), data.D2.SaveData[4].FileName.Replace('\\', '/'));
 			}
 		}
@@ -141,7 +136,7 @@ namespace Tests
 				Assert.InRange(pixel.G, 20, 60);
 
 				Ui.Button(form, "btnNext").PerformClick();
-				Assert.True(Ui.Pump(() => bench.Messages.Contains(Res("MSG_BkImgChg_Complete")), 60000));
+				Assert.True(Ui.Pump(() => bench.Messages.Contains(Ui.Res("MSG_BkImgChg_Complete")), 60000));
 				Assert.IsType<MainMenuPage>(Ui.Shown(form));
 				Assert.Equal(((Kpcm2Data)form.Data).D2.ChangeImageStream.ToArray(), bench.D2.Updates[0x57]);
 			}
@@ -161,7 +156,7 @@ namespace Tests
 				((DataGridView)page.Panels.Cast<ExCtrls.MenuPanel>().Single(p => p.Visible).Controls.Find("dgvData", true).Single()).Rows[0].Cells[1].Value = 0;
 				Ui.Button(form, "btnNext").PerformClick();
 				Ui.Button(form, "btnNext").PerformClick();
-				Assert.True(Ui.Pump(() => bench.Messages.Contains(Res("MSG_SetChg_Complete")), 90000));
+				Assert.True(Ui.Pump(() => bench.Messages.Contains(Ui.Res("MSG_SetChg_Complete")), 90000));
 				Assert.Equal((int)EDispNo.UserMenu, Ui.Shown(form).DispNo);
 				Assert.Equal(0, bench.D2.Settings[9]);
 

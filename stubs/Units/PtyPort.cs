@@ -46,14 +46,13 @@ namespace Stubs
 			m_Slave = Marshal.PtrToStringAnsi(ptsname(fd));
 			m_Master = fd;
 			ResetLine();
-			string slave = m_Slave;
 			if (File.Exists(m_PortName) || IsLink(m_PortName))
 			{
 				File.Delete(m_PortName);
 			}
-			if (symlink(slave, m_PortName) != 0)
+			if (symlink(m_Slave, m_PortName) != 0)
 			{
-				throw new IOException("cannot link " + m_PortName + " to " + slave);
+				throw new IOException("cannot link " + m_PortName + " to " + m_Slave);
 			}
 			Register(true);
 		}
