@@ -57,7 +57,14 @@ namespace Tests
 
 				Panel(page, 1).Rows[0].Cells[1].Value = 2;                 // LCD
 				Panel(page, 5).Rows[0].Cells[1].Value = 9;                 // graph: the 10th entry
-				Panel(page, 7).Rows[0].Cells[1].Value = 123.4m;            // unit conversion
+				// Unit conversion: the number editor starts at the cell's value, what is typed there is kept
+				// when the next cell is clicked, and that cell's edit ends with its own panel.
+				DataGridView units = Panel(page, 7);
+				units.CurrentCell = units.Rows[0].Cells[1];            // the grid edits on enter
+				NumericUpDown editor = (NumericUpDown)units.EditingControl;
+				Assert.Equal(314.5m, editor.Value);
+				editor.Value = 123.4m;
+				units.CurrentCell = units.Rows[1].Cells[1];
 				Panel(page, 8).Rows[1].Cells[5 + 1].Value = true;          // 5 o'clock in zone B
 
 				Ui.Button(form, "btnNext").PerformClick();
@@ -72,10 +79,12 @@ namespace Tests
 				Assert.Equal(1234, BitConverter.ToUInt16(written, 13));
 				Assert.Equal(1, written[20 + 5]);
 
-				// Reading the settings again gives the new values.
+				// Opened again from the menu, the page reads the unit again and shows what it now holds.
 				data.D2.Setting.set_Lcds(0, 0);
-				Assert.True(data.ExecGetSetting());
-				Assert.True(Ui.Pump(() => data.D2.Setting.Lcds[0] == 2, 10000));
+				int reads = bench.Requests.Count(r => r.Contains("0x71"));
+				menu.btnMenu3.PerformClick();
+				DataGridView lcd = Panel(page, 1);
+				Assert.True(Ui.Pump(() => bench.Requests.Count(r => r.Contains("0x71")) > reads && Equals(lcd.Rows[0].Cells[1].Value, 2), 10000));
 			}
 		}
 

@@ -231,6 +231,13 @@ namespace ExCtrls
             if (initialFormattedValue != null)
             {
                 ctl.Text = initialFormattedValue as String;
+                // Value is set from the text too (EndInit under Mono does not parse it), kept
+                // within Minimum and Maximum.
+                decimal initialValue;
+                if (decimal.TryParse(ctl.Text, out initialValue))
+                {
+                    ctl.Value = Math.Min(Math.Max(initialValue, m_NumericMin), m_NumericMax);
+                }
             }
             else
             {
@@ -344,6 +351,10 @@ namespace ExCtrls
             // screen once at the end, so there is no flicker from several drawing passes.
             BufferedGraphics VolatileGraphics = BufferedGraphicsManager.Current.Allocate(graphics, cellBounds);
             Graphics gr = VolatileGraphics.Graphics;
+            // The buffer starts at the cell's corner, so drawing at cellBounds is moved to its
+            // origin (.NET does this itself, Mono does not).
+            gr.ResetTransform();
+            gr.TranslateTransform(-cellBounds.X, -cellBounds.Y);
 
             #region Paint
 
@@ -396,7 +407,16 @@ namespace ExCtrls
                 case EnumCombineCtrlType.TypeCheckBox:  //CheckBox
                     break;
                 case EnumCombineCtrlType.TypeNumericUpDown: //NumericUpDown
-                    DrawNumericUpDown(gr, formattedValue, cellBounds, cellState, cellStyle);
+                    // Mono's DrawToBitmap leaves an off-screen NumericUpDown blank, so there the
+                    // value is drawn as a text cell.
+                    if (Type.GetType("Mono.Runtime") != null)
+                    {
+                        DrawTextBox(gr, formattedValue, cellBounds, cellState, cellStyle);
+                    }
+                    else
+                    {
+                        DrawNumericUpDown(gr, formattedValue, cellBounds, cellState, cellStyle);
+                    }
                     break;
             }
 

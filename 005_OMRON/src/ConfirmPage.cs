@@ -30,6 +30,13 @@ namespace OMRON
         public ConfirmPage()
         {
             InitializeComponent();
+
+            // Mono lays out a line of the 9-point font 13 px high (12 px on Windows), so the 21
+            // lines the labels were made for fit there only without the padding above and below.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                this.lblCon1.Padding = this.lblCon2.Padding = new Padding(10, 0, 10, 0);
+            }
         }
 
         /// <summary>

@@ -311,6 +311,14 @@ namespace OMRON
         /// </summary>
         public override void Show(int no)
         {
+            // 編集中の値を切替前の画面の設定に保存して編集を終える（行を消す間に新しい画面の設定へ保存しない）
+            dgvData.CurrentCell = null;
+            // Mono は編集を終えても編集コントロールを表示したまま残すので隠す（.NET では null になる）
+            if (dgvData.EditingControl != null)
+            {
+                dgvData.EditingControl.Hide();
+            }
+
             // 基底クラスの処理を実行
             base.Show(no);
 

@@ -70,6 +70,12 @@ namespace OMRON
 
         public override bool IsDisplay(int no)
         {
+            // The wizard asks every page at each change: a display other than this page and the
+            // confirm page (the write, a menu) ends the way back, so the next opening reads the unit.
+            if (no != (int)EDispNo.SettingMenu && no != (int)EDispNo.SettingConfirm)
+            {
+                m_bToConfirm = false;
+            }
             return no == (int)EDispNo.SettingMenu;
         }
 

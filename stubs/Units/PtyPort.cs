@@ -159,24 +159,40 @@ namespace Stubs
 		/// </summary>
 		private void Register(bool add)
 		{
+			// The other unit's stand-in may run in another process: its first byte is locked
+			// (an fcntl lock, dropped if the process dies) while the list is changed.
 			lock (s_ListLock)
+			using (FileStream file = new FileStream(DeviceList, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 			{
-				StringBuilder sb = new StringBuilder();
-				if (File.Exists(DeviceList))
+				while (true)
 				{
-					foreach (string line in File.ReadAllLines(DeviceList))
+					try
 					{
-						if (line.Length > 0 && !line.EndsWith("(" + m_PortName + ")"))
-						{
-							sb.Append(line).Append('\n');
-						}
+						file.Lock(0, 1);
+						break;
+					}
+					catch (IOException)
+					{
+						Thread.Sleep(10);
+					}
+				}
+				StringBuilder sb = new StringBuilder();
+				foreach (string line in new StreamReader(file).ReadToEnd().Split('\n'))
+				{
+					if (line.Length > 0 && !line.EndsWith("(" + m_PortName + ")"))
+					{
+						sb.Append(line).Append('\n');
 					}
 				}
 				if (add)
 				{
 					sb.Append(m_DeviceId).Append('\t').Append(m_DeviceName).Append('\n');
 				}
-				File.WriteAllText(DeviceList, sb.ToString());
+				byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
+				file.SetLength(0);
+				file.Position = 0;
+				file.Write(bytes, 0, bytes.Length);
+				file.Unlock(0, 1);
 			}
 		}
 
