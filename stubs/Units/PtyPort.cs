@@ -39,11 +39,13 @@ namespace Stubs
 		public void Open()
 		{
 			int fd = posix_openpt(O_RDWR | O_NOCTTY);
-			if (fd < 0 || grantpt(fd) != 0 || unlockpt(fd) != 0)
+			// ptsname_r, since ptsname's one buffer is shared by units opened at the same time.
+			StringBuilder slave = new StringBuilder(64);
+			if (fd < 0 || grantpt(fd) != 0 || unlockpt(fd) != 0 || ptsname_r(fd, slave, (IntPtr)slave.Capacity) != 0)
 			{
 				throw new IOException("cannot open a pseudo-terminal");
 			}
-			m_Slave = Marshal.PtrToStringAnsi(ptsname(fd));
+			m_Slave = slave.ToString();
 			m_Master = fd;
 			ResetLine();
 			if (File.Exists(m_PortName) || IsLink(m_PortName))
@@ -225,7 +227,7 @@ namespace Stubs
 		[DllImport("libc", SetLastError = true)] private static extern int posix_openpt(int flags);
 		[DllImport("libc")] private static extern int grantpt(int fd);
 		[DllImport("libc")] private static extern int unlockpt(int fd);
-		[DllImport("libc")] private static extern IntPtr ptsname(int fd);
+		[DllImport("libc")] private static extern int ptsname_r(int fd, StringBuilder buf, IntPtr buflen);
 		[DllImport("libc")] private static extern int open(string path, int flags);
 		[DllImport("libc")] private static extern int close(int fd);
 		[DllImport("libc")] private static extern int read(int fd, byte[] buf, IntPtr count);
