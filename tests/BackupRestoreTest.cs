@@ -145,6 +145,11 @@ namespace Tests
 				Kpcm2Data data = bench.Connect(EMode.Maintenance, EUnitType.M2);
 				string file = Path.Combine(bench.Dir, "m2set.bin");
 				BackupRestoreTest.Select(data.M2.Backups[0], file);
+				// With the D2 selected and not connected, nothing goes to the M2.
+				data.SelectUnit = EUnitType.D2;
+				Assert.False(data.ExecBackup());
+				Assert.False(Ui.Pump(() => bench.Requests.Any(r => r.Contains("request 0101 4000")), 4000));
+				data.SelectUnit = EUnitType.M2;
 				Assert.True(data.ExecBackup());
 				Bench.WaitDone(data, 120000);
 				string hex = Encoding.ASCII.GetString(BackupRestoreTest.Payload(file, "M2ST"));

@@ -128,6 +128,8 @@ namespace Tests
 
 			byte[] saving = { 24, 6, 1, 10, 1, 0, 0, 0, 120, 0, 0, 0, 15, 0, 0, 0, 0x33, 0x04, 0x44, 0x04, 30, 5, 1, 0 };
 			Assert.Equal("2024/06/01,10:30:05,1,120,1.5,107.5,109.2", new SavingLog(saving, 0).ToCsvString());
+			byte[] unset = { 24, 6, 1, 0, 0xFF, 0xFF, 0xFF, 0, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0, 0 };
+			Assert.StartsWith("2024/06/01,--:--:--", new SavingTimeLog(unset, 0).ToCsvString(default(SavingTimeLog)));
 
 			byte[] error = Encoding.ASCII.GetBytes("240601091500__");
 			error[12] = 1;

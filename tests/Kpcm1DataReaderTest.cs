@@ -77,7 +77,7 @@ namespace Tests
 			byte[] day = Record(40, 38, new byte[] { 0x00, 0x15, 0x06, 0x24 }, 4, 100, 200, 300, 400);
 			byte[] month = Record(40, 38, new byte[] { 0x00, 0x01, 0x06, 0x24 }, 4, 1, 2, 3, 4, 5, 6, 7);
 
-			byte[] image = Read(OldFile(HistoryLine(0x00000, error), HistoryLine(0x09000, month), HistoryLine(0x11000, day)));
+			byte[] image = Read(OldFile(HistoryLine(0x00000, error), HistoryLine(0x09000, month), HistoryLine(0x11000, day), HistoryLine(0xFFC00, new byte[0])));
 
 			Assert.Equal(85928, image.Length);
 			Assert.Equal(new byte[] { 0, 0, 0, 0, 0xFF, 0, 0, 0 }, Slice(image, 0, 8));

@@ -68,7 +68,9 @@ namespace Tests
 				Panel(page, 8).Rows[1].Cells[5 + 1].Value = true;          // 5 o'clock in zone B
 
 				Ui.Button(form, "btnNext").PerformClick();
-				Assert.Contains(ItemLists.LCD1Items[2], Ui.Shown(form).Controls.Find("lblCon1", true).Single().Text);
+				Control con1 = Ui.Shown(form).Controls.Find("lblCon1", true).Single();
+				Assert.Contains(ItemLists.LCD1Items[2], con1.Text);
+				Assert.True(con1.Right <= Ui.Shown(form).Controls.Find("lblCon2", true).Single().Left, "the columns overlap");
 				Ui.Button(form, "btnPrev").PerformClick();
 				Assert.Equal(2, Panel(page, 1).Rows[0].Cells[1].Value);
 				Write(bench, form, 90000);

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ExCtrls;
@@ -49,6 +50,26 @@ namespace Tests
 				Assert.Equal("Back2", prev.Text);
 				Assert.Equal("Next2", next.Text);
 			}
+		}
+
+		[Fact]
+		public void RoundButtonTextSitsWhereItsAlignmentPlacesIt()
+		{
+			Rectangle Ink(ContentAlignment align)
+			{
+				using (Bitmap bmp = new Bitmap(200, 100))
+				using (Graphics gr = Graphics.FromImage(bmp))
+				{
+					gr.Clear(Color.White);
+					RoundButton.DrawButtonText(gr, new Rectangle(0, 0, 200, 100), "WW", SystemFonts.DefaultFont, align, false, Color.Black);
+					var dark = (from x in Enumerable.Range(0, 200) from y in Enumerable.Range(0, 100)
+						where bmp.GetPixel(x, y).R < 128 select new Point(x, y)).ToList();
+					return Rectangle.FromLTRB(dark.Min(p => p.X), dark.Min(p => p.Y), dark.Max(p => p.X), dark.Max(p => p.Y));
+				}
+			}
+			Rectangle top = Ink(ContentAlignment.TopCenter), left = Ink(ContentAlignment.MiddleLeft);
+			Assert.True(top.Top < 30 && top.Left > 60 && top.Right < 140, "TopCenter at " + top);
+			Assert.True(left.Left < 30 && left.Top > 25 && left.Bottom < 75, "MiddleLeft at " + left);
 		}
 	}
 }

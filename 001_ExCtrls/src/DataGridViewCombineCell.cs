@@ -584,6 +584,7 @@ namespace ExCtrls
                 // The fill is 2 px in from each side so it stays inside the 3D border. Filling the
                 // full rectangle would leave marks when the size changes.
                 gr.FillRectangle(myBrush, rect.Left + 2, rect.Top + 2, rect.Width - 4, rect.Height - 4);
+                myBrush.Dispose();
 
                 //枠線省略
                 ControlPaint.DrawBorder3D(gr, rect, Border3DStyle.Sunken);
@@ -623,12 +624,15 @@ namespace ExCtrls
             SolidBrush myBrush = new SolidBrush(cellStyle.BackColor);
             // The fill stops before the button, so the button drawn later is not covered.
             gr.FillRectangle(myBrush, rect.Left + 2, rect.Top + 2, rect.Width - 4 - VScroll, rect.Height - 4);
+            myBrush.Dispose();
 
 
             //文字列の描画-------------------
             StringFormat sf = new StringFormat();
 
             SolidBrush sb = new SolidBrush(cellStyle.ForeColor);
+            sf.Dispose();
+            sb.Dispose();
 
             // The text also stops before the button and is shortened with an ellipsis if it does
             // not fit.
@@ -668,12 +672,17 @@ namespace ExCtrls
         private void DrawNumericUpDown(Graphics gr, object formattedValue, System.Drawing.Rectangle cellBounds, DataGridViewElementStates cellState, DataGridViewCellStyle cellStyle)
         {
             HorizontalAlignment HAlign = ContentAlignmentToH((cellStyle.Alignment));
-            // Rct.Width and Rct.Height must be positive; the Bitmap constructor below throws on
-            // zero or negative size.
+            // A control with no width or height left is not drawn; the Bitmap constructor below
+            // throws on zero or negative size.
             Rectangle Rct = GetControlRect(CtrlType, cellBounds, cellStyle, true);
+            if (Rct.Width <= 0 || Rct.Height <= 0)
+            {
+                return;
+            }
 
             //描画に使用するNumericUpDownコントロールを用意する
-            if (m_NumericUpDown == null)
+            // The shared control is disposed with the grid it was last placed on.
+            if (m_NumericUpDown == null || m_NumericUpDown.IsDisposed)
             {
                 m_NumericUpDown = new NumericUpDown();
             }
@@ -718,6 +727,7 @@ namespace ExCtrls
             // The whole bitmap is copied into the control rectangle at the same size, so no
             // scaling happens.
             gr.DrawImage(canvas, Rct, rect, GraphicsUnit.Pixel);  // 切り抜いた領域をセルの指定の領域に描画
+            canvas.Dispose();
         }
 
         #endregion

@@ -62,6 +62,7 @@ namespace ExCtrls
             {
                 gr.DrawString(text, cellStyle.Font ?? Control.DefaultFont, brush, rect, format);
             }
+            format.Dispose();
         }
     }
 }

@@ -185,10 +185,17 @@ namespace ExCtrls
 
         private unsafe void ReleaseResources()
         {
-            // Close must run before the frees, because it reads hEvent through both pointers.
+            // Close must run before the frees, because it reads hEvent through both pointers; a
+            // second call finds them null and does nothing.
+            if (m_osRead == null)
+            {
+                return;
+            }
             Close();
             Marshal.FreeHGlobal((IntPtr)m_osWrite);
             Marshal.FreeHGlobal((IntPtr)m_osRead);
+            m_osWrite = null;
+            m_osRead = null;
 
         }
 

@@ -169,6 +169,7 @@ namespace OMRON
 				container.Add(this);
 				InitializeComponent();
 				PrivateDataClear();
+				Port.DataReceived += Port_DataReceived;
 				succeeded = true;
 			} finally {
 				if (!succeeded) {
@@ -183,8 +184,7 @@ namespace OMRON
                 InitializeComponent();
                 PrivateDataClear();
                 m_Event = null;
-                // Only this constructor hooks DataReceived, which wakes the worker when bytes
-                // arrive.
+                // DataReceived wakes the worker when bytes arrive.
                 Port.DataReceived += Port_DataReceived;
                 m_Mode = mode;
                 succeeded = true;
@@ -1526,6 +1526,11 @@ namespace OMRON
                                 // Same length rule as ChkRcvData case 1. It depends on the GetData
                                 // request still being at the head of the sent items.
                                 Kpcm2ComSendData sndData = GetSendData();
+                                // With no GetData awaiting its reply, the STX is dropped as in case 0.
+                                if (sndData == null || (ECommand)sndData.Command != ECommand.GetData) {
+                                    recv.RemoveAt(0);
+                                    continue;
+                                }
                                 UInt32 Length = GetDataRanges[sndData.Num1, 1];
                                 UInt32 Size = GetDataRanges[sndData.Num1, 2];
                                 UInt32 Max = GetDataRanges[sndData.Num1, 3];
@@ -1631,7 +1636,7 @@ namespace OMRON
                         if (Port.IsOpen && Port.BytesToRead > 0) {
                             int bytesToRead = Port.BytesToRead;
                             byte[] array2 = new byte[bytesToRead];
-                            Port.Read(array2, 0, bytesToRead);
+                            Array.Resize(ref array2, Port.Read(array2, 0, bytesToRead));
                             array.AddRange(array2);
                         }
                         while (true) {
@@ -1743,13 +1748,13 @@ namespace OMRON
                 // Port_DataReceived stop signaling it.
                 AutoResetEvent @event = m_Event;
                 if (@event != null) {
+                    m_Event = null;
+                    Thread.Sleep(100);
                     @event.Close();
-                    IDisposable d = m_Event;
+                    IDisposable d = @event;
                         if (d != null) {
                             d.Dispose();
                         }
-                    m_Event = null;
-                    Thread.Sleep(100);
                 }
                 ClosePort();
         }

@@ -270,6 +270,7 @@ namespace OMRON
 				container.Add(this);
 				InitializeComponent();
 				PrivateDataClear();
+				Port.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(this.Port_DataReceived);
 
 				fOk = true;
 			}
@@ -293,8 +294,6 @@ namespace OMRON
 				PrivateDataClear();
 
 				m_Event = null;
-				// Only this constructor subscribes DataReceived, so an instance built with a
-				// container is woken only by timeouts.
 				Port.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(this.Port_DataReceived);
 
 				fOk = true;
@@ -1438,9 +1437,8 @@ namespace OMRON
 				return false;
 			}
 
-			// The step count is taken from WriteSettingCmds at the same index, not from
-			// FirmUpdateCmds. The WriteGeneral step overrides it with blockNum below.
-			maxcnt = WriteSettingCmds[index1].Times;
+			// The WriteGeneral step overrides the step count with blockNum below.
+			maxcnt = FirmUpdateCmds[index1].Times;
 
 			datas = snd.AllData as byte[];
 			int blockNum = GetBlockNum(datas.Length);
@@ -1810,7 +1808,7 @@ namespace OMRON
 					{
 						nPort = this.Port.BytesToRead;
 						datas = new byte[nPort];
-						this.Port.Read(datas, 0, nPort);
+						Array.Resize(ref datas, this.Port.Read(datas, 0, nPort));
 
 						// 受信データを貯めて、STX～ETX+1バイトの電文を切り出す
 						RecvData.AddRange(datas);
@@ -1997,7 +1995,14 @@ namespace OMRON
 				{
 					sendquit = cmd.CreateCommand(0, null);
 					Thread.Sleep(5);
-					this.Port.Write(sendquit, 0, sendquit.Length);
+					// A failed write still lets the event and the port be closed below.
+					try
+					{
+						this.Port.Write(sendquit, 0, sendquit.Length);
+					}
+					catch (System.Exception)
+					{
+					}
 				}
 
 				Thread.Sleep(100);

@@ -82,7 +82,7 @@ namespace OMRON
                                 {
                                     if (xtr.IsStartElement("D2"))
                                     {
-                                        while (xtr.Read() && !(xtr.NodeType == XmlNodeType.EndElement && XmlReader.IsName("D2")))
+                                        while (xtr.Read() && !(xtr.NodeType == XmlNodeType.EndElement && xtr.Name == "D2"))
                                         {
                                             // Empty elements are skipped, so a tag like
                                             // <PortName/> leaves the current value unchanged.
@@ -109,7 +109,7 @@ namespace OMRON
                                     }
                                     if (xtr.IsStartElement("M2"))
                                     {
-                                        while (xtr.Read() && !(xtr.NodeType == XmlNodeType.EndElement && XmlReader.IsName("M2")))
+                                        while (xtr.Read() && !(xtr.NodeType == XmlNodeType.EndElement && xtr.Name == "M2"))
                                         {
                                             if (xtr.NodeType == XmlNodeType.Element && !xtr.IsEmptyElement)
                                             {
@@ -298,8 +298,6 @@ namespace OMRON
         {
             if (!CheckConnect())
             {
-                if (m_M2.Backups[0].Select) m_ComM2.SendBackupSetting();
-                else if (m_M2.Backups[1].Select) m_ComM2.SendBackupData();
                 return false;
             }
 
@@ -627,9 +625,10 @@ namespace OMRON
         {
 
             byte[] buff = null;
+            BinaryReader reader = null;
             try 
             {
-                BinaryReader reader = new BinaryReader(File.Open(filename, FileMode.Open));
+                reader = new BinaryReader(File.Open(filename, FileMode.Open));
 
                 string head;
                 string hType;
@@ -669,6 +668,11 @@ namespace OMRON
                 if (ErrorNotify != null)
                     ErrorNotify(this, EErrorNotifyStatus.FileReadError);
             }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
+            }
             return buff;
         }
         /// <summary>
@@ -695,9 +699,10 @@ namespace OMRON
         private byte[] BinaryFileRead(string filename, string type)
         {
             byte[] buff = null;
+            BinaryReader reader = null;
             try 
             {
-                BinaryReader reader = new BinaryReader(File.Open(filename, FileMode.Open));
+                reader = new BinaryReader(File.Open(filename, FileMode.Open));
 
                 string head;
                 string hType;
@@ -726,6 +731,11 @@ namespace OMRON
             {
                 if (ErrorNotify != null)
                     ErrorNotify(this, EErrorNotifyStatus.FileReadError);
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
             return buff;
         }
@@ -940,7 +950,7 @@ namespace OMRON
                             else
                             {
                                 if (ErrorNotify != null)
-                                    ErrorNotify(this, EErrorNotifyStatus.FirmUpdateError);
+                                    ErrorNotify(this, EErrorNotifyStatus.GuiUpdateError);
                             }
                             break;
                         case Kpcm2ComD2.ECommand.UpdateImage:

@@ -107,9 +107,10 @@ namespace OMRON
                                                     data[idx + 5],  // minute
                                                     data[idx + 6]   // second
                                                     };
-                    // Building the date from the time bytes means a marker time such as
-                    // 255:255:255 cannot parse, and the whole date then falls back to MinValue.
-                    if (!System.DateTime.TryParse(string.Format("{0}年{1}月{2}日{3}:{4}:{5}", args), out m_Date))
+                    // A marker time such as 255:255:255 cannot parse, so the date is then read
+                    // without its time; only a bad date falls back to MinValue.
+                    if (!System.DateTime.TryParse(string.Format("{0}年{1}月{2}日{3}:{4}:{5}", args), out m_Date) &&
+                        !System.DateTime.TryParse(string.Format("{0}年{1}月{2}日", args), out m_Date))
                     {
                         m_Date = System.DateTime.MinValue;
                     }

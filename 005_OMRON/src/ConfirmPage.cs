@@ -124,7 +124,8 @@ namespace OMRON
                     this.lblCon1.Visible = true;
                     this.lblCon2.Visible = true;
 
-                    this.lblCon1.Width = this.lblCon2.Width * 2;
+                    // Two columns: lblCon1 stays one column wide, beside lblCon2.
+                    this.lblCon1.Width = this.lblCon2.Width;
 
                     #region [D2本体設定の確認]
                     // Only one of the two unit branches can run, because SelectUnit is compared

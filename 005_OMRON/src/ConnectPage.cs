@@ -356,6 +356,7 @@ namespace OMRON
             // The list only ever grows to the widest text; it never shrinks below the earlier
             // width.
             cmb.DropDownWidth = dropDownWidth;
+            gra.Dispose();
         }
     }
 }

@@ -63,6 +63,10 @@ namespace OMRON
 				{
 					components.Dispose();
 				}
+				if( m_Ver != null )
+				{
+					m_Ver.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}

@@ -166,8 +166,14 @@ namespace OMRON
                 if (m_BitmapData != IntPtr.Zero)
                 {
                     // Frees the buffer from the previous Show, so at most one buffer is held at a
-                    // time.
+                    // time. The previous image reads that buffer, so it is disposed first.
+                    if (pbPreview.BackgroundImage != null)
+                    {
+                        pbPreview.BackgroundImage.Dispose();
+                        pbPreview.BackgroundImage = null;
+                    }
                     Marshal.FreeHGlobal(m_BitmapData);
+                    m_BitmapData = IntPtr.Zero;
                 }
 
                 // 配列取得

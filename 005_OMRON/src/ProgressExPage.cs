@@ -272,7 +272,8 @@ namespace OMRON
             if(Kpcm2.Progress == 100)
             {
                 // For log saving, a true return means another log kind has just started, so
-                // completion is deferred to a later tick. The other screens always get false here
+                // completion is deferred to a later tick, or that the next kind failed to start and
+                // the page has gone back to the menu. The other screens always get false here
                 // and finish at once.
                 if (!this.ExecuteNextDataSave())
                 {
@@ -379,15 +380,17 @@ namespace OMRON
             }
 
             // A failed start aborts the whole sequence and returns to the menu without the
-            // completion message. CurExecSaveType is not reset on this path.
+            // completion message: true keeps UpdateDisplay from showing it, and the close button
+            // disabled by an earlier kind is enabled again. CurExecSaveType is not reset on this path.
             if (!bSuccess)
             {
+                SetControlBox(true);
                 if (Kpcm2.Mode == EMode.User)
                     base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.UserMenu);
                 else
                     base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.MainteMenu);
 
-                return false;
+                return true;
             }
             else
             {
