@@ -176,7 +176,7 @@ namespace OMRON
 
         /// <summary>初期表示時に表示すべきページ番号を返します。</summary>
         protected override int InitialDispNo {
-            get { return 0; }
+            get { return (int)EDispNo.UserMenu; }
         }
 
         #region "コントロールイベント"
@@ -232,7 +232,7 @@ namespace OMRON
                     this.FindForm().Enabled = true;
                     ResMng.ShowMsg(EMsgType.Info, ResMng.Resource.GetString("MSG_Connected"));
                     SetConnectUnit();
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     if (m_MsgDlg != null && m_MsgDlg.Visible) {
                         // 表示中のダイアログは閉じる
                         m_MsgDlg.Close();
@@ -251,7 +251,7 @@ namespace OMRON
                     // 接続に失敗したので、エラーメッセージを表示。
                     this.FindForm().Enabled = true;
                     ShowConnectErrorMsg();
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     if (m_MsgDlg != null && m_MsgDlg.Visible) {
                         // 表示中のダイアログは閉じる
                         m_MsgDlg.Close();
@@ -273,30 +273,30 @@ namespace OMRON
                     break;
                 case EErrorNotifyStatus.ConnectError:    // 接続エラー発生
                     ShowConnectErrorMsg();
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     break;
                 case EErrorNotifyStatus.SettingRangeError:
                     // 受信エラー発生
                     ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_Receive_ConnectError"), GetUnitName()));
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     m_Kpcm2Data.ComD2.Close();                   // 異常が発生
                     break;
                 case EErrorNotifyStatus.Error:
                     // 送信エラー発生
                     ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_Send_ConnectError"), GetUnitName()));
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     m_Kpcm2Data.ComD2.Close();                   // 異常が発生
                     break;
                 case EErrorNotifyStatus.FileWriteError:
                     ResMng.ShowMsg(EMsgType.Warning, ResMng.Resource.GetString("MSG_FileWrite_Error"));
-                    ChangeDisplay(0);
+                    ChangeDisplay((int)EDispNo.UserMenu);
                     break;
             }
         }
 
         #endregion
 
-        #region "The portable UI's code"
+        #region "メッセージ・ユニット表示"
         private void ShowConnectErrorMsg() {
             ResMng.ShowMsg(EMsgType.Error, string.Format(ResMng.Resource.GetString("MSG_CannotConnect"), GetUnitName()));
         }
@@ -319,7 +319,7 @@ namespace OMRON
         }
         #endregion
 
-        #region "Assertion handler with inner analysis"
+        #region "未処理例外ハンドラ"
 
         /// <summary>.NET未処理の例外のハンドラ</summary>
         private void UnHandleException_Catch(object sender, UnhandledExceptionEventArgs e) {
