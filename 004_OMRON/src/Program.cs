@@ -11,12 +11,10 @@ internal static class Program
     [STAThread]
     internal static int Main(string[] args)
     {
-        Process[] processesByName = null;
-        Process currentProcess = null;
-        currentProcess = Process.GetCurrentProcess();
+        Process currentProcess = Process.GetCurrentProcess();
         // Any other process with the same process name counts, so a second copy of this executable
         // is refused; a distinct program with the same name would also block startup.
-        processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
+        Process[] processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
         if (processesByName.Length > 1)
         {
             MessageBox.Show(OMRON.ResMng.Resource.GetString("MSG_Multiple_Start"));

@@ -9,15 +9,6 @@ namespace OMRON
 {
     public partial class MaintWizardForm : ExCtrls.WizardForm
     {
-        private enum EPageNo
-        {
-            /// <summary>
-            /// Page numbers index the Pages list in the order added, so Connect = 1 relies on
-            /// SettingPage being second; MainMenuPage is index 0.
-            /// </summary>
-            Connect = 1
-        }
-
         private System.Windows.Forms.Button btnNext;
         private System.Windows.Forms.Button btnPrev;
         private System.Windows.Forms.PictureBox pbUnit;
@@ -57,8 +48,6 @@ namespace OMRON
 
                 //各WizardPageのインスタンスを作成し、ウィザードフォームのリストに登録する
                 this.Pages.Add(new MainMenuPage(EMode.Maintenance));
-                // Index 1, the page InitialDispNo and ShowDisconnectMsg return to; keep this order
-                // when adding pages.
                 this.Pages.Add(new SettingPage());
                 this.Pages.Add(new FileSelectPage());
                 this.Pages.Add(new ProgressExPage());
@@ -85,8 +74,8 @@ namespace OMRON
                 // before the exception leaves the constructor.
                 if (!bRet)
                 {
-                    // Calls the base directly so destructor(), which saves the settings file, does
-                    // not run on a half-built form.
+                    // Calls the base directly so DisposeResources(), which saves the settings file,
+                    // does not run on a half-built form.
                     base.Dispose(true);
                 }
             }
@@ -95,7 +84,7 @@ namespace OMRON
         /// <summary>
         /// デストラクタ
         /// </summary>
-        private void destructor()
+        private void DisposeResources()
         {
             //設定値ファイルへの保存
             m_Kpcm2Data.SaveXml();
@@ -103,7 +92,7 @@ namespace OMRON
             // components stays null unless the designer adds container-held components.
             if (components != null)
             {
-                ((System.IDisposable)(components)).Dispose();
+                components.Dispose();
             }
         }
 
@@ -204,7 +193,7 @@ namespace OMRON
         /// </summary>
         protected override int InitialDispNo
         {
-            get { return (int)EPageNo.Connect; }
+            get { return (int)EDispNo.MainteMenu; }
         }
 
         /// <summary>
@@ -250,13 +239,13 @@ namespace OMRON
                 case ENotifyComStatus.OpenLoder:
                     //接続できたのでメニューへ
                     SetConnectUnit();
-                    ChangeDisplay((int)EPageNo.Connect);
+                    ChangeDisplay((int)EDispNo.MainteMenu);
                     break;
                 case ENotifyComStatus.OpenError:
                     //接続失敗
                     ShowConnectErrorMsg();
                     SetConnectUnit();
-                    ChangeDisplay((int)EPageNo.Connect);
+                    ChangeDisplay((int)EDispNo.MainteMenu);
                     break;
                 case ENotifyComStatus.Close:
                 case ENotifyComStatus.CloseError:
@@ -280,16 +269,16 @@ namespace OMRON
             {
                 case EErrorNotifyStatus.FileReadError:
                     ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Read_Error"));
-                    ChangeDisplay((int)EPageNo.Connect);
+                    ChangeDisplay((int)EDispNo.MainteMenu);
                     break;
                 case EErrorNotifyStatus.FileHeaderError:
                 case EErrorNotifyStatus.RestoreHeaderError:
                     ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_File_Header_Error"));
-                    ChangeDisplay((int)EPageNo.Connect);
+                    ChangeDisplay((int)EDispNo.MainteMenu);
                     break;
                 case EErrorNotifyStatus.FileWriteError:
                     ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_FileWrite_Error"));
-                    ChangeDisplay((int)EPageNo.Connect);
+                    ChangeDisplay((int)EDispNo.MainteMenu);
                     break;
                 case EErrorNotifyStatus.ConnectError:
                     //未接続のまま実行しようとした：画面はそのまま
@@ -399,7 +388,7 @@ namespace OMRON
             {
                 m_Kpcm2Data.ComD2.Close();
             }
-            ChangeDisplay((int)EPageNo.Connect);
+            ChangeDisplay((int)EDispNo.MainteMenu);
         }
 
         private void MaintWizardForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
@@ -442,7 +431,7 @@ namespace OMRON
             {
                 try
                 {
-                    destructor();
+                    DisposeResources();
                 }
                 finally
                 {
