@@ -224,7 +224,7 @@ namespace OMRON
                 // The folder is rechecked on every read: it must exist and be shorter than 234
                 // characters, otherwise the desktop is returned. A null path fails
                 // Directory.Exists first, so Length is never read on null.
-                if ( Directory.Exists( (string)m_BackupDir ) && 234 > m_BackupDir.Length )
+                if ( Directory.Exists( m_BackupDir ) && 234 > m_BackupDir.Length )
                 {
                     path    = m_BackupDir;
                 }
@@ -254,7 +254,7 @@ namespace OMRON
 
                 // Same rule as BackupDir: it must exist and be under 234 characters, otherwise the
                 // desktop.
-                if ( Directory.Exists( (string)m_UpdateDir ) && 234 > m_UpdateDir.Length )
+                if ( Directory.Exists( m_UpdateDir ) && 234 > m_UpdateDir.Length )
                 {
                     path    = m_UpdateDir;
                 }
@@ -282,7 +282,7 @@ namespace OMRON
 
                 // It must exist and be under 234 characters, otherwise the user's documents
                 // folder.
-                if ( Directory.Exists( (string)m_SaveDataDir ) && 234 > m_SaveDataDir.Length )
+                if ( Directory.Exists( m_SaveDataDir ) && 234 > m_SaveDataDir.Length )
                 {
                     path = m_SaveDataDir;
                 }

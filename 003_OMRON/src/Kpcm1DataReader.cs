@@ -598,7 +598,7 @@ namespace OMRON
 		public void Dispose()
 		{
 			Dispose(true);
-			GC.SuppressFinalize((object)this);
+			GC.SuppressFinalize(this);
 		}
 	}
 

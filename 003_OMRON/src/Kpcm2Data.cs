@@ -1045,7 +1045,7 @@ namespace OMRON
                                         System.Collections.ArrayList array = datas as System.Collections.ArrayList;
                                         // The reply holds boxed bytes in an ArrayList, and this
                                         // step converts them to a plain byte[].
-                                        byte[] buff = (object)array.ToArray(typeof(Byte)) as byte[];
+                                        byte[] buff = array.ToArray(typeof(Byte)) as byte[];
                                         switch (sendData.Num1)
                                         {
                                             case 0://バックアップデータの保存

@@ -170,7 +170,7 @@ namespace OMRON
                 {
                     for( i = 0; i < 5; i++ ) {
                         // Bits 5 to 7 of the mask are ignored.
-                        if( ((byte)(1 << i) & (byte)bbuffer) != 0 ) {
+                        if( ((1 << i) & bbuffer) != 0 ) {
                             m_PowerCons[i].Connect = 1;
                         } else {
                             m_PowerCons[i].Connect = 0;
