@@ -434,9 +434,8 @@ namespace OMRON
             // The progress reset and DataChange let listeners show the new transfer starting from
             // 0.
             m_Progress = 0;
-            EventArgs e = new EventArgs();
             if (DataChange != null)
-                DataChange(this, e);
+                DataChange(this, new EventArgs());
             return true;
         }
         public Boolean ExecUpdate()
@@ -529,8 +528,7 @@ namespace OMRON
 
             if (m_SelectUnit == EUnitType.M2)
             {
-                SettingM2 setting = m_M2.Setting;
-                m_ComM2.SendWriteSetting(setting.GetData());
+                m_ComM2.SendWriteSetting(m_M2.Setting.GetData());
             }
             else
             {
@@ -1042,10 +1040,9 @@ namespace OMRON
                                     }
                                     else
                                     {
-                                        System.Collections.ArrayList array = datas as System.Collections.ArrayList;
                                         // The reply holds boxed bytes in an ArrayList, and this
                                         // step converts them to a plain byte[].
-                                        byte[] buff = array.ToArray(typeof(Byte)) as byte[];
+                                        byte[] buff = (datas as System.Collections.ArrayList).ToArray(typeof(Byte)) as byte[];
                                         switch (sendData.Num1)
                                         {
                                             case 0://バックアップデータの保存
@@ -1092,14 +1089,12 @@ namespace OMRON
                                                     old.Clear();
                                                     for (int n = 0; n < logs.Count; n++)
                                                     {
-                                                        SavingLog src = logs[n];
                                                         // A row whose Generation is Int32.MaxValue is not
                                                         // written, but it still becomes old. The next row is
                                                         // then formatted against it.
-                                                        if (src.Generation != Int32.MaxValue)
+                                                        if (logs[n].Generation != Int32.MaxValue)
                                                         {
-                                                            SavingLog tmp = logs[n];
-                                                            string str = tmp.ToCsvString(old);
+                                                            string str = logs[n].ToCsvString(old);
                                                             if (str != null)
                                                                 text += str + "\n";
                                                         }
@@ -1177,8 +1172,7 @@ namespace OMRON
                                                     text = ResMng.Resource.GetString("USR_DataSaveFile_PwrMonth_Fmt") + "\n";
                                                     for (int n = 0; n < logss.Count; n++)
                                                     {
-                                                        string str = logss[n].ToCsvString(PowerLog.EPowerLogType.Month);
-                                                        text += str + "\n";
+                                                        text += logss[n].ToCsvString(PowerLog.EPowerLogType.Month) + "\n";
                                                     }
                                                     if (!TextFileWrite(m_D2[1].FileName, text))
                                                     {
@@ -1201,8 +1195,7 @@ namespace OMRON
                                                     text = ResMng.Resource.GetString("USR_DataSaveFile_PwrYear_Fmt") + "\n";
                                                     for (int n = 0; n < logsss.Count; n++)
                                                     {
-                                                        string str = logsss[n].ToCsvString(PowerLog.EPowerLogType.Year);
-                                                        text += str + "\n";
+                                                        text += logsss[n].ToCsvString(PowerLog.EPowerLogType.Year) + "\n";
                                                     }
                                                     if (!TextFileWrite(m_D2[2].FileName, text))
                                                     {
@@ -1233,8 +1226,7 @@ namespace OMRON
                                 string text = ResMng.Resource.GetString("USR_DataSaveFile_PwrMonth_Fmt") + "\n";
                                 for (int n = 0; n < logs.Count; n++)
                                 {
-                                    PowerLog src = logs[n];
-                                    text += src.ToCsvString() + "\n";
+                                    text += logs[n].ToCsvString() + "\n";
                                 }
                                 if (!TextFileWrite(m_D2[0].FileName, text))
                                 {
@@ -1257,8 +1249,7 @@ namespace OMRON
                                 string text = ResMng.Resource.GetString("USR_DataSaveFile_Error_Fmt") + "\n";
                                 for (int n = 0; n < logs.Count; n++)
                                 {
-                                    ErrorLog src = logs[n];
-                                    text += src.ToCsvString() + "\n";
+                                    text += logs[n].ToCsvString() + "\n";
                                 }
                                 if (!TextFileWrite(m_D2[4].FileName, text))
                                 {
@@ -1282,8 +1273,7 @@ namespace OMRON
                                 string text = ResMng.Resource.GetString("USR_DataSaveFile_Saving_Fmt") + "\n";
                                 for (int n = 0; n < logs.Count; n++)
                                 {
-                                    SavingLog src = logs[n];
-                                    text += src.ToCsvString() + "\n";
+                                    text += logs[n].ToCsvString() + "\n";
                                 }
                                 if (!TextFileWrite(m_D2[0].FileName, text))
                                 {
@@ -1333,8 +1323,7 @@ namespace OMRON
                                             text = ResMng.Resource.GetString("USR_DataSaveFile_Saving_Fmt") + "\n";
                                             for (int n = 0; n < logs.Count; n++)
                                             {
-                                                SavingLog src = logs[n];
-                                                text += src.ToCsvString() + "\n";
+                                                text += logs[n].ToCsvString() + "\n";
                                             }
                                         }
                                         break;
@@ -1351,8 +1340,7 @@ namespace OMRON
                                             text = ResMng.Resource.GetString(fmt[sendData.Num1 - 1]) + "\n";
                                             for (int n = 0; n < logs.Count; n++)
                                             {
-                                                PowerLog src = logs[n];
-                                                text += src.ToCsvString((PowerLog.EPowerLogType)(sendData.Num1 - 1)) + "\n";
+                                                text += logs[n].ToCsvString((PowerLog.EPowerLogType)(sendData.Num1 - 1)) + "\n";
                                             }
                                         }
                                         break;
@@ -1638,9 +1626,8 @@ namespace OMRON
 
                 case EKpcm2ComNotifyType.Progress:
                     m_Progress = code;
-                    EventArgs e = new EventArgs();
                     if (DataChange != null)
-                        DataChange(this, e);
+                        DataChange(this, new EventArgs());
                     break;
 
                 case EKpcm2ComNotifyType.Error:                     // エラー

@@ -22,8 +22,7 @@ namespace OMRON
                 // was added to the list.
                 SavingTimeLog p1 = (SavingTimeLog)x;
                 SavingTimeLog p2 = (SavingTimeLog)y;
-                System.DateTime dt2 = p2.Date;
-                return System.DateTime.Compare(p1.Date, dt2);
+                return System.DateTime.Compare(p1.Date, p2.Date);
             }
             #endregion
 
