@@ -308,13 +308,13 @@ namespace OMRON
 			ptr[20] = 0xFF;
 			*(int*)ptr = 1296257099;
 			*(int*)(ptr + 4) = 1413755460;
-			*(int*)(ptr + 8) = 85928;
+			*(int*)(ptr + 8) = D2DataSize;
 			uint sum = 0u;
 			byte* body = ptr + 16;
 			// The checksum is a plain byte sum over the 85928 bytes that start at offset 16, kept
 			// modulo 2^32 and stored at offset 12. The fields at offsets 16 to 23 are written
 			// before this loop because they fall inside the summed range.
-			for (int i = 0; i < 85928; i++)
+			for (int i = 0; i < D2DataSize; i++)
 			{
 				sum += body[i];
 			}
@@ -325,7 +325,7 @@ namespace OMRON
 		{
 			byte* src = (byte*)kpcm1_sum;
 			int index = 0;
-			for (int count = 0; count < 100; count++)
+			for (int count = 0; count < ErrorhistCount; count++)
 			{
 				// Slots wrap after 50, so later source records overwrite earlier slots.
 				if (index >= 50)
@@ -358,7 +358,7 @@ namespace OMRON
 			uint total = 0u;
 			byte* src = (byte*)kpcm1_sum;
 			int index = 0;
-			for (int count = 0; count < 806; count++)
+			for (int count = 0; count < VolthistCount; count++)
 			{
 				if (index >= 1985)
 				{
@@ -393,7 +393,7 @@ namespace OMRON
 		{
 			byte* src = (byte*)kpcm1_sum;
 			int index = 0;
-			for (int count = 0; count < 120; count++)
+			for (int count = 0; count < YearlyCount; count++)
 			{
 				if (index >= 192)
 				{
@@ -424,7 +424,7 @@ namespace OMRON
 		{
 			byte* src = (byte*)kpcm1_sum;
 			int index = 0;
-			for (int count = 0; count < 744; count++)
+			for (int count = 0; count < MonthlyCount; count++)
 			{
 				if (index >= 403)
 				{
@@ -459,7 +459,7 @@ namespace OMRON
 			uint total4 = 0u;
 			byte* src = (byte*)kpcm1_sum;
 			int index = 0;
-			for (int count = 0; count < 1488; count++)
+			for (int count = 0; count < DailyCount; count++)
 			{
 				if (index >= 768)
 				{

@@ -1373,16 +1373,16 @@ namespace OMRON
                 case EKpcm2ComNotifyType.Error:                     // エラー
                     switch (code)
                     {
-                        case 0:
+                        case (int)EKpcm2ComErrorCode.OpenError:
                             if (ComStatusNotify != null)
                                 ComStatusNotify(this, ENotifyComStatus.OpenError);
                             break;
-                        case 1:
+                        case (int)EKpcm2ComErrorCode.CloseError:
                             if (ComStatusNotify != null)
                                 ComStatusNotify(this, ENotifyComStatus.CloseError);
                             break;
-                        case 2:
-                        case 3:
+                        case (int)EKpcm2ComErrorCode.SendError:
+                        case (int)EKpcm2ComErrorCode.ReceiveError:
                             if (obj == null)
                             {
                                 if (ErrorNotify != null)
@@ -1633,16 +1633,16 @@ namespace OMRON
                 case EKpcm2ComNotifyType.Error:                     // エラー
                     switch (code)
                     {
-                        case 0:
+                        case (int)EKpcm2ComErrorCode.OpenError:
                             if (ComStatusNotify != null)
                                 ComStatusNotify(this, ENotifyComStatus.OpenError);
                             break;
-                        case 1:
+                        case (int)EKpcm2ComErrorCode.CloseError:
                             if (ComStatusNotify != null)
                                 ComStatusNotify(this, ENotifyComStatus.CloseError);
                             break;
-                        case 2:
-                        case 3:
+                        case (int)EKpcm2ComErrorCode.SendError:
+                        case (int)EKpcm2ComErrorCode.ReceiveError:
                             if (obj == null)
                             {
                                 if (ErrorNotify != null)
