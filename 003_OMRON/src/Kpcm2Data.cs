@@ -144,9 +144,9 @@ namespace OMRON
         {
             try
             {
-                string dir0 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                string dir1 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                string dir2 = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                string defaultBackupDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                string defaultUpdateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                string defaultSaveDataDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
                 string xmlfilename = Application.StartupPath;
 
@@ -168,19 +168,19 @@ namespace OMRON
                         xtw.WriteString(m_D2.PortName);
                         xtw.WriteEndElement();
                     }
-                    if (dir0 != m_D2.BackupDir)
+                    if (defaultBackupDir != m_D2.BackupDir)
                     {
                         xtw.WriteStartElement("BackupDirectory");
                         xtw.WriteString(m_D2.BackupDir);
                         xtw.WriteEndElement();
                     }
-                    if (dir1 != m_D2.UpdateDir)
+                    if (defaultUpdateDir != m_D2.UpdateDir)
                     {
                         xtw.WriteStartElement("UpdateDirectory");
                         xtw.WriteString(m_D2.UpdateDir);
                         xtw.WriteEndElement();
                     }
-                    if (dir2 != m_D2.SaveDataDir)
+                    if (defaultSaveDataDir != m_D2.SaveDataDir)
                     {
                         xtw.WriteStartElement("SaveDataDirectory");
                         xtw.WriteString(m_D2.SaveDataDir);
@@ -195,13 +195,13 @@ namespace OMRON
                         xtw.WriteString(m_M2.PortName);
                         xtw.WriteEndElement();
                     }
-                    if (dir0 != m_M2.BackupDir)
+                    if (defaultBackupDir != m_M2.BackupDir)
                     {
                         xtw.WriteStartElement("BackupDirectory");
                         xtw.WriteString(m_M2.BackupDir);
                         xtw.WriteEndElement();
                     }
-                    if (dir1 != m_M2.UpdateDir)
+                    if (defaultUpdateDir != m_M2.UpdateDir)
                     {
                         xtw.WriteStartElement("UpdateDirectory");
                         xtw.WriteString(m_M2.UpdateDir);
@@ -579,7 +579,7 @@ namespace OMRON
         // バイナリ－ファイル書込み
         private Boolean BinaryFileWrite(string filename, byte[] data, string type)
         {
-            Boolean b = true;
+            Boolean ret = true;
             BinaryWriter writer = null;
             try
             {
@@ -609,14 +609,14 @@ namespace OMRON
             }
             catch (Exception)
             {
-                b = false;
+                ret = false;
             }
             finally
             {
                 if (writer != null)
                     writer.Close();
             }
-            return b;
+            return ret;
         }
         //バイナリ－ファイル読込み
         private byte[] BinaryFileRead_D2_Restore(string filename, string type)
@@ -1160,19 +1160,19 @@ namespace OMRON
                                                     st = Kpcm2ComD2.GetDataRanges[2, 0];
                                                     rb = Kpcm2ComD2.GetDataRanges[2, 1];
                                                     cnt = Kpcm2ComD2.GetDataRanges[2, 2];
-                                                    PowerLogList logss = new PowerLogList();
+                                                    PowerLogList monthLogs = new PowerLogList();
                                                     while (cnt-- > 0)
                                                     {
                                                         PowerLog log = new PowerLog(PowerLog.EPowerLogType.Month, buff, (int)st);
                                                         if (log.Date != DateTime.MinValue)
-                                                            logss.Add(log);
+                                                            monthLogs.Add(log);
                                                         st += rb;
                                                     }
-                                                    logss.Sort();
+                                                    monthLogs.Sort();
                                                     text = ResMng.Resource.GetString("USR_DataSaveFile_PwrMonth_Fmt") + "\n";
-                                                    for (int n = 0; n < logss.Count; n++)
+                                                    for (int n = 0; n < monthLogs.Count; n++)
                                                     {
-                                                        text += logss[n].ToCsvString(PowerLog.EPowerLogType.Month) + "\n";
+                                                        text += monthLogs[n].ToCsvString(PowerLog.EPowerLogType.Month) + "\n";
                                                     }
                                                     if (!TextFileWrite(m_D2[1].FileName, text))
                                                     {
@@ -1183,19 +1183,19 @@ namespace OMRON
                                                     st = Kpcm2ComD2.GetDataRanges[3, 0];
                                                     rb = Kpcm2ComD2.GetDataRanges[3, 1];
                                                     cnt = Kpcm2ComD2.GetDataRanges[3, 2];
-                                                    PowerLogList logsss = new PowerLogList();
+                                                    PowerLogList yearLogs = new PowerLogList();
                                                     while (cnt-- > 0)
                                                     {
                                                         PowerLog log = new PowerLog(PowerLog.EPowerLogType.Year, buff, (int)st);
                                                         if (log.Date != DateTime.MinValue)
-                                                            logsss.Add(log);
+                                                            yearLogs.Add(log);
                                                         st += rb;
                                                     }
-                                                    logsss.Sort();
+                                                    yearLogs.Sort();
                                                     text = ResMng.Resource.GetString("USR_DataSaveFile_PwrYear_Fmt") + "\n";
-                                                    for (int n = 0; n < logsss.Count; n++)
+                                                    for (int n = 0; n < yearLogs.Count; n++)
                                                     {
-                                                        text += logsss[n].ToCsvString(PowerLog.EPowerLogType.Year) + "\n";
+                                                        text += yearLogs[n].ToCsvString(PowerLog.EPowerLogType.Year) + "\n";
                                                     }
                                                     if (!TextFileWrite(m_D2[2].FileName, text))
                                                     {
