@@ -1089,10 +1089,10 @@ namespace OMRON
                                                     old.Clear();
                                                     for (int n = 0; n < logs.Count; n++)
                                                     {
-                                                        // A row whose Generation is Int32.MaxValue is not
+                                                        // A row whose Occurrences is Int32.MaxValue is not
                                                         // written, but it still becomes old. The next row is
                                                         // then formatted against it.
-                                                        if (logs[n].Generation != Int32.MaxValue)
+                                                        if (logs[n].Occurrences != Int32.MaxValue)
                                                         {
                                                             string str = logs[n].ToCsvString(old);
                                                             if (str != null)

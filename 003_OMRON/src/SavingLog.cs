@@ -14,7 +14,7 @@ namespace OMRON
     public struct SavingLog
     {
         private DateTime m_Date;
-        private int m_Generation;
+        private int m_Occurrences;
         private int m_Time;
         private int m_Energy;
         private int m_Voltage;
@@ -36,7 +36,7 @@ namespace OMRON
         public void Clear()
         {
             m_Date = DateTime.MinValue;
-            m_Generation = 0;
+            m_Occurrences = 0;
             m_Time = 0;
             m_Energy = 0;
             m_Voltage = 0;
@@ -62,7 +62,7 @@ namespace OMRON
             {
                 m_Date = new DateTime(year, month, day, data[idx + 3], data[idx + 20], data[idx + 21]);
             }
-            m_Generation = PowerLog.GetValue(data, idx + 4);
+            m_Occurrences = PowerLog.GetValue(data, idx + 4);
             m_Time = PowerLog.GetValue(data, idx + 8);
             m_Energy = PowerLog.GetValue(data, idx + 12);
             m_Voltage = BitConverter.ToUInt16(data, idx + 16);
@@ -79,10 +79,10 @@ namespace OMRON
         /// <summary>
         /// 発生回数（累計）
         /// </summary>
-        public int Generation
+        public int Occurrences
         {
-            get { return m_Generation; }
-            set { m_Generation = value; }
+            get { return m_Occurrences; }
+            set { m_Occurrences = value; }
         }
 
         /// <summary>
