@@ -1045,7 +1045,7 @@ namespace OMRON
                                         byte[] buff = (datas as System.Collections.ArrayList).ToArray(typeof(Byte)) as byte[];
                                         switch (sendData.Num1)
                                         {
-                                            case 0://バックアップデータの保存
+                                            case (int)Kpcm2ComD2.EDataBackupKind.Backup://バックアップデータの保存
                                                 Boolean bRet = BinaryFileWrite(m_D2.Backups[1].FileName, buff, ResMng.Resource.GetString("MNT_D2_Backup_Item2_Type"));
                                                 if (!bRet)
                                                 {
@@ -1062,7 +1062,7 @@ namespace OMRON
                                                     m_Progress = 100;
                                                 }
                                                 break;
-                                            case 1://Time of Use Log（ファイルの保存）
+                                            case (int)Kpcm2ComD2.EDataBackupKind.SavingLog://Time of Use Log（ファイルの保存）
                                                 {
                                                     // Each GetDataRanges row holds a start offset, a
                                                     // record stride and a record count. With st 0, rb 32
@@ -1109,7 +1109,7 @@ namespace OMRON
                                                     m_Progress = 100;
                                                 }
                                                 break;
-                                            case 2://積算データ（ファイルの保存）
+                                            case (int)Kpcm2ComD2.EDataBackupKind.PowerLog://積算データ（ファイルの保存）
                                                 {
                                                     UInt32 st = 0;
                                                     UInt32 rb = 0;
@@ -1316,7 +1316,7 @@ namespace OMRON
                                 // is still written to m_D2[0].
                                 switch (sendData.Num1)
                                 {
-                                    case 0: // SavingLog
+                                    case (int)Kpcm2ComD2.EGetDataType.SavingLog:
                                         {
                                             SavingLogList logs = sendData.AllData as SavingLogList;
                                             logs.Sort();
@@ -1327,9 +1327,9 @@ namespace OMRON
                                             }
                                         }
                                         break;
-                                    case 1: // PwrDay, PwrMonth, PwrYear
-                                    case 2:
-                                    case 3:
+                                    case (int)Kpcm2ComD2.EGetDataType.PowerLogDay:
+                                    case (int)Kpcm2ComD2.EGetDataType.PowerLogMonth:
+                                    case (int)Kpcm2ComD2.EGetDataType.PowerLogYear:
                                         {
                                             string[] fmt = { "USR_DataSaveFile_PwrDay_Fmt", "USR_DataSaveFile_PwrMonth_Fmt", "USR_DataSaveFile_PwrYear_Fmt" };
                                             PowerLogList logs = sendData.AllData as PowerLogList;
