@@ -36,7 +36,7 @@ namespace OMRON
         {
             // This page serves two screens: 22 picks the items to reset and 23 confirms. Any other
             // screen number belongs to another page.
-            if ((22 <= no) && (no <= 23))
+            if (((int)EDispNo.InitializeSelect <= no) && (no <= (int)EDispNo.InitializeConfirm))
             {
                 return true;
             }
@@ -68,8 +68,8 @@ namespace OMRON
 
                 switch (DispNo)
                 {
-                    case 22:
-                    case 23:
+                    case (int)EDispNo.InitializeSelect:
+                    case (int)EDispNo.InitializeConfirm:
                         result = ResMng.Resource.GetString("MNT_Init_Title");
                         break;
                 }
@@ -90,11 +90,11 @@ namespace OMRON
 
                 switch (DispNo)
                 {
-                    case 22:
+                    case (int)EDispNo.InitializeSelect:
                         text = ResMng.Resource.GetString("MNT_Init_BtnPrev");
                         break;
 
-                    case 23:
+                    case (int)EDispNo.InitializeConfirm:
                         text = ResMng.Resource.GetString("MNT_InitConf_BtnPrev");
                         break;
                 }
@@ -115,11 +115,11 @@ namespace OMRON
 
                 switch (DispNo)
                 {
-                    case 22:
+                    case (int)EDispNo.InitializeSelect:
                         text = ResMng.Resource.GetString("MNT_Init_BtnNext");
                         break;
 
-                    case 23:
+                    case (int)EDispNo.InitializeConfirm:
                         text = ResMng.Resource.GetString("MNT_InitConf_BtnNext");
                         break;
                 }
@@ -138,12 +138,12 @@ namespace OMRON
             // selection screen, where ChangeDisplay(22) clears both checkboxes.
             switch (DispNo)
             {
-                case 22:
+                case (int)EDispNo.InitializeSelect:
                     raise_Notify((object)this, ENotifyType.DISPLAY_CHANGE_REQUEST, (object)EDispNo.MainteMenu);
                     break;
 
-                case 23:
-                    ChangeDisplay(22);
+                case (int)EDispNo.InitializeConfirm:
+                    ChangeDisplay((int)EDispNo.InitializeSelect);
                     break;
             }
         }
@@ -155,7 +155,7 @@ namespace OMRON
         {
             switch (DispNo)
             {
-                case 22:
+                case (int)EDispNo.InitializeSelect:
                     // At least one item must be checked. On the display unit chkItem2 is hidden
                     // and already cleared by ChangeDisplay(22), so only chkItem1 counts there.
                     if ((chkItem1.Checked == false) && (chkItem2.Checked == false))
@@ -164,10 +164,10 @@ namespace OMRON
                         return;
                     }
 
-                    ChangeDisplay(23);
+                    ChangeDisplay((int)EDispNo.InitializeConfirm);
                     break;
 
-                case 23:
+                case (int)EDispNo.InitializeConfirm:
                     // rbNo is preselected on entering screen 23, so Next with No chosen does
                     // nothing and the page stays on the confirmation screen.
                     if (rbYes.Checked)
@@ -271,7 +271,7 @@ namespace OMRON
 
             switch (DispNo)
             {
-                case 22:
+                case (int)EDispNo.InitializeSelect:
                     lblComment.Text = ResMng.Resource.GetString("MNT_Init_Comment");
                     // The checkboxes are cleared on every entry to screen 22, so an earlier choice
                     // is never carried into a new reset.
@@ -302,7 +302,7 @@ namespace OMRON
                     rbNo.Visible = false;
                     break;
 
-                case 23:
+                case (int)EDispNo.InitializeConfirm:
                     lblComment.Text = ResMng.Resource.GetString("MNT_InitConf_Comment");
                     rbYes.Text = ResMng.Resource.GetString("MNT_InitConf_Select1");
                     rbNo.Text = ResMng.Resource.GetString("MNT_InitConf_Select2");
