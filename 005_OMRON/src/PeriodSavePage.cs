@@ -314,7 +314,7 @@ namespace OMRON
         private void SetDataSelect()
         {
             // 発電
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.PowerLog) == (int)DataSaveType.PowerLog)
+            if ((Kpcm2.D2.DataSave & DataSaveType.PowerLog) == DataSaveType.PowerLog)
             {
                 // Changing Checked raises cbxDataSelect_CheckedChanged, which writes the same bit
                 // back, so this sync does not alter DataSave.
@@ -326,7 +326,7 @@ namespace OMRON
             }
 
             // 過電圧
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == (int)DataSaveType.PowerSaveLog)
+            if ((Kpcm2.D2.DataSave & DataSaveType.PowerSaveLog) == DataSaveType.PowerSaveLog)
             {
                 cbxSave.Checked = true;
             }
@@ -336,7 +336,7 @@ namespace OMRON
             }
 
             // エラー履歴
-            if ((int)(Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == (int)DataSaveType.ErrorLog)
+            if ((Kpcm2.D2.DataSave & DataSaveType.ErrorLog) == DataSaveType.ErrorLog)
             {
                 cbxError.Checked = true;
             }
