@@ -129,7 +129,7 @@ namespace OMRON
 		/// <param name="no">表示する画面No.</param>
 		public override void Show( int no )
 		{
-			( MenuInfos as ArrayList ).Clear();
+			MenuInfos.Clear();
 
 			// The list is cleared first so the items of one menu never remain after switching to
 			// the other. For any other number the list stays empty and the explanation text is
@@ -137,22 +137,22 @@ namespace OMRON
 			if( no == ( int )EDispNo.UserMenu )
 			{
 				// ユーザメニュー一覧
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item1" ), ( int )EDispNo.DataSave, ResMng.Resource.GetString( "USR_MainMenu_ItemComent1" ) ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item2" ), ( int )EDispNo.SettingMenu, ResMng.Resource.GetString( "USR_MainMenu_ItemComent2" ) ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item3" ), ( int )EDispNo.VersionInfo, ResMng.Resource.GetString( "USR_MainMenu_ItemComent3" ) ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item4" ), ( int )EDispNo.ChangeImageBack, ResMng.Resource.GetString( "USR_MainMenu_ItemComent4" ) ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item1" ), ( int )EDispNo.DataSave, ResMng.Resource.GetString( "USR_MainMenu_ItemComent1" ) ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item2" ), ( int )EDispNo.SettingMenu, ResMng.Resource.GetString( "USR_MainMenu_ItemComent2" ) ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item3" ), ( int )EDispNo.VersionInfo, ResMng.Resource.GetString( "USR_MainMenu_ItemComent3" ) ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "USR_MainMenu_Item4" ), ( int )EDispNo.ChangeImageBack, ResMng.Resource.GetString( "USR_MainMenu_ItemComent4" ) ) );
                 lblExplanation.Text = ResMng.Resource.GetString( "USR_MenuExplanation" );
 
 			}
             else if( no == (int)EDispNo.MainteMenu )
 			{
 				// メンテナンスメニュー一覧
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item1" ), ( int )EDispNo.BackupSelect ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item2" ), ( int )EDispNo.RestoreSelect ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item3" ), ( int )EDispNo.SettingMenu ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item4" ), ( int )EDispNo.UpdateSelect ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item5" ), ( int )EDispNo.InitializeSelect ) );
-				( MenuInfos as ArrayList ).Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item6" ), ( int )EDispNo.VersionInfo ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item1" ), ( int )EDispNo.BackupSelect ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item2" ), ( int )EDispNo.RestoreSelect ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item3" ), ( int )EDispNo.SettingMenu ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item4" ), ( int )EDispNo.UpdateSelect ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item5" ), ( int )EDispNo.InitializeSelect ) );
+				MenuInfos.Add( new MenuInfo( ResMng.Resource.GetString( "MNT_MainMenu_Item6" ), ( int )EDispNo.VersionInfo ) );
                 lblExplanation.Text = ResMng.Resource.GetString( "MNT_MenuExplanation" );
 			}
 
