@@ -131,7 +131,6 @@ namespace OMRON
         public override void Show(int no)
         {
             System.Collections.ArrayList alCom = null;
-            string[] stCom = System.IO.Ports.SerialPort.GetPortNames();
 
             alCom = new System.Collections.ArrayList();
             Kpcm2.ComD2.GetComDeviceList(ref alCom);

@@ -313,8 +313,7 @@ namespace OMRON
         {
             //フォームのコントロールボックスを使用不可にする
             //（×ボタンを押せなくする）
-            Form pForm = this.FindForm();
-            pForm.ControlBox = bState;
+            this.FindForm().ControlBox = bState;
         }
 
         /// <summary>

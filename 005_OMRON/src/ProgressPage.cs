@@ -531,8 +531,7 @@ namespace OMRON
         {
             //フォームのコントロールボックスを使用不可にする
             //（×ボタンを押せなくする）
-            Form form = this.FindForm();
-            form.ControlBox = bState;
+            this.FindForm().ControlBox = bState;
         }
 
 
