@@ -184,7 +184,7 @@ namespace OMRON
                     // pixels, so the buffer must stay allocated while this image is shown. The
                     // data holds four bytes a pixel, so the 2560-byte stride is one row of 640
                     // pixels and the 480 rows span 1,228,800 bytes.
-                    pbPreview.BackgroundImage = new Bitmap(640, 480, 2560, System.Drawing.Imaging.PixelFormat.Format32bppRgb, m_BitmapData);
+                    pbPreview.BackgroundImage = new Bitmap(D2JpegImg.Width, D2JpegImg.Height, 2560, System.Drawing.Imaging.PixelFormat.Format32bppRgb, m_BitmapData);
                 }
             }
             catch (Exception)
