@@ -15,14 +15,14 @@ namespace OMRON
         /// Designer top of cmbD2, captured once so user mode can place the box at a fixed offset
         /// from it.
         /// </summary>
-        int m_nCmbDbLocationTop;
+        int m_nCmbD2LocationTop;
 
         public ConnectPage()
         {
             InitializeComponent();
             rbD2.Checked = true;
             rbM2.Checked = false;
-            m_nCmbDbLocationTop = cmbD2.Top;
+            m_nCmbD2LocationTop = cmbD2.Top;
             return;
         }
 
@@ -198,7 +198,7 @@ namespace OMRON
                 // User mode hides the radio buttons, so the D2 box is moved 20 pixels down from
                 // its designer position; the stored top keeps repeated Show calls from shifting it
                 // further.
-                cmbD2.Top = m_nCmbDbLocationTop + 20;
+                cmbD2.Top = m_nCmbD2LocationTop + 20;
                 lblComment.Top = 120 - lblComment.Height;
             }
             else
