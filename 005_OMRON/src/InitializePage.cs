@@ -214,7 +214,7 @@ namespace OMRON
             if (Kpcm2.SelectUnit == EUnitType.M2)
             {
                 string msg = "";
-                string tempFormat = "";
+                string separator = "";
                 string itemName1 = "";
                 string itemName2 = "";
 
@@ -231,11 +231,11 @@ namespace OMRON
                 }
                 if ((chkItem1.Checked) && (chkItem2.Checked))
                 {
-                    tempFormat = "、";
+                    separator = "、";
                 }
                 else
                 {
-                    tempFormat = "";
+                    separator = "";
                 }
                 if (chkItem1.Checked)
                 {
@@ -245,7 +245,7 @@ namespace OMRON
                 {
                     itemName1 = "";
                 }
-                msg = string.Format("{0}{1}{2}", itemName1, tempFormat, itemName2);
+                msg = string.Format("{0}{1}{2}", itemName1, separator, itemName2);
                 msg = string.Format(ResMng.Resource.GetString("MSG_M2_Init_Complete"), msg);
                 ResMng.ShowMsg(EMsgType.Info, msg);
             }
