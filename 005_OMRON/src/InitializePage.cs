@@ -34,8 +34,8 @@ namespace OMRON
         /// <param name="no">表示する画面番号</param>
         public override bool IsDisplay(int no)
         {
-            // This page serves two screens: 22 picks the items to reset and 23 confirms. Any other
-            // screen number belongs to another page.
+            // This page serves two screens: InitializeSelect picks the items to reset and
+            // InitializeConfirm confirms. Any other screen number belongs to another page.
             if (((int)EDispNo.InitializeSelect <= no) && (no <= (int)EDispNo.InitializeConfirm))
             {
                 return true;
@@ -63,7 +63,7 @@ namespace OMRON
         {
             get
             {
-                // Screen numbers outside 22 and 23 give an empty title.
+                // Other screen numbers give an empty title.
                 string result = "";
 
                 switch (DispNo)
@@ -134,8 +134,8 @@ namespace OMRON
         /// </summary>
         public override void PrevBtnClick()
         {
-            // On screen 22, Back returns to the maintenance menu. On 23 it goes back to the
-            // selection screen, where ChangeDisplay(22) clears both checkboxes.
+            // On InitializeSelect, Back returns to the maintenance menu. On InitializeConfirm it
+            // goes back to the selection screen, where ChangeDisplay clears both checkboxes.
             switch (DispNo)
             {
                 case (int)EDispNo.InitializeSelect:
@@ -157,7 +157,7 @@ namespace OMRON
             {
                 case (int)EDispNo.InitializeSelect:
                     // At least one item must be checked. On the display unit chkItem2 is hidden
-                    // and already cleared by ChangeDisplay(22), so only chkItem1 counts there.
+                    // and already cleared by ChangeDisplay(InitializeSelect), so only chkItem1 counts there.
                     if ((chkItem1.Checked == false) && (chkItem2.Checked == false))
                     {
                         ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("MSG_Init_SelectError"));
@@ -168,7 +168,7 @@ namespace OMRON
                     break;
 
                 case (int)EDispNo.InitializeConfirm:
-                    // rbNo is preselected on entering screen 23, so Next with No chosen does
+                    // rbNo is preselected on entering InitializeConfirm, so Next with No chosen does
                     // nothing and the page stays on the confirmation screen.
                     if (rbYes.Checked)
                     {
@@ -188,7 +188,7 @@ namespace OMRON
 
                         // The form is disabled only on success and is enabled again in
                         // UpdateDisplay when the completion notice arrives. On failure the form
-                        // stays enabled on screen 23.
+                        // stays enabled on InitializeConfirm.
                         if (result)
                         {
                             //------------------------------------------------------
@@ -273,7 +273,7 @@ namespace OMRON
             {
                 case (int)EDispNo.InitializeSelect:
                     lblComment.Text = ResMng.Resource.GetString("MNT_Init_Comment");
-                    // The checkboxes are cleared on every entry to screen 22, so an earlier choice
+                    // The checkboxes are cleared on every entry to InitializeSelect, so an earlier choice
                     // is never carried into a new reset.
                     chkItem1.Checked = false;
                     chkItem2.Checked = false;

@@ -12,19 +12,6 @@ namespace OMRON
     /// </summary>
     public class ProgressExPage : ExCtrls.WizardControl
     {
-        /// <summary>
-        /// Win32 values passed to GetClassLong/SetClassLong and EnableMenuItem. CS_NOCLOSE is a
-        /// class style, so setting it affects every window of the form's window class, not only
-        /// this form.
-        /// </summary>
-        private const int GCL_STYLE = -26;
-        private const uint CS_NOCLOSE = 0x200;
-        private const uint SC_CLOSE = 0xF060;
-        private const uint MF_BYCOMMAND = 0x0;
-        private const uint MF_ENABLED = 0x0;
-        private const uint MF_GRAYED = 0x1;
-        private const uint MF_DISABLED = 0x2;
-
         private Label lblComment;
         private PictureBox pbSrc;
         private PictureBox pbDest;

@@ -12,18 +12,6 @@ namespace OMRON
     /// </summary>
     public class ProgressPage : ExCtrls.WizardControl
     {
-        /// <summary>
-        /// These are the same Win32 values as in ProgressExPage. They must match the API
-        /// definitions used by Module1.
-        /// </summary>
-        private const int GCL_STYLE = -26;
-        private const uint CS_NOCLOSE = 0x200;
-        private const uint SC_CLOSE = 0xF060;
-        private const uint MF_BYCOMMAND = 0x0;
-        private const uint MF_ENABLED = 0x0;
-        private const uint MF_GRAYED = 0x1;
-        private const uint MF_DISABLED = 0x2;
-
         private Label lblPrgItem2;
         private Label lblPrgItem1;
         private Label lblComment;
