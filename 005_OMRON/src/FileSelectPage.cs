@@ -1096,7 +1096,7 @@ namespace OMRON
                             // A chosen path of 260 or more characters is rejected before it is
                             // stored. The catch below reports it, and the label, file name and
                             // BackupDir keep their old values.
-                            if (saveFileDialog1.FileName.Length >= 260)
+                            if (saveFileDialog1.FileName.Length >= MAX_PATH_LENGTH)
                             {
                                 throw new PathTooLongException();
                             }
@@ -1179,7 +1179,7 @@ namespace OMRON
                         {
                             // Paths of 260 characters or more are refused before anything is
                             // stored. The catch below reports them.
-                            if (saveFileDialog1.FileName.Length >= 260)
+                            if (saveFileDialog1.FileName.Length >= MAX_PATH_LENGTH)
                             {
                                 throw new PathTooLongException();
                             }
