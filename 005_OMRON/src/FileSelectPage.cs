@@ -690,7 +690,7 @@ namespace OMRON
         private void ChangeDisplay(Int32 no)
         {
             DataUnit unit;
-            Int32 ofsX = 80;
+            Int32 commentBottom = 80;
 
             // DispNo must be set first. Everything below, and the title and button texts the host
             // reads after the notifications, use DispNo rather than no.
@@ -703,7 +703,7 @@ namespace OMRON
 
                     btnItem2.Text = ResMng.Resource.GetString("USR_DataSaveFile_ItemBtn1");
 
-                    ofsX = HEIGHT2_OFS_Y;
+                    commentBottom = HEIGHT2_OFS_Y;
                     break;
                 case (int)EDispNo.MainteMenu:
                     break;
@@ -799,26 +799,26 @@ namespace OMRON
                     break;
             }
 
-            // ofsX is the lower edge of the comment. It is 80 by default and HEIGHT2_OFS_Y (140)
-            // on DataSave, so the label's bottom lands there whatever its text height. For
+            // commentBottom is the lower edge of the comment. It is 80 by default and HEIGHT2_OFS_Y
+            // (140) on DataSave, so the label's bottom lands there whatever its text height. For
             // example, a 12-pixel label on DataSave gets Top 128.
-            lblComment.Top = ofsX - lblComment.Height;
+            lblComment.Top = commentBottom - lblComment.Height;
 
             // The comment is centred on the page, but its left edge never goes right of chkItem1.
             // This keeps long and short comments aligned with the item column.
             int x = ((base.Width - lblComment.Width) / 2);
-            int p;
+            int left;
             if (chkItem1.Left > x)
             {
-                p = x;
+                left = x;
             }
             else
             {
-                p = chkItem1.Left;
+                left = chkItem1.Left;
             }
-            lblComment.Left = p;
+            lblComment.Left = left;
 
-            Boolean isDp = Kpcm2.SelectUnit == EUnitType.D2;
+            Boolean isD2 = Kpcm2.SelectUnit == EUnitType.D2;
 
             bool check1 = false;
             bool check2 = false;
@@ -844,16 +844,16 @@ namespace OMRON
                     break;
             }
 
-            // Rows of the visibility table follow numNo, not EDispNo. Columns run in groups of
-            // four per item (check box, caption label, file name label, button), items 1 to 3,
-            // matching the assignments from line 841 on. The UpdateSelect row uses isDp so that
+            // Rows of the visibility table are picked by row, not by EDispNo. Columns run in groups
+            // of four per item (check box, caption label, file name label, button), items 1 to 3,
+            // matching the Visible assignments below. The UpdateSelect row uses isD2 so that
             // items 2 and 3 only appear for the D2 unit. The confirm rows show an item's caption
             // and file name only when that item was selected.
             bool[,] display = { //chk,item,name,btn
                               { false, false, false, false, false, false, true, true, false, false, false, false },//DataSave
                               { true, false, true, true, true, false, true, true, false, false, false, false },//BackupSelect
                               { true, false, true, true, true, false, true, true, false, false, false, false },//RestoreSelect
-                              { true, false, true, true, isDp, false, isDp, isDp, isDp, false, isDp, isDp },//UpdateSelect
+                              { true, false, true, true, isD2, false, isD2, isD2, isD2, false, isD2, isD2 },//UpdateSelect
                               { false, check1, check1, false, false, check2, check2, false, false, check3, check3, false },//BackupConfirm
                               { false, check1, check1, false, false, check2, check2, false, false, check3, check3, false },//RestoreConfirm
                               { false, check1, check1, false, false, check2, check2, false, false, check3, check3, false } //UpdateConfirm
@@ -862,47 +862,47 @@ namespace OMRON
             // This maps the current screen to a row of the display table. Select screens use rows
             // 0 to 3 and confirm screens use rows 4 to 6. For example, RestoreConfirm uses row 5.
             // A screen not listed here falls back to row 0, the DataSave layout.
-            ushort numNo = 0;
+            ushort row = 0;
 
             switch (DispNo - BASE_NO)
             {
                 case (int)EDispNo.DataSaveFileSelect:
-                    numNo = 0;
+                    row = 0;
                     break;
                 case (int)EDispNo.BackupSelect:
-                    numNo = 1;
+                    row = 1;
                     break;
                 case (int)EDispNo.BackupConfirm:
-                    numNo = 4;
+                    row = 4;
                     break;
                 case (int)EDispNo.RestoreSelect:
-                    numNo = 2;
+                    row = 2;
                     break;
                 case (int)EDispNo.RestoreConfirm:
-                    numNo = 5;
+                    row = 5;
                     break;
                 case (int)EDispNo.UpdateSelect:
-                    numNo = 3;
+                    row = 3;
                     break;
                 case (int)EDispNo.UpdateConfirm:
-                    numNo = 6;
+                    row = 6;
                     break;
             }
 
-            chkItem1.Visible = display[numNo, 0];
+            chkItem1.Visible = display[row, 0];
             // Visibility is applied before the Enabled flags below, because those depend on
             // chkItem Visible.
-            lblItem1.Visible = display[numNo, 1];
-            lblNameItem1.Visible = display[numNo, 2];
-            btnItem1.Visible = display[numNo, 3];
-            chkItem2.Visible = display[numNo, 4];
-            lblItem2.Visible = display[numNo, 5];
-            lblNameItem2.Visible = display[numNo, 6];
-            btnItem2.Visible = display[numNo, 7];
-            chkItem3.Visible = display[numNo, 8];
-            lblItem3.Visible = display[numNo, 9];
-            lblNameItem3.Visible = display[numNo, 10];
-            btnItem3.Visible = display[numNo, 11];
+            lblItem1.Visible = display[row, 1];
+            lblNameItem1.Visible = display[row, 2];
+            btnItem1.Visible = display[row, 3];
+            chkItem2.Visible = display[row, 4];
+            lblItem2.Visible = display[row, 5];
+            lblNameItem2.Visible = display[row, 6];
+            btnItem2.Visible = display[row, 7];
+            chkItem3.Visible = display[row, 8];
+            lblItem3.Visible = display[row, 9];
+            lblNameItem3.Visible = display[row, 10];
+            btnItem3.Visible = display[row, 11];
 
             // A file button is usable only when its check box is shown and checked. This matches
             // the CheckedChanged handlers, which keep it in step afterwards.
