@@ -29,12 +29,12 @@ namespace OMRON
                 InitializeComponent();
 
                 //Unitの登録
-                ((DataGridViewComboBoxColumn)colUnitNo).Items.Clear();
+                colUnitNo.Items.Clear();
                 // The initial list holds "0".."63". The power and display unit screens replace it
                 // with "0".."99".
                 for (int i = 0; i < 64; i++)
                 {
-                    ((DataGridViewComboBoxColumn)colUnitNo).Items.Add(i.ToString());
+                    colUnitNo.Items.Add(i.ToString());
                 }
 
                 //Wirelessチャンネルの登録
@@ -44,8 +44,8 @@ namespace OMRON
                 colWirelessCh.Items.AddRange(ItemLists.WirelessItems);
 
                 //接続有無コンボボックスの登録
-                ((DataGridViewComboBoxColumn)colCmbConnect).Items.Clear();
-                ((DataGridViewComboBoxColumn)colCmbConnect).Items.AddRange(ItemLists.DispConnectItems);
+                colCmbConnect.Items.Clear();
+                colCmbConnect.Items.AddRange(ItemLists.DispConnectItems);
 
                 // The panel is made visible so PerformLayout runs on a shown control, then hidden
                 // again. It stays hidden until it is shown for a screen.
@@ -440,7 +440,7 @@ namespace OMRON
                         // The second power-saving value is an integer from 0 to 9999 with no
                         // decimals.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            (decimal)MIN_PRESSURE, (decimal)MAX_PRESSURE, 0, (decimal)Kpcm2.D2.Setting.get_PowerSaves(1));
+                            MIN_PRESSURE, MAX_PRESSURE, 0, Kpcm2.D2.Setting.get_PowerSaves(1));
 
                         break;
                     #endregion
@@ -452,12 +452,12 @@ namespace OMRON
                         // Stored 1234 shows as 123.4, and the range 0..999.9 matches stored
                         // 0..9999.
                         SetNumUpDownRow(0, ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"), 0, (decimal)999.9, 1,
-                            (decimal)Kpcm2.D2.Setting.get_Units(0) / (decimal)MIN_FLOW);
+                            (decimal)Kpcm2.D2.Setting.get_Units(0) / MIN_FLOW);
 
                         // The stored value is divided by 1000 and shown with three decimals.
                         // Stored 1234 shows as 1.234.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"), 0, (decimal)9.999, 3,
-                            (decimal)Kpcm2.D2.Setting.get_Units(1) / (decimal)MAX_FLOW);
+                            (decimal)Kpcm2.D2.Setting.get_Units(1) / MAX_FLOW);
 
                         break;
                     #endregion
@@ -465,13 +465,13 @@ namespace OMRON
                     #region M2_SetPwr
                     case (int)SetNo.M2_SetPwr:
 
-                        ((DataGridViewComboBoxColumn)colUnitNo).Items.Clear();
+                        colUnitNo.Items.Clear();
                         // This replaces the constructor's 64 entries with 100 ("0".."99") before
                         // any row indexes into them. It must run before AddColumnConnectNo and
                         // SetConnectNoRow.
                         for (int i = 0; i < 100; i++)
                         {
-                            ((DataGridViewComboBoxColumn)colUnitNo).Items.Add(i.ToString());
+                            colUnitNo.Items.Add(i.ToString());
                         }
 
                         this.AddColumnConnectNo();
@@ -502,10 +502,10 @@ namespace OMRON
 
                     #region M2_SetDisp
                     case (int)SetNo.M2_SetDisp:
-                        ((DataGridViewComboBoxColumn)colUnitNo).Items.Clear();
+                        colUnitNo.Items.Clear();
                         for (int i = 0; i < 100; i++)
                         {
-                            ((DataGridViewComboBoxColumn)colUnitNo).Items.Add(i.ToString());
+                            colUnitNo.Items.Add(i.ToString());
                         }
 
                         this.AddColumnConnectNoText();
