@@ -341,11 +341,11 @@ namespace OMRON
             /// </summary>
             private void SetCellStyle()
             {
-                const int MAX_PRESSURE = 9999;
-                const int MIN_PRESSURE = 0;
+                const int MAX_BASE_POWER = 9999;
+                const int MIN_BASE_POWER = 0;
 
-                const int MIN_FLOW = 10;
-                const int MAX_FLOW = 1000;
+                const int PS_SCALE = 10;
+                const int UUM_SCALE = 1000;
 
                 // The grid is rebuilt from scratch on every call. Rows are dropped first, then the
                 // shared column objects are removed so each screen can re-add only the columns it
@@ -440,7 +440,7 @@ namespace OMRON
                         // The second power-saving value is an integer from 0 to 9999 with no
                         // decimals.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            MIN_PRESSURE, MAX_PRESSURE, 0, Kpcm2.D2.Setting.get_PowerSaves(1));
+                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.get_PowerSaves(1));
 
                         break;
                     #endregion
@@ -452,12 +452,12 @@ namespace OMRON
                         // Stored 1234 shows as 123.4, and the range 0..999.9 matches stored
                         // 0..9999.
                         SetNumUpDownRow(0, ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"), 0, (decimal)999.9, 1,
-                            (decimal)Kpcm2.D2.Setting.get_Units(0) / MIN_FLOW);
+                            (decimal)Kpcm2.D2.Setting.get_Units(0) / PS_SCALE);
 
                         // The stored value is divided by 1000 and shown with three decimals.
                         // Stored 1234 shows as 1.234.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"), 0, (decimal)9.999, 3,
-                            (decimal)Kpcm2.D2.Setting.get_Units(1) / MAX_FLOW);
+                            (decimal)Kpcm2.D2.Setting.get_Units(1) / UUM_SCALE);
 
                         break;
                     #endregion
