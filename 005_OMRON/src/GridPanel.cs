@@ -393,9 +393,9 @@ namespace OMRON
                         // One display array is split across screens: indexes 0 and 1 on the
                         // control display screen, 2 and 3 here, and 4 and 5 on the event screen.
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetDisp_Item1"),
-                            ItemLists.Disp1Items, Kpcm2.D2.Setting.get_Displays(2));
+                            ItemLists.Disp1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Num));
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetDisp_Item2"),
-                            ItemLists.Disp2Items, Kpcm2.D2.Setting.get_Displays(3));
+                            ItemLists.Disp2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.OpenMode));
 
                         break;
                     #endregion
@@ -405,9 +405,9 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetEvent_Item1"),
-                            ItemLists.Event1Items, Kpcm2.D2.Setting.get_Displays(4));
+                            ItemLists.Event1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Event1));
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetEvent_Item2"),
-                            ItemLists.Event2Items, Kpcm2.D2.Setting.get_Displays(5));
+                            ItemLists.Event2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Event2));
 
                         break;
                     #endregion
@@ -435,12 +435,12 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetPSave_Item1"),
-                             ItemLists.PwrSave1Items, Kpcm2.D2.Setting.get_PowerSaves(0));
+                             ItemLists.PwrSave1Items, Kpcm2.D2.Setting.get_PowerSaves((int)EPowerSave.Mode));
 
                         // The second power-saving value is an integer from 0 to 9999 with no
                         // decimals.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.get_PowerSaves(1));
+                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.get_PowerSaves((int)EPowerSave.Time));
 
                         break;
                     #endregion
@@ -452,12 +452,12 @@ namespace OMRON
                         // Stored 1234 shows as 123.4, and the range 0..999.9 matches stored
                         // 0..9999.
                         SetNumUpDownRow(0, ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"), 0, (decimal)999.9, 1,
-                            (decimal)Kpcm2.D2.Setting.get_Units(0) / PS_SCALE);
+                            (decimal)Kpcm2.D2.Setting.get_Units((int)EUnit.PS) / PS_SCALE);
 
                         // The stored value is divided by 1000 and shown with three decimals.
                         // Stored 1234 shows as 1.234.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"), 0, (decimal)9.999, 3,
-                            (decimal)Kpcm2.D2.Setting.get_Units(1) / UUM_SCALE);
+                            (decimal)Kpcm2.D2.Setting.get_Units((int)EUnit.UUM) / UUM_SCALE);
 
                         break;
                     #endregion
@@ -536,10 +536,10 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetCtrlDisp_Item1"),
-                            ItemLists.CtrlDisp1Items, Kpcm2.D2.Setting.get_Displays(0));
+                            ItemLists.CtrlDisp1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.ControlLed1));
 
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetCtrlDisp_Item2"),
-                            ItemLists.CtrlDisp2Items, Kpcm2.D2.Setting.get_Displays(1));
+                            ItemLists.CtrlDisp2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.ControlLed2));
 
                         break;
                     #endregion
