@@ -478,24 +478,19 @@ namespace OMRON
 
                         // Only a stored Connect of exactly 1 shows as checked; every other value
                         // shows unchecked.
-                        byte bc1 = (byte)((Kpcm2.M2.Setting.get_PowerCons(0).Connect == 1) ? 1 : 0);
-                        SetConnectNoRow(0, ResMng.Resource.GetString("MNT_M2_SetPwc_Item1"), bc1 == 1 ? true : false,
+                        SetConnectNoRow(0, ResMng.Resource.GetString("MNT_M2_SetPwc_Item1"), Kpcm2.M2.Setting.get_PowerCons(0).Connect == 1,
                             Kpcm2.M2.Setting.get_PowerCons(0).UnitNo);
 
-                        byte bc2 = (byte)((Kpcm2.M2.Setting.get_PowerCons(1).Connect == 1) ? 1 : 0);
-                        SetConnectNoRow(1, ResMng.Resource.GetString("MNT_M2_SetPwc_Item2"), bc2 == 1 ? true : false,
+                        SetConnectNoRow(1, ResMng.Resource.GetString("MNT_M2_SetPwc_Item2"), Kpcm2.M2.Setting.get_PowerCons(1).Connect == 1,
                             Kpcm2.M2.Setting.get_PowerCons(1).UnitNo);
 
-                        byte bc3 = (byte)((Kpcm2.M2.Setting.get_PowerCons(2).Connect == 1) ? 1 : 0);
-                        SetConnectNoRow(2, ResMng.Resource.GetString("MNT_M2_SetPwc_Item3"), bc3 == 1 ? true : false,
+                        SetConnectNoRow(2, ResMng.Resource.GetString("MNT_M2_SetPwc_Item3"), Kpcm2.M2.Setting.get_PowerCons(2).Connect == 1,
                             Kpcm2.M2.Setting.get_PowerCons(2).UnitNo);
 
-                        byte bc4 = (byte)((Kpcm2.M2.Setting.get_PowerCons(3).Connect == 1) ? 1 : 0);
-                        SetConnectNoRow(3, ResMng.Resource.GetString("MNT_M2_SetPwc_Item4"), bc4 == 1 ? true : false,
+                        SetConnectNoRow(3, ResMng.Resource.GetString("MNT_M2_SetPwc_Item4"), Kpcm2.M2.Setting.get_PowerCons(3).Connect == 1,
                             Kpcm2.M2.Setting.get_PowerCons(3).UnitNo);
 
-                        byte bc5 = (byte)((Kpcm2.M2.Setting.get_PowerCons(4).Connect == 1) ? 1 : 0);
-                        SetConnectNoRow(4, ResMng.Resource.GetString("MNT_M2_SetPwc_Item5"), bc5 == 1 ? true : false,
+                        SetConnectNoRow(4, ResMng.Resource.GetString("MNT_M2_SetPwc_Item5"), Kpcm2.M2.Setting.get_PowerCons(4).Connect == 1,
                             Kpcm2.M2.Setting.get_PowerCons(4).UnitNo);
                         break;
                     #endregion
@@ -709,8 +704,8 @@ namespace OMRON
                     }
 
                     dgvData.Rows[row].Cells[colTitle.Index].Value = title;
-                    // The check box column takes a bool, converted from the 0/1 flag computed in
-                    // SetCellStyle.
+                    // The check box column takes a bool, true where SetCellStyle found a stored
+                    // Connect of 1.
                     dgvData.Rows[row].Cells[colConnect.Index].Value = bChk;
                     // The item at index val is the string of val itself, because the column list
                     // is "0".."99" on this screen. A val outside 0..99 throws.
