@@ -256,7 +256,7 @@ namespace OMRON
             listPowerCons.Clear();
             // Only the five power-consumption slots are scanned; a slot whose Connect is zero is
             // unused and takes no part in the duplicate check.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int)EPwc.Num; i++)
             {
                 NodeData cons = set.get_PowerCons(i);
                 if (cons.Connect != 0)
