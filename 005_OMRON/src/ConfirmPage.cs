@@ -265,14 +265,14 @@ namespace OMRON
                         this.lblCon1.Text += string.Format(
                             "　{0}：{1:0.0}\n",
                             ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"),
-                            (decimal)D2Set.Units[(int)EUnit.PS] / (decimal)psct);
+                            (decimal)D2Set.Units[(int)EUnit.PS] / psct);
 
                         // The stored value is in thousandths: 1500 divided by uum (1000) shows as
                         // 1.500.
                         this.lblCon1.Text += string.Format(
                             "　{0}：{1:0.000}\n",
                             ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"),
-                            (decimal)D2Set.Units[(int)EUnit.UUM] / (decimal)uum);
+                            (decimal)D2Set.Units[(int)EUnit.UUM] / uum);
 
                         this.lblCon1.Text += "\n";
                         #endregion
