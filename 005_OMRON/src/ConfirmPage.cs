@@ -68,8 +68,8 @@ namespace OMRON
         {
             // Scale factors for the unit settings below: the stored integers are divided by these
             // before they are shown.
-            int psct = 10;
-            int uum = 1000;
+            int psScale = 10;
+            int uumScale = 1000;
 
             base.Show(no);
 
@@ -136,8 +136,8 @@ namespace OMRON
                         SettingD2 D2Set;
                         string hourFmt;
                         int hour;
-                        string[] slotstr;
-                        int slotno;
+                        string[] zoneText;
+                        int zone;
                         int[] count;
 
                         D2Set = this.Kpcm2.D2.Setting;
@@ -259,20 +259,20 @@ namespace OMRON
                         #region [単位設定]
                         this.lblCon1.Text += string.Format("［{0}］\n", ResMng.Resource.GetString("CMN_D2_SetMenu_Item7"));
 
-                        // The stored value is a whole number in tenths: 25 divided by psct (10)
+                        // The stored value is a whole number in tenths: 25 divided by psScale (10)
                         // shows as 2.5. The decimal cast keeps the division from truncating as an
                         // int division would.
                         this.lblCon1.Text += string.Format(
                             "　{0}：{1:0.0}\n",
                             ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"),
-                            (decimal)D2Set.Units[(int)EUnit.PS] / psct);
+                            (decimal)D2Set.Units[(int)EUnit.PS] / psScale);
 
-                        // The stored value is in thousandths: 1500 divided by uum (1000) shows as
+                        // The stored value is in thousandths: 1500 divided by uumScale (1000) shows as
                         // 1.500.
                         this.lblCon1.Text += string.Format(
                             "　{0}：{1:0.000}\n",
                             ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"),
-                            (decimal)D2Set.Units[(int)EUnit.UUM] / uum);
+                            (decimal)D2Set.Units[(int)EUnit.UUM] / uumScale);
 
                         this.lblCon1.Text += "\n";
                         #endregion
@@ -280,7 +280,7 @@ namespace OMRON
                         #region [契約時間帯設定]
                         // These literal arrays hold four entries, so they only compile while
                         // ETimeZone.Num is 4; change both when the zone count changes.
-                        slotstr = new string[(int)ETimeZone.Num] { "", "", "", "" };
+                        zoneText = new string[(int)ETimeZone.Num] { "", "", "", "" };
                         count = new int[(int)ETimeZone.Num] { 0, 0, 0, 0 };
                         hourFmt = ResMng.Resource.GetString("CMN_D2_SetTZone_HourFmt");
 
@@ -289,27 +289,27 @@ namespace OMRON
                         // ETimeZone.Num - 1 is skipped, so that hour is listed under no zone.
                         for (hour = 0; hour < (int)ETimeZone.SlotNum; hour++)
                         {
-                            slotno = D2Set.TimeZones[hour];
-                            if (slotno >= 0 && slotno < (int)ETimeZone.Num)
+                            zone = D2Set.TimeZones[hour];
+                            if (zone >= 0 && zone < (int)ETimeZone.Num)
                             {
                                 // The first hour in a zone resets its text, a fifth, ninth and
                                 // later hour starts a new indented line, and every other hour is
                                 // joined with a comma. For example, hours 0 to 5 in one zone give
                                 // four hours on the first line and two on the second.
-                                if (count[slotno] == 0)
+                                if (count[zone] == 0)
                                 {
-                                    slotstr[slotno] = "";
+                                    zoneText[zone] = "";
                                 }
-                                else if ((count[slotno] % 4) == 0)
+                                else if ((count[zone] % 4) == 0)
                                 {
-                                    slotstr[slotno] += "\n 　　　　　";
+                                    zoneText[zone] += "\n 　　　　　";
                                 }
                                 else
                                 {
-                                    slotstr[slotno] += ",";
+                                    zoneText[zone] += ",";
                                 }
-                                slotstr[slotno] += String.Format(hourFmt, hour);
-                                count[slotno]++;
+                                zoneText[zone] += String.Format(hourFmt, hour);
+                                count[zone]++;
                             }
                         }
 
@@ -320,13 +320,13 @@ namespace OMRON
                             // text instead of an empty string.
                             if (count[i] == 0)
                             {
-                                slotstr[i] = ResMng.Resource.GetString("CMN_D2_SetTZone_NoSelect");
+                                zoneText[i] = ResMng.Resource.GetString("CMN_D2_SetTZone_NoSelect");
                             }
 
                             this.lblCon2.Text += string.Format(
                                     "　{0}：{1}\n",
                             ItemLists.TimeZoneName[i],
-                                    slotstr[i]);
+                                    zoneText[i]);
                         }
 
                         this.lblCon2.Text += "\n";
