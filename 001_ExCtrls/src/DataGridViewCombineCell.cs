@@ -289,18 +289,16 @@ namespace ExCtrls
                     break;
                 case EnumCombineCtrlType.TypeNumericUpDown: //NumericUpDown
 
-                    String TmpStr = formattedValue as String;
                     decimal resultDecimal;
 
                     // コンバートでエラーの場合は「0」を返却
-                    if (decimal.TryParse(TmpStr, out resultDecimal))
+                    if (decimal.TryParse(formattedValue as String, out resultDecimal))
                     {
                         ResultValue = resultDecimal;
                     }
                     else
                     {
-                        decimal errorResult = 0;
-                        ResultValue = errorResult;
+                        ResultValue = 0m;
                     }
 
                     break;
@@ -335,8 +333,7 @@ namespace ExCtrls
             Rectangle base_edit_Rect = base.PositionEditingPanel(cellBounds, cellClip, cellStyle, singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
             // The panel is narrowed to the painted control's rectangle so the editor sits exactly
             // over what Paint drew. No padding is taken off here because base already applied it.
-            Rectangle ctl_edit_Rect = GetControlRect(CtrlType, base_edit_Rect, cellStyle, false);
-            return ctl_edit_Rect;
+            return GetControlRect(CtrlType, base_edit_Rect, cellStyle, false);
         }
 
         #endregion
@@ -567,9 +564,6 @@ namespace ExCtrls
         //TextBox(List)
         private void DrawTextBox(Graphics gr, object formattedValue, System.Drawing.Rectangle cellBounds, DataGridViewElementStates cellState, DataGridViewCellStyle cellStyle)
         {
-            // Align is read but the text alignment itself comes from cellStyle inside DrawText.
-            DataGridViewContentAlignment Align = cellStyle.Alignment;
-
             Rectangle rect = GetControlRect(CtrlType, cellBounds, cellStyle, true);
 
             //枠を描画する　
@@ -595,10 +589,8 @@ namespace ExCtrls
             Rectangle TextRect = new Rectangle(rect.X + 2, rect.Y + 2, rect.Width - 3, rect.Height - 4);
 
             // formattedValue must be a string or null here; any other type makes this cast throw.
-            String txt = (String)(formattedValue);
-
             // 要素を描画
-            ExGridCellRendar.DrawText(gr, txt, TextRect, cellState, cellStyle, StringTrimming.EllipsisCharacter);
+            ExGridCellRendar.DrawText(gr, (String)formattedValue, TextRect, cellState, cellStyle, StringTrimming.EllipsisCharacter);
         }
 
         private void DrawComboBox(Graphics gr, object formattedValue, System.Drawing.Rectangle cellBounds, DataGridViewElementStates cellState, DataGridViewCellStyle cellStyle)
@@ -638,9 +630,7 @@ namespace ExCtrls
             // not fit.
             Rectangle TextRect = new Rectangle(rect.X + 3, rect.Y + 4, rect.Width - 6 - VScroll, rect.Height - 6);
 
-            String txt = (String)(formattedValue);
-
-            ExGridCellRendar.DrawText(gr, txt, TextRect, cellState, cellStyle, StringTrimming.EllipsisCharacter);
+            ExGridCellRendar.DrawText(gr, (String)formattedValue, TextRect, cellState, cellStyle, StringTrimming.EllipsisCharacter);
 
             //VerticalScrollbarを除いた表示に変更する
             rect.X = rect.Right - VScroll - 1;
@@ -703,8 +693,7 @@ namespace ExCtrls
             // The control is placed fully above and to the left of the grid's client area. It can
             // then render while never appearing on screen. For a 120x19 control this is (-220,
             // -119).
-            Point location = new Point(-100 - Rct.Width, -100 - Rct.Height);
-            m_NumericUpDown.Location = location;
+            m_NumericUpDown.Location = new Point(-100 - Rct.Width, -100 - Rct.Height);
 
             // Range and decimal places are set before Text so the text is read against this cell's
             // own limits. The shared control may still hold another cell's settings.
@@ -714,9 +703,7 @@ namespace ExCtrls
 
             m_NumericUpDown.Text = formattedValue as string;
 
-            Rectangle scroll = new Rectangle(0, 0, Rct.Width, Rct.Height);
-
-            Rectangle rect = scroll;
+            Rectangle rect = new Rectangle(0, 0, Rct.Width, Rct.Height);
 
             // Bitmapの描画先とするImageオブジェクトを作成します
             Bitmap canvas = new Bitmap(rect.Width, rect.Height);
