@@ -218,14 +218,14 @@ namespace ExCtrls
             ctl.DecimalPlaces = m_NumericDecimalPlaces;
 
             //1, 0.1, 0.01, 0.001となるように計算
-            decimal Incricement = 1;
+            decimal increment = 1;
             // The step is one unit of the last shown decimal place. For example, 2 places gives 1
             // / 10 / 10 = 0.01, and 0 places leaves the step at 1.
             for (int i = 0; i < m_NumericDecimalPlaces; i++)
             {
-                Incricement = Incricement / 10;
+                increment = increment / 10;
             }
-            ctl.Increment = Incricement;
+            ctl.Increment = increment;
 
             // A null formatted value leaves the spinner text empty rather than showing Minimum.
             if (initialFormattedValue != null)
