@@ -147,8 +147,7 @@ namespace ExCtrls
 				{
 					// For DisplayChange the payload must be a boxed int; the enable-change cases
 					// likewise expect a boxed bool.
-					int num = (int)obj;
-					this.ChangeDisplay(num);
+					this.ChangeDisplay((int)obj);
 					return;
 				}
 			case WizardControl.ENotifyType.PrevBtnTextChange:
