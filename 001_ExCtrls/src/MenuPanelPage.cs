@@ -116,13 +116,13 @@ namespace ExCtrls
         {
             // Tag is a digit string set in the designer; a Tag that is not an integer makes Parse
             // throw.
-            int num = int.Parse((sender as Button).Tag.ToString());
+            int index = int.Parse((sender as Button).Tag.ToString());
             // Clicks on buttons without a matching entry are ignored.
-            if (num < this.m_Infos.Count)
+            if (index < this.m_Infos.Count)
             {
-                this.SetButtonColor(num);
+                this.SetButtonColor(index);
                 this.toolTip1.Hide(sender as Button);
-                this.ShowControl(this.m_Infos[num].DispNo);
+                this.ShowControl(this.m_Infos[index].DispNo);
             }
         }
     }
