@@ -203,9 +203,9 @@ namespace ExCtrls
         /// Unmanaged memory is released only when disposing is true; with no finalizer, it is freed
         /// only through Dispose.
         /// </summary>
-        protected virtual void Dispose(bool e)
+        protected virtual void Dispose(bool disposing)
         {
-            if (e == true)
+            if (disposing == true)
             {
                 ReleaseResources();
             }
