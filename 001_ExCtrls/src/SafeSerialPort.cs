@@ -36,7 +36,7 @@ namespace ExCtrls
         bool m_Open = false;
         bool m_DtrEnable = false;
         bool m_RtsEnable = false;
-        int m_BoudRate = 9600;
+        int m_BaudRate = 9600;
         Parity m_Parity = Parity.None;
         StopBits m_StopBits = StopBits.One;
         int m_DataBits = 8;
@@ -46,7 +46,7 @@ namespace ExCtrls
         public bool IsOpen { get { return m_Open; } }
         public bool DtrEnable { get { return m_DtrEnable; } }
         public bool RtsEnable { get { return m_RtsEnable; } }
-        public int BaudRate { get { return m_BoudRate; } set { m_BoudRate = value; } }
+        public int BaudRate { get { return m_BaudRate; } set { m_BaudRate = value; } }
         public Parity Parity { get { return m_Parity; } set { m_Parity = value; } }
         public string PortName { get { return m_PortName; } set { m_PortName = value; } }
         public int DataBits { set { m_DataBits = value; } }
