@@ -140,10 +140,9 @@ namespace ExCtrls
         [SpecialName]
         protected void raise_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            SerialDataReceivedEventHandler eh = null;
             // Copying to a local keeps a concurrent remove from nulling the delegate between the
             // check and the call.
-            eh = m_DataReceived;
+            SerialDataReceivedEventHandler eh = m_DataReceived;
             if (eh!=null)
             {
                 eh(sender, e);
@@ -169,8 +168,7 @@ namespace ExCtrls
         [SpecialName]
         protected void raise_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            SerialErrorReceivedEventHandler eh = null;
-            eh = m_ErrorReceived;
+            SerialErrorReceivedEventHandler eh = m_ErrorReceived;
             if (eh!=null)
             {
                 eh(sender, e);
