@@ -3,7 +3,7 @@ using System.Collections;
 namespace ExCtrls
 {
 	/// <summary>
-	/// WizardのパネルリストクラスMenuPanelListに代わるクラスです.
+	/// Wizardのパネルリストクラスです.
 	/// </summary>
 	public class MenuPanelList : ArrayList
 	{
