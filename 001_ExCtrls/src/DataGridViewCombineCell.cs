@@ -77,27 +77,27 @@ namespace ExCtrls
         {
             get
             {
-                Type ValueType = null;
+                Type FormattedType = null;
 
                 // The drop-down shows and edits text even though its stored value is an int index.
                 // ParseFormattedValue converts between the two.
                 switch (m_CtrlType)
                 {
                     case EnumCombineCtrlType.TypeTextBox:
-                        ValueType = typeof(string);
+                        FormattedType = typeof(string);
                         break;
                     case EnumCombineCtrlType.TypeComboBox:
-                        ValueType = typeof(string);
+                        FormattedType = typeof(string);
                         break;
                     case EnumCombineCtrlType.TypeCheckBox:
-                        ValueType = typeof(bool);
+                        FormattedType = typeof(bool);
                         break;
                     case EnumCombineCtrlType.TypeNumericUpDown:
-                        ValueType = typeof(string);
+                        FormattedType = typeof(string);
                         break;
                 }
 
-                return ValueType;
+                return FormattedType;
             }
         }
 
