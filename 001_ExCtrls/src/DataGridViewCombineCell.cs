@@ -620,12 +620,6 @@ namespace ExCtrls
 
 
             //文字列の描画-------------------
-            StringFormat sf = new StringFormat();
-
-            SolidBrush sb = new SolidBrush(cellStyle.ForeColor);
-            sf.Dispose();
-            sb.Dispose();
-
             // The text also stops before the button and is shortened with an ellipsis if it does
             // not fit.
             Rectangle TextRect = new Rectangle(rect.X + 3, rect.Y + 4, rect.Width - 6 - VScroll, rect.Height - 6);
