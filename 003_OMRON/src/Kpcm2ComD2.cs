@@ -1024,7 +1024,7 @@ namespace OMRON
             code = data[5];
             byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
             string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
-            OnNotify(EKpcm2ComNotifyType.Receive, 33, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, text);
             return true;
         }
 
@@ -1039,7 +1039,7 @@ namespace OMRON
             code = data[5];
             byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
             string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
-            OnNotify(EKpcm2ComNotifyType.Receive, 35, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionOs, text);
             return true;
         }
 
@@ -1055,7 +1055,7 @@ namespace OMRON
             code = data[5];
             byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
             string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
-            OnNotify(EKpcm2ComNotifyType.Receive, 36, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionGui, text);
             return true;
         }
 
@@ -1063,7 +1063,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.InitSet)) {
                 return false;
             }
-            OnNotify(EKpcm2ComNotifyType.Receive, 56, null);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.InitSet, null);
             return true;
         }
 
@@ -1086,7 +1086,7 @@ namespace OMRON
             var array = new byte[num];
             System.Array.Copy(data, 3, array, 0, num);
 
-            OnNotify(EKpcm2ComNotifyType.Receive, 58, array);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupSet, array);
             return true;
         }
 
@@ -1094,7 +1094,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.RestoreSet)) {
                 return false;
             }
-            OnNotify(EKpcm2ComNotifyType.Send, 59, null);
+            OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.RestoreSet, null);
             return true;
         }
 
@@ -1121,7 +1121,7 @@ namespace OMRON
                 OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
                 SendAdd(ECommand.BackupData, snd.Num1, snd.Num2 + 1, CreateCommand(ECommand.BackupData, (ushort)((int)(snd.Num2 + 1))), snd.AllData);
             } else {
-                OnNotify(EKpcm2ComNotifyType.Receive, 60, snd);
+                OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupData, snd);
             }
             return true;
         }
@@ -1144,7 +1144,7 @@ namespace OMRON
                 return false;
             }
             if (num2 == num) {
-                OnNotify(EKpcm2ComNotifyType.Send, 61, null);
+                OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.RestoreData, null);
             } else {
                 OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
 
@@ -1190,7 +1190,7 @@ namespace OMRON
                 return false;
             }
             if (num2 == num) {
-                OnNotify(EKpcm2ComNotifyType.Send, 63, data[2]);
+                OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateOS, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
@@ -1230,7 +1230,7 @@ namespace OMRON
                 return false;
             }
             if (num2 == num) {
-                OnNotify(EKpcm2ComNotifyType.Send, 65, data[2]);
+                OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateFirm, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
@@ -1273,7 +1273,7 @@ namespace OMRON
                 return false;
             }
             if (num2 == num) {
-                OnNotify(EKpcm2ComNotifyType.Send, 69, data[2]);
+                OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateGui, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
@@ -1337,7 +1337,7 @@ namespace OMRON
                 return false;
             }
             if (num2 == num) {
-                OnNotify(EKpcm2ComNotifyType.Send, 88, null);
+                OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateImage, null);
             } else {
                 OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
 
@@ -1353,7 +1353,7 @@ namespace OMRON
             }
             byte[] array = new byte[GetLength(ECommand.GetSetting, ECmdLenIdx.ResLength)];
             System.Array.Copy(data, 3, array, 0, array.Length);
-            OnNotify(EKpcm2ComNotifyType.Receive, 113, array);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetSetting, array);
             return true;
         }
 

@@ -973,7 +973,7 @@ namespace OMRON
 			// バージョン取得終了
 			else
 			{
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 3, strVer);
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, strVer);
 			}
 
 			return true;
@@ -1028,7 +1028,7 @@ namespace OMRON
 			else
 			{
 				// 受信終了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 4, arr.ToArray(typeof(byte)));
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupSet, arr.ToArray(typeof(byte)));
 				// ArrayList is not IDisposable, so this does nothing for the list payloads.
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
@@ -1084,7 +1084,7 @@ namespace OMRON
 			else
 			{
 				// 設定データリストア完了
-				this.OnNotify(EKpcm2ComNotifyType.Send, 6, null);
+				this.OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.RestoreSet, null);
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1142,7 +1142,7 @@ namespace OMRON
 			else
 			{
 				// バックアップ終了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 5, arr.ToArray(typeof(byte)));
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupData, arr.ToArray(typeof(byte)));
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1214,7 +1214,7 @@ namespace OMRON
 			else
 			{
 				// データリストア完了
-				this.OnNotify(EKpcm2ComNotifyType.Send, 7, null);
+				this.OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.RestoreData, null);
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1267,7 +1267,7 @@ namespace OMRON
 			{
 				// データの取得
 				// 設定値読込終了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 8, arr.ToArray(typeof(byte)));
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.ReadSetting, arr.ToArray(typeof(byte)));
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1321,7 +1321,7 @@ namespace OMRON
 			else
 			{
 				// 設定書込み完了
-				this.OnNotify(EKpcm2ComNotifyType.Send, 9, null);
+				this.OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.WriteSetting, null);
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
@@ -1367,7 +1367,7 @@ namespace OMRON
 			else
 			{
 				// 設定値初期化完了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 11, null);
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.InitSet, null);
 			}
 
 			return true;
@@ -1408,7 +1408,7 @@ namespace OMRON
 			else
 			{
 				// データ初期化完了
-				this.OnNotify(EKpcm2ComNotifyType.Receive, 12, null);
+				this.OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.InitData, null);
 			}
 
 			return true;
@@ -1512,7 +1512,7 @@ namespace OMRON
 			else
 			{
 				// ファーム書換え完了
-				this.OnNotify(EKpcm2ComNotifyType.Send, 10, null);
+				this.OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateFirm, null);
 				disp = snd.AllData as IDisposable;
 				if (disp != null)
 				{
