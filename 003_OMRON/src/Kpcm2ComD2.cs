@@ -531,16 +531,16 @@ namespace OMRON
             switch (type) 
             {
                 case EGetDataType.SavingLog:
-                    SendAdd(ECommand.GetData, 0, 0, CreateCommand(ECommand.GetData, EGetDataType.SavingLog, 0), new SavingLogList());
+                    SendAdd(ECommand.GetData, (int)EGetDataType.SavingLog, 0, CreateCommand(ECommand.GetData, EGetDataType.SavingLog, 0), new SavingLogList());
                     break;
                 case EGetDataType.PowerLogDay:
-                    SendAdd(ECommand.GetData, 1, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogDay, 0), new PowerLogList());
+                    SendAdd(ECommand.GetData, (int)EGetDataType.PowerLogDay, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogDay, 0), new PowerLogList());
                     break;
                 case EGetDataType.PowerLogMonth:
-                    SendAdd(ECommand.GetData, 2, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogMonth, 0), new PowerLogList());
+                    SendAdd(ECommand.GetData, (int)EGetDataType.PowerLogMonth, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogMonth, 0), new PowerLogList());
                     break;
                 case EGetDataType.PowerLogYear:
-                    SendAdd(ECommand.GetData, 3, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogYear, 0), new PowerLogList());
+                    SendAdd(ECommand.GetData, (int)EGetDataType.PowerLogYear, 0, CreateCommand(ECommand.GetData, EGetDataType.PowerLogYear, 0), new PowerLogList());
                     break;
             }
         }
@@ -587,7 +587,7 @@ namespace OMRON
             cmd[6] = (byte)count;
             cmd[7] = (byte)(count >> 8);
 
-            System.Array.Copy(data, len - 1020, cmd, 8, size - 4);
+            System.Array.Copy(data, len - BLOCK, cmd, 8, size - 4);
 
             cmd[count2 - 2] = ETX;
             cmd[count2 - 1] = GetBcc(cmd);
@@ -1679,7 +1679,7 @@ namespace OMRON
                             			OnNotify(EKpcm2ComNotifyType.Error, 0, null);
                             			break;
                             		}
-                            		m_WaiteSec = 10000;
+                            		m_WaiteSec = ReopenInterval;
                            			System.Diagnostics.Debug.WriteLine("SendWorker_DoWork:" + exception2.Message);
                             	}
                             }
@@ -1706,7 +1706,7 @@ namespace OMRON
                             	// With the link established this is a per-command error (code 2).
                             	// Otherwise, for example when the opening echo gets no answer, the
                             	// worker ends.
-                            	if (retryCount >= 3) {
+                            	if (retryCount >= RetryTimes) {
                             		m_SyncSendList.Remove(kpcm2ComSendData);
                             		if (m_bOpen) {
                             			OnNotify(EKpcm2ComNotifyType.Error, 2, kpcm2ComSendData);
@@ -1719,7 +1719,7 @@ namespace OMRON
                             		byte[] data = kpcm2ComSendData.Data;
                             		Port.Write(data, 0, data.Length);
                             	} catch (Exception) {
-                            		if (kpcm2ComSendData.RetryCount == 3) {
+                            		if (kpcm2ComSendData.RetryCount == RetryTimes) {
                             			OnNotify(EKpcm2ComNotifyType.Error, 2, kpcm2ComSendData);
                             		}
                             	}

@@ -1816,7 +1816,7 @@ namespace OMRON
 
 						// Bytes before STX (0x02) are thrown away, so a frame that starts
 						// mid-stream is skipped rather than parsed.
-						while (RecvData.Count > 0 && (byte)RecvData[0] != 0x02)
+						while (RecvData.Count > 0 && (byte)RecvData[0] != Kpcm2CmdM2.STX)
 						{
 							RecvData.RemoveAt(0);
 						}
@@ -1826,7 +1826,7 @@ namespace OMRON
 						// index 10 cuts 12 bytes.
 						for (num = 1; num < (RecvData.Count - 1); num++)
 						{
-							if ((byte)RecvData[num] == 0x03)
+							if ((byte)RecvData[num] == Kpcm2CmdM2.ETX)
 							{
 								nTemp = num + 2;
 								datas = (byte[])RecvData.GetRange(0, nTemp).ToArray(typeof(byte));
@@ -1941,7 +1941,7 @@ namespace OMRON
 							}
 							catch (System.Exception)
 							{
-								if (snd.RetryCount == 3)
+								if (snd.RetryCount == RetryTimes)
 								{
 									this.OnNotify(EKpcm2ComNotifyType.Error, 2, null);
 								}
