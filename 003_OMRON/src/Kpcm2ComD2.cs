@@ -781,7 +781,7 @@ namespace OMRON
         /// Reads the current block index as little-endian from the response. Its offset differs per
         /// command family, and it returns 0 when unknown or too short.
         /// </summary>
-        private int GetMolecules(byte[] data) {
+        private int GetNumerator(byte[] data) {
             int len = data.Length;
             int retValue = 0;
             if (len < 2) {
@@ -1109,7 +1109,7 @@ namespace OMRON
             }
 
             int num = GetDenominator(data);
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
             if (num2 != snd.Num2) {
                 return false;
             }
@@ -1134,7 +1134,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.RestoreData)) {
                 return false;
             }
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
 
             byte[] numArray = snd.AllData as System.Byte[];
 
@@ -1181,7 +1181,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateOS, false)) {
                 return false;
             }
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
             byte[] numArray = snd.AllData as System.Byte[];
 
             ushort num = GetBlockNum(numArray.Length);
@@ -1223,7 +1223,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateFirm, false)) {
                 return false;
             }
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
             var numArray = snd.AllData as System.Byte[];
             ushort num = GetBlockNum(numArray.Length);
             if (num2 != snd.Num1) {
@@ -1264,7 +1264,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateGui, false)) {
                 return false;
             }
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
             var numArray = snd.AllData as System.Byte[];
 
             ushort num = GetBlockNum(numArray.Length);
@@ -1328,7 +1328,7 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateImage)) {
                 return false;
             }
-            int num2 = GetMolecules(data);
+            int num2 = GetNumerator(data);
             byte[] numArray = snd.AllData as System.Byte[];
 
             ushort num = GetBlockNum(numArray.Length);

@@ -17,7 +17,7 @@ namespace OMRON
                 return false;
             }
             int total = GetDenominator(data);
-            int index = GetMolecules(data);
+            int index = GetNumerator(data);
             if (index != snd.Num1) {
                 return false;
             }
