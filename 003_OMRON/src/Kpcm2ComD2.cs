@@ -1108,17 +1108,17 @@ namespace OMRON
                 return false;
             }
 
-            int num = GetDenominator(data);
-            int num2 = GetNumerator(data);
-            if (num2 != snd.Num2) {
+            int total = GetDenominator(data);
+            int index = GetNumerator(data);
+            if (index != snd.Num2) {
                 return false;
             }
 
             var al = new System.Collections.ArrayList(data);
 
             (snd.AllData as System.Collections.ArrayList).AddRange(al.GetRange(9, data.Length - 11));
-            if (num > num2) {
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
+            if (total > index) {
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 SendAdd(ECommand.BackupData, snd.Num1, snd.Num2 + 1, CreateCommand(ECommand.BackupData, (ushort)((int)(snd.Num2 + 1))), snd.AllData);
             } else {
                 OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupData, snd);
@@ -1134,28 +1134,28 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.RestoreData)) {
                 return false;
             }
-            int num2 = GetNumerator(data);
+            int index = GetNumerator(data);
 
-            byte[] numArray = snd.AllData as System.Byte[];
+            byte[] payload = snd.AllData as System.Byte[];
 
-            ushort num = GetBlockNum(numArray.Length);
+            ushort total = GetBlockNum(payload.Length);
 
-            if (num2 != snd.Num1) {
+            if (index != snd.Num1) {
                 return false;
             }
-            if (num2 == num) {
+            if (index == total) {
                 OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.RestoreData, null);
             } else {
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
 
-                int num3 = snd.Num1 + 1;
-                 if (num == (ushort)num3)
+                int next = snd.Num1 + 1;
+                 if (total == (ushort)next)
                 {
-                    SendAdd(ECommand.RestoreData, snd.Num1 + 1, CreateCommand(ECommand.RestoreData, num3, numArray), snd.AllData, LastUpdateRetryInterval);
+                    SendAdd(ECommand.RestoreData, snd.Num1 + 1, CreateCommand(ECommand.RestoreData, next, payload), snd.AllData, LastUpdateRetryInterval);
                 }
                 else
                 {
-                    SendAdd(ECommand.RestoreData, snd.Num1 + 1, CreateCommand(ECommand.RestoreData, num3, numArray), snd.AllData);
+                    SendAdd(ECommand.RestoreData, snd.Num1 + 1, CreateCommand(ECommand.RestoreData, next, payload), snd.AllData);
                 }
             }
             return true;
@@ -1167,9 +1167,9 @@ namespace OMRON
             }
 
             object alldata = snd.AllData;
-            byte[] numArray = alldata as System.Byte[];
+            byte[] payload = alldata as System.Byte[];
 
-            SendAdd(ECommand.UpdateOS, 1, CreateCommand(ECommand.UpdateOS, (ushort)1, numArray), alldata);
+            SendAdd(ECommand.UpdateOS, 1, CreateCommand(ECommand.UpdateOS, (ushort)1, payload), alldata);
             return true;
         }
 
@@ -1181,27 +1181,27 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateOS, false)) {
                 return false;
             }
-            int num2 = GetNumerator(data);
-            byte[] numArray = snd.AllData as System.Byte[];
+            int index = GetNumerator(data);
+            byte[] payload = snd.AllData as System.Byte[];
 
-            ushort num = GetBlockNum(numArray.Length);
+            ushort total = GetBlockNum(payload.Length);
             
-            if (num2 != snd.Num1) {
+            if (index != snd.Num1) {
                 return false;
             }
-            if (num2 == num) {
+            if (index == total) {
                 OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateOS, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
                 }
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 data = snd.AllData as byte[];
-                int num3 = (int)(snd.Num1 + 1);
-                if (num == (ushort)num3) {
-                    SendAdd(ECommand.UpdateOS, snd.Num1 + 1, CreateCommand(ECommand.UpdateOS, (ushort)num3, data), snd.AllData, LastUpdateRetryInterval);
+                int next = (int)(snd.Num1 + 1);
+                if (total == (ushort)next) {
+                    SendAdd(ECommand.UpdateOS, snd.Num1 + 1, CreateCommand(ECommand.UpdateOS, (ushort)next, data), snd.AllData, LastUpdateRetryInterval);
                 } else {
-                    SendAdd(ECommand.UpdateOS, snd.Num1 + 1, CreateCommand(ECommand.UpdateOS, (ushort)num3, data), snd.AllData);
+                    SendAdd(ECommand.UpdateOS, snd.Num1 + 1, CreateCommand(ECommand.UpdateOS, (ushort)next, data), snd.AllData);
                 }
             }
             return true;
@@ -1213,9 +1213,9 @@ namespace OMRON
             }
 
             object alldata = snd.AllData;
-            byte[] numArray = alldata as System.Byte[];
+            byte[] payload = alldata as System.Byte[];
 
-            SendAdd(ECommand.UpdateFirm, 1, CreateCommand(ECommand.UpdateFirm, (ushort)1, numArray), alldata);
+            SendAdd(ECommand.UpdateFirm, 1, CreateCommand(ECommand.UpdateFirm, (ushort)1, payload), alldata);
             return true;
         }
 
@@ -1223,25 +1223,25 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateFirm, false)) {
                 return false;
             }
-            int num2 = GetNumerator(data);
-            var numArray = snd.AllData as System.Byte[];
-            ushort num = GetBlockNum(numArray.Length);
-            if (num2 != snd.Num1) {
+            int index = GetNumerator(data);
+            var payload = snd.AllData as System.Byte[];
+            ushort total = GetBlockNum(payload.Length);
+            if (index != snd.Num1) {
                 return false;
             }
-            if (num2 == num) {
+            if (index == total) {
                 OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateFirm, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
                 }
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 data = snd.AllData as byte[];
-                int num3 = (int)(snd.Num1 + 1);
-                if (num == (ushort)num3) {
-                    SendAdd(ECommand.UpdateFirm, snd.Num1 + 1, CreateCommand(ECommand.UpdateFirm, (ushort)num3, data), snd.AllData, LastUpdateRetryInterval);
+                int next = (int)(snd.Num1 + 1);
+                if (total == (ushort)next) {
+                    SendAdd(ECommand.UpdateFirm, snd.Num1 + 1, CreateCommand(ECommand.UpdateFirm, (ushort)next, data), snd.AllData, LastUpdateRetryInterval);
                 } else {
-                    SendAdd(ECommand.UpdateFirm, snd.Num1 + 1, CreateCommand(ECommand.UpdateFirm, (ushort)num3, data), snd.AllData);
+                    SendAdd(ECommand.UpdateFirm, snd.Num1 + 1, CreateCommand(ECommand.UpdateFirm, (ushort)next, data), snd.AllData);
                 }
             }
             return true;
@@ -1253,9 +1253,9 @@ namespace OMRON
             }
 
             object alldata = snd.AllData;
-            byte[] numArray = alldata as System.Byte[];
+            byte[] payload = alldata as System.Byte[];
 
-            SendAdd(ECommand.UpdateGui, 1, CreateCommand(ECommand.UpdateGui, (ushort)1, numArray), alldata);
+            SendAdd(ECommand.UpdateGui, 1, CreateCommand(ECommand.UpdateGui, (ushort)1, payload), alldata);
             
             return true;
         }
@@ -1264,26 +1264,26 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateGui, false)) {
                 return false;
             }
-            int num2 = GetNumerator(data);
-            var numArray = snd.AllData as System.Byte[];
+            int index = GetNumerator(data);
+            var payload = snd.AllData as System.Byte[];
 
-            ushort num = GetBlockNum(numArray.Length);
+            ushort total = GetBlockNum(payload.Length);
             
-            if (num2 != snd.Num1) {
+            if (index != snd.Num1) {
                 return false;
             }
-            if (num2 == num) {
+            if (index == total) {
                 OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateGui, data[2]);
             } else {
                 if (data[2] != 0x30) {
                     return false;
                 }
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
-                int num3 = (int)(snd.Num1 + 1);
-                if (num == (ushort)num3) {
-                    SendAdd(ECommand.UpdateGui, snd.Num1 + 1, CreateCommand(ECommand.UpdateGui, (ushort)num3, numArray), snd.AllData, LastUpdateRetryInterval);
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
+                int next = (int)(snd.Num1 + 1);
+                if (total == (ushort)next) {
+                    SendAdd(ECommand.UpdateGui, snd.Num1 + 1, CreateCommand(ECommand.UpdateGui, (ushort)next, payload), snd.AllData, LastUpdateRetryInterval);
                 } else {
-                    SendAdd(ECommand.UpdateGui, snd.Num1 + 1, CreateCommand(ECommand.UpdateGui, (ushort)num3, numArray), snd.AllData);
+                    SendAdd(ECommand.UpdateGui, snd.Num1 + 1, CreateCommand(ECommand.UpdateGui, (ushort)next, payload), snd.AllData);
                 }
             }
             return true;
@@ -1301,12 +1301,12 @@ namespace OMRON
             byte[] sum = Kpcm2Funcs.GetSizeSum(snd.AllData as System.Byte[]);
 
             Reopen(false);
-            int num = (int)snd.Num1;
-            if (num == 0) {
+            int kind = (int)snd.Num1;
+            if (kind == 0) {
                 SendAdd(ECommand.UpdateStartOS, CreateCommand(ECommand.UpdateStartOS, sum), snd.AllData);
-            } else if (num == 1) {
+            } else if (kind == 1) {
                 SendAdd(ECommand.UpdateStartFirm, CreateCommand(ECommand.UpdateStartFirm, sum), snd.AllData);
-            } else if (num == 2) {
+            } else if (kind == 2) {
                 SendAdd(ECommand.UpdateStartGui, CreateCommand(ECommand.UpdateStartGui, sum), snd.AllData);
             }
             return true;
@@ -1318,9 +1318,9 @@ namespace OMRON
             }
             
             object alldata = snd.AllData;
-            byte[] numArray = alldata as System.Byte[];
+            byte[] payload = alldata as System.Byte[];
 
-            SendAdd(ECommand.UpdateImage, 1, CreateCommand(ECommand.UpdateImage, (ushort)1, numArray), alldata);
+            SendAdd(ECommand.UpdateImage, 1, CreateCommand(ECommand.UpdateImage, (ushort)1, payload), alldata);
             return true;
         }
 
@@ -1328,21 +1328,21 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.UpdateImage)) {
                 return false;
             }
-            int num2 = GetNumerator(data);
-            byte[] numArray = snd.AllData as System.Byte[];
+            int index = GetNumerator(data);
+            byte[] payload = snd.AllData as System.Byte[];
 
-            ushort num = GetBlockNum(numArray.Length);
+            ushort total = GetBlockNum(payload.Length);
 
-            if (num2 != snd.Num1) {
+            if (index != snd.Num1) {
                 return false;
             }
-            if (num2 == num) {
+            if (index == total) {
                 OnNotify(EKpcm2ComNotifyType.Send, (int)ECommand.UpdateImage, null);
             } else {
-                OnNotify(EKpcm2ComNotifyType.Progress, num2 * 100 / num, null);
+                OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
 
-                int num3 = snd.Num1 + 1;
-                SendAdd(ECommand.UpdateImage, snd.Num1 + 1, CreateCommand(ECommand.UpdateImage, (ushort)num3, numArray), snd.AllData);
+                int next = snd.Num1 + 1;
+                SendAdd(ECommand.UpdateImage, snd.Num1 + 1, CreateCommand(ECommand.UpdateImage, (ushort)next, payload), snd.AllData);
             }
             return true;
         }
