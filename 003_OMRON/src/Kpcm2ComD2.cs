@@ -990,18 +990,18 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.Echo)) {
                 return false;
             }
-            int len = 0;
+            int i = 0;
             byte[] bytes = Encoding.ASCII.GetBytes(ECHOTEXT);
-            len = 0;
-            int len2 = bytes.Length;
-            if (0 < len2) {
+            i = 0;
+            int count = bytes.Length;
+            if (0 < count) {
                 do {
                     // The echo text is compared from data[3], just after the status byte.
-                    if (data[len + 3] != bytes[len]) {
+                    if (data[i + 3] != bytes[i]) {
                         return false;
                     }
-                    len++;
-                } while (len < len2);
+                    i++;
+                } while (i < count);
             }
             if (!m_bOpen) {
                 m_bOpen = true;
@@ -1018,12 +1018,12 @@ namespace OMRON
             // Each version byte is two BCD digits. For example, 0x12 becomes 12, so the bytes 0x01
             // 0x02 0x10 format as "01.02.10".
             byte code = data[3];
-            byte num = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte num2 = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
+            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, text);
             return true;
         }
@@ -1033,12 +1033,12 @@ namespace OMRON
                 return false;
             }
             byte code = data[3];
-            byte num = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte num2 = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
+            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionOs, text);
             return true;
         }
@@ -1049,12 +1049,12 @@ namespace OMRON
             }
 
             byte code = data[3];
-            byte num = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte num2 = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte num3 = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", num, num2, num3);
+            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionGui, text);
             return true;
         }
@@ -1082,11 +1082,11 @@ namespace OMRON
                 return false;
             }
             // Settings payload: everything between the status byte and ETX.
-            int num = data.Length - 5;
-            var array = new byte[num];
-            System.Array.Copy(data, 3, array, 0, num);
+            int len = data.Length - 5;
+            var setting = new byte[len];
+            System.Array.Copy(data, 3, setting, 0, len);
 
-            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupSet, array);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupSet, setting);
             return true;
         }
 
@@ -1351,9 +1351,9 @@ namespace OMRON
             if (!ChkRcvData(data, ECommand.GetSetting)) {
                 return false;
             }
-            byte[] array = new byte[GetLength(ECommand.GetSetting, ECmdLenIdx.ResLength)];
-            System.Array.Copy(data, 3, array, 0, array.Length);
-            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetSetting, array);
+            byte[] setting = new byte[GetLength(ECommand.GetSetting, ECmdLenIdx.ResLength)];
+            System.Array.Copy(data, 3, setting, 0, setting.Length);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetSetting, setting);
             return true;
         }
 
