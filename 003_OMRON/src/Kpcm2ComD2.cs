@@ -562,35 +562,35 @@ namespace OMRON
         //  $BAw?.9=B$BN$NE83+(B
         //
         private byte[] CreateCommand(ECommand code, int count, byte[] data) {
-            int num = data.Length;
+            int dataLen = data.Length;
 
             int len = count * BLOCK;
             ushort size = 1024;
 
-            if (len > num) {
-                size = (ushort)(num - len + 1024);
+            if (len > dataLen) {
+                size = (ushort)(dataLen - len + 1024);
             }
 
             // Frame layout: STX, code, 2-byte size, size bytes (block total, index, data), ETX,
             // BCC.
-            int count2 = size + 6;
-            byte[] cmd = new byte[count2];
+            int frameLen = size + 6;
+            byte[] cmd = new byte[frameLen];
 
             cmd[0] = STX;
             cmd[1] = (byte)code;
             cmd[2] = (byte)size;
             cmd[3] = (byte)(size >> 8);
 
-            var num2 = GetBlockNum(data.Length);
-            cmd[4] = (byte)num2;
-            cmd[5] = (byte)(num2 >> 8);
+            var blockNum = GetBlockNum(data.Length);
+            cmd[4] = (byte)blockNum;
+            cmd[5] = (byte)(blockNum >> 8);
             cmd[6] = (byte)count;
             cmd[7] = (byte)(count >> 8);
 
             System.Array.Copy(data, len - BLOCK, cmd, 8, size - 4);
 
-            cmd[count2 - 2] = ETX;
-            cmd[count2 - 1] = GetBcc(cmd);
+            cmd[frameLen - 2] = ETX;
+            cmd[frameLen - 1] = GetBcc(cmd);
             return cmd;
         }
         //
@@ -654,7 +654,7 @@ namespace OMRON
             uint Size = GetDataRanges[(int)type, 2];
             uint max = GetDataRanges[(int)type, 3];
 
-            uint b = count * Length + address;
+            uint start = count * Length + address;
             // A full request of max records is 240 or 224 bytes, which fits in the one-byte length
             // field.
             uint len = max * Length;
@@ -667,10 +667,10 @@ namespace OMRON
             array[0] = STX;
             array[1] = (byte)code;
             // $B<hF@%G!<%?3+;OHV(B
-            array[2] = (byte)b;
-            array[3] = (byte)(b >> 8);
-            array[4] = (byte)(b >> 16);
-            array[5] = (byte)(b >> 24);
+            array[2] = (byte)start;
+            array[3] = (byte)(start >> 8);
+            array[4] = (byte)(start >> 16);
+            array[5] = (byte)(start >> 24);
 
             array[6] = (byte)len;
             array[7] = ETX;
@@ -738,12 +738,12 @@ namespace OMRON
         /// Ceiling division by BLOCK: 2040 bytes give 2 blocks, 2041 give 3, and 0 gives 0.
         /// </summary>
         private ushort GetBlockNum(int len) {
-            int leftRange = len / BLOCK;
-            int pos = leftRange;
-            if (len - leftRange * BLOCK != 0) {
-                pos = pos + 1;
+            int full = len / BLOCK;
+            int count = full;
+            if (len - full * BLOCK != 0) {
+                count = count + 1;
             }
-            return (ushort)pos;
+            return (ushort)count;
         }
 
         /// <summary>
@@ -964,9 +964,9 @@ namespace OMRON
         /// </summary>
         private Kpcm2ComSendData GetSendData() {
             for (int i = 0; i < m_SyncSendList.Count; i++) {
-                Kpcm2ComSendData firstSendList = m_SyncSendList[i] as Kpcm2ComSendData;
-                if (firstSendList.RetryCount != 0) {
-                    return firstSendList;
+                Kpcm2ComSendData sendData = m_SyncSendList[i] as Kpcm2ComSendData;
+                if (sendData.RetryCount != 0) {
+                    return sendData;
                 }
             }
             return null;
@@ -1589,9 +1589,9 @@ namespace OMRON
         int GetLength(ECommand cmd, ECmdLenIdx idx) {
             int result = 0;
             int count = CmdLength.GetLength(0);
-            for (int num = 0; num < count; num++) {
-                if ((byte)cmd == CmdLength[num, 0]) {
-                    result = CmdLength[num, (int)idx];
+            for (int i = 0; i < count; i++) {
+                if ((byte)cmd == CmdLength[i, 0]) {
+                    result = CmdLength[i, (int)idx];
                     break;
                 }
             }
