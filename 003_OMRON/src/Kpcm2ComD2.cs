@@ -1625,7 +1625,7 @@ namespace OMRON
             // Backdating m_dtLast by 2 s keeps the first pass from counting as a fresh send.
             DateTime now = DateTime.Now - new TimeSpan(0, 0, 2);
             m_dtLast = now;
-            var array = new ArrayList();
+            var recvData = new ArrayList();
 	       	// Created signaled, so the first wait returns at once. SendAdd and Port_DataReceived
 	       	// set it to wake the loop early.
 	       	m_Event = new AutoResetEvent(true);
@@ -1635,16 +1635,16 @@ namespace OMRON
             	    try {
                         if (Port.IsOpen && Port.BytesToRead > 0) {
                             int bytesToRead = Port.BytesToRead;
-                            byte[] array2 = new byte[bytesToRead];
-                            Array.Resize(ref array2, Port.Read(array2, 0, bytesToRead));
-                            array.AddRange(array2);
+                            byte[] datas = new byte[bytesToRead];
+                            Array.Resize(ref datas, Port.Read(datas, 0, bytesToRead));
+                            recvData.AddRange(datas);
                         }
                         while (true) {
-                            var array2 = GetCommand(array);
-                            if (array2 == null) {
+                            var datas = GetCommand(recvData);
+                            if (datas == null) {
                                 break;
                             }
-                            DataReceived(array2);
+                            DataReceived(datas);
                         }
                     } catch (Exception exception) {
                         System.Diagnostics.Debug.WriteLine("SendWorker_DoWork:" + exception.Message);
@@ -1654,14 +1654,14 @@ namespace OMRON
                     // signaled first.
                     if (m_WaiteSec != 0) {
                         TimeSpan ts = DateTime.Now - m_dtLast;
-                        long num2 = (long)Math.Ceiling(m_WaiteSec - ts.TotalMilliseconds);
-                        if (num2 <= 0L) {
+                        long wait = (long)Math.Ceiling(m_WaiteSec - ts.TotalMilliseconds);
+                        if (wait <= 0L) {
                             DateTime now2 = DateTime.Now;
                             m_dtLast = now2;
                             System.Diagnostics.Debug.WriteLine(string.Format("WaiteSec({0}) end.", m_WaiteSec));
                             m_WaiteSec = 0;
                         } else {
-                            m_Event.WaitOne((int)num2, false);
+                            m_Event.WaitOne((int)wait, false);
                         }
                     } else {
                         // Reopen attempts run only after Reopen() has armed the counter. Each
@@ -1688,18 +1688,18 @@ namespace OMRON
                             }
                         }
                         try {
-                            Kpcm2ComSendData kpcm2ComSendData = null;
+                            Kpcm2ComSendData snd = null;
                             if (m_SyncSendList.Count > 0) {
-                            	kpcm2ComSendData = (m_SyncSendList[0] as Kpcm2ComSendData);
+                            	snd = (m_SyncSendList[0] as Kpcm2ComSendData);
                             }
-                            if (kpcm2ComSendData != null) {
-                            	TimeSpan ts = DateTime.Now - kpcm2ComSendData.LastSendTime;
-                            	long num4 = (long)Math.Ceiling((double)kpcm2ComSendData.RetryInterval - ts.TotalMilliseconds);
-                            	int retryCount = kpcm2ComSendData.RetryCount;
+                            if (snd != null) {
+                            	TimeSpan ts = DateTime.Now - snd.LastSendTime;
+                            	long wait = (long)Math.Ceiling((double)snd.RetryInterval - ts.TotalMilliseconds);
+                            	int retryCount = snd.RetryCount;
                             	// An item already sent is resent only after its RetryInterval has
                             	// passed since LastSendTime.
-                            	if (retryCount != 0 && num4 > 0L) {
-                            		m_Event.WaitOne((int)num4, false);
+                            	if (retryCount != 0 && wait > 0L) {
+                            		m_Event.WaitOne((int)wait, false);
                             		continue;
                             	}
                             	// After three sends without a valid response the item is dropped.
@@ -1707,33 +1707,33 @@ namespace OMRON
                             	// Otherwise, for example when the opening echo gets no answer, the
                             	// worker ends.
                             	if (retryCount >= RetryTimes) {
-                            		m_SyncSendList.Remove(kpcm2ComSendData);
+                            		m_SyncSendList.Remove(snd);
                             		if (m_bOpen) {
-                            			OnNotify(EKpcm2ComNotifyType.Error, 2, kpcm2ComSendData);
+                            			OnNotify(EKpcm2ComNotifyType.Error, 2, snd);
                             			continue;
                             		}
                             		OnNotify(EKpcm2ComNotifyType.Error, 0, null);
                             		break;
                             	}
                             	try {
-                            		byte[] data = kpcm2ComSendData.Data;
+                            		byte[] data = snd.Data;
                             		Port.Write(data, 0, data.Length);
                             	} catch (Exception) {
-                            		if (kpcm2ComSendData.RetryCount == RetryTimes) {
-                            			OnNotify(EKpcm2ComNotifyType.Error, 2, kpcm2ComSendData);
+                            		if (snd.RetryCount == RetryTimes) {
+                            			OnNotify(EKpcm2ComNotifyType.Error, 2, snd);
                             		}
                             	}
                                 m_dtLast = DateTime.Now;
                             	// SWReset expects no reply. It is removed right after sending and
                             	// the connection is closed.
-                            	if ((ECommand)kpcm2ComSendData.Command == ECommand.SWReset) {
-                            		m_SyncSendList.Remove(kpcm2ComSendData);
+                            	if ((ECommand)snd.Command == ECommand.SWReset) {
+                            		m_SyncSendList.Remove(snd);
                             		Close();
                             	} else {
                             		// RetryCount becoming non-zero is what marks the item as
                             		// awaiting a response for GetSendData.
-                            		kpcm2ComSendData.RetryCount++;
-                            		kpcm2ComSendData.LastSendTime = m_dtLast;
+                            		snd.RetryCount++;
+                            		snd.LastSendTime = m_dtLast;
                             	}
                             	continue;
                             }
@@ -1746,12 +1746,12 @@ namespace OMRON
 
                 // The event is nulled before the port closes, so Close, SendAdd and
                 // Port_DataReceived stop signaling it.
-                AutoResetEvent @event = m_Event;
-                if (@event != null) {
+                AutoResetEvent ev = m_Event;
+                if (ev != null) {
                     m_Event = null;
                     Thread.Sleep(100);
-                    @event.Close();
-                    IDisposable d = @event;
+                    ev.Close();
+                    IDisposable d = ev;
                         if (d != null) {
                             d.Dispose();
                         }
