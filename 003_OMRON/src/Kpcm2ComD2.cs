@@ -992,7 +992,6 @@ namespace OMRON
             }
             int i = 0;
             byte[] bytes = Encoding.ASCII.GetBytes(ECHOTEXT);
-            i = 0;
             int count = bytes.Length;
             if (0 < count) {
                 do {
@@ -1023,8 +1022,7 @@ namespace OMRON
             byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
             byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
-            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
 
@@ -1038,8 +1036,7 @@ namespace OMRON
             byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
             byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
-            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionOs, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionOs, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
 
@@ -1054,8 +1051,7 @@ namespace OMRON
             byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
             code = data[5];
             byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
-            string text = string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision);
-            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionGui, text);
+            OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionGui, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
 
@@ -1114,9 +1110,7 @@ namespace OMRON
                 return false;
             }
 
-            var al = new System.Collections.ArrayList(data);
-
-            (snd.AllData as System.Collections.ArrayList).AddRange(al.GetRange(9, data.Length - 11));
+            (snd.AllData as System.Collections.ArrayList).AddRange(new System.Collections.ArrayList(data).GetRange(9, data.Length - 11));
             if (total > index) {
                 OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 SendAdd(ECommand.BackupData, snd.Num1, snd.Num2 + 1, CreateCommand(ECommand.BackupData, (ushort)((int)(snd.Num2 + 1))), snd.AllData);
@@ -1375,8 +1369,7 @@ namespace OMRON
 		/// </summary>
 		private void OnNotify(EKpcm2ComNotifyType type, int code, object obj) {
 			if (m_SyncCont != null) {
-				Kpcm2ComD2.SyncState c = new Kpcm2ComD2.SyncState(type, code, obj);
-				m_SyncCont.Post(new SendOrPostCallback(SendSyncNotify), c);
+				m_SyncCont.Post(new SendOrPostCallback(SendSyncNotify), new Kpcm2ComD2.SyncState(type, code, obj));
 			}
 		}
 
@@ -1623,8 +1616,7 @@ namespace OMRON
         /// </summary>
         private void SendWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e) {
             // Backdating m_dtLast by 2 s keeps the first pass from counting as a fresh send.
-            DateTime now = DateTime.Now - new TimeSpan(0, 0, 2);
-            m_dtLast = now;
+            m_dtLast = DateTime.Now - new TimeSpan(0, 0, 2);
             var recvData = new ArrayList();
 	       	// Created signaled, so the first wait returns at once. SendAdd and Port_DataReceived
 	       	// set it to wake the loop early.
@@ -1656,8 +1648,7 @@ namespace OMRON
                         TimeSpan ts = DateTime.Now - m_dtLast;
                         long wait = (long)Math.Ceiling(m_WaiteSec - ts.TotalMilliseconds);
                         if (wait <= 0L) {
-                            DateTime now2 = DateTime.Now;
-                            m_dtLast = now2;
+                            m_dtLast = DateTime.Now;
                             System.Diagnostics.Debug.WriteLine(string.Format("WaiteSec({0}) end.", m_WaiteSec));
                             m_WaiteSec = 0;
                         } else {
