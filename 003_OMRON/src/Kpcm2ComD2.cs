@@ -1017,11 +1017,11 @@ namespace OMRON
             // Each version byte is two BCD digits. For example, 0x12 becomes 12, so the bytes 0x01
             // 0x02 0x10 format as "01.02.10".
             byte code = data[3];
-            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)((code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)((code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte revision = (byte)((code >> 4) * 10 + (code & 15));
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersion, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
@@ -1031,11 +1031,11 @@ namespace OMRON
                 return false;
             }
             byte code = data[3];
-            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)((code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)((code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte revision = (byte)((code >> 4) * 10 + (code & 15));
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionOs, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
@@ -1046,11 +1046,11 @@ namespace OMRON
             }
 
             byte code = data[3];
-            byte major = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte major = (byte)((code >> 4) * 10 + (code & 15));
             code = data[4];
-            byte minor = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte minor = (byte)((code >> 4) * 10 + (code & 15));
             code = data[5];
-            byte revision = (byte)(((uint)code >> 4) * 10 + (code & 15));
+            byte revision = (byte)((code >> 4) * 10 + (code & 15));
             OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.GetVersionGui, string.Format("{0:#00}.{1:#00}.{2:#00}", major, minor, revision));
             return true;
         }
@@ -1113,7 +1113,7 @@ namespace OMRON
             (snd.AllData as System.Collections.ArrayList).AddRange(new System.Collections.ArrayList(data).GetRange(9, data.Length - 11));
             if (total > index) {
                 OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
-                SendAdd(ECommand.BackupData, snd.Num1, snd.Num2 + 1, CreateCommand(ECommand.BackupData, (ushort)((int)(snd.Num2 + 1))), snd.AllData);
+                SendAdd(ECommand.BackupData, snd.Num1, snd.Num2 + 1, CreateCommand(ECommand.BackupData, (ushort)(snd.Num2 + 1)), snd.AllData);
             } else {
                 OnNotify(EKpcm2ComNotifyType.Receive, (int)ECommand.BackupData, snd);
             }
@@ -1191,7 +1191,7 @@ namespace OMRON
                 }
                 OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 data = snd.AllData as byte[];
-                int next = (int)(snd.Num1 + 1);
+                int next = snd.Num1 + 1;
                 if (total == (ushort)next) {
                     SendAdd(ECommand.UpdateOS, snd.Num1 + 1, CreateCommand(ECommand.UpdateOS, (ushort)next, data), snd.AllData, LastUpdateRetryInterval);
                 } else {
@@ -1231,7 +1231,7 @@ namespace OMRON
                 }
                 OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
                 data = snd.AllData as byte[];
-                int next = (int)(snd.Num1 + 1);
+                int next = snd.Num1 + 1;
                 if (total == (ushort)next) {
                     SendAdd(ECommand.UpdateFirm, snd.Num1 + 1, CreateCommand(ECommand.UpdateFirm, (ushort)next, data), snd.AllData, LastUpdateRetryInterval);
                 } else {
@@ -1273,7 +1273,7 @@ namespace OMRON
                     return false;
                 }
                 OnNotify(EKpcm2ComNotifyType.Progress, index * 100 / total, null);
-                int next = (int)(snd.Num1 + 1);
+                int next = snd.Num1 + 1;
                 if (total == (ushort)next) {
                     SendAdd(ECommand.UpdateGui, snd.Num1 + 1, CreateCommand(ECommand.UpdateGui, (ushort)next, payload), snd.AllData, LastUpdateRetryInterval);
                 } else {
@@ -1295,7 +1295,7 @@ namespace OMRON
             byte[] sum = Kpcm2Funcs.GetSizeSum(snd.AllData as System.Byte[]);
 
             Reopen(false);
-            int kind = (int)snd.Num1;
+            int kind = snd.Num1;
             if (kind == 0) {
                 SendAdd(ECommand.UpdateStartOS, CreateCommand(ECommand.UpdateStartOS, sum), snd.AllData);
             } else if (kind == 1) {
@@ -1685,7 +1685,7 @@ namespace OMRON
                             }
                             if (snd != null) {
                             	TimeSpan ts = DateTime.Now - snd.LastSendTime;
-                            	long wait = (long)Math.Ceiling((double)snd.RetryInterval - ts.TotalMilliseconds);
+                            	long wait = (long)Math.Ceiling(snd.RetryInterval - ts.TotalMilliseconds);
                             	int retryCount = snd.RetryCount;
                             	// An item already sent is resent only after its RetryInterval has
                             	// passed since LastSendTime.
