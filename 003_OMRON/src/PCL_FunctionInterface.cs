@@ -181,10 +181,10 @@ public class Kpcm2Funcs {
 public class ItemData{
 	//
 	private string m_strDisplay ; ///< 表示文字列
-	private string m_nValue ; ///< 返却値
+	private string m_strValue ; ///< 返却値
 	//
 	public ItemData( string value , string disp ){
-		this.m_nValue = value ;
+		this.m_strValue = value ;
 		this.m_strDisplay = disp ;
 	}
 	//
@@ -193,8 +193,8 @@ public class ItemData{
 		set { this.m_strDisplay = value ; }
 	}
 	public string Value {
-		get { return this.m_nValue ; }
-		set { this.m_nValue = value ; }
+		get { return this.m_strValue ; }
+		set { this.m_strValue = value ; }
 	}
 } // public class ItemData
 } // namespace OMRON
