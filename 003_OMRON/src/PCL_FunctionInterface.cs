@@ -123,13 +123,11 @@ public class Kpcm2ComRecvData{
 	public Kpcm2ComRecvData( byte[] data ){
 		// Timestamp is taken at construction, so it records when the object was built from the
 		// received bytes.
-		DateTime tm = DateTime.Now ;
-		this.RecvTime = tm ;
+		this.RecvTime = DateTime.Now ;
 		this.Data = (byte[])data.Clone() ;
 	}
 	public Kpcm2ComRecvData(){
-		DateTime tm = DateTime.Now ;
-		this.RecvTime = tm ;
+		this.RecvTime = DateTime.Now ;
 		this.Data = null ;
 	}
 } // public class Kpcm2ComRecvData
