@@ -147,7 +147,7 @@ public class Kpcm2Funcs {
 		sum = 0 ;
 		for( i = 0 ; i < data.Length ; i ++ ){
 			// The sum wraps modulo 2^32 without error, since arithmetic is unchecked by default.
-			sum = (uint)(data[i]) + sum ;
+			sum = data[i] + sum ;
 		}
 		ret = new byte[8] ;
 		ret[0] = (byte)( nSize ) ;
@@ -168,7 +168,7 @@ public class Kpcm2Funcs {
 		uint sum ;
 		sum = 0 ;
 		for( i = 0 ; i < data.Length ; i ++ ){
-			sum = (uint)(data[i]) + sum ;
+			sum = data[i] + sum ;
 		}
 		return sum ;
 	}
