@@ -676,7 +676,7 @@ namespace OMRON
 			}
 		}
 		
-		protected void raise_Notify(Object value0, EKpcm2ComNotifyType value1, int value2, Object value3)
+		protected void raise_Notify(Object sender, EKpcm2ComNotifyType type, int code, Object obj)
 		{
 			Kpcm2ComNotifyEventHandler notify = m_NotifyHandler;
 			if (notify == null)
@@ -684,7 +684,7 @@ namespace OMRON
 			}
 			else
 			{
-				notify(value0, value1, value2, value3);
+				notify(sender, type, code, obj);
 			}
 		}
 		#endregion
