@@ -1714,7 +1714,6 @@ namespace OMRON
 		{
 			byte[] req = null;
 			byte[] res;
-			DateTime now;
 
 			// リストの処理中と競合するので、受け取ったコマンドを判断して情報保存するだけにする
 			// 応答は、ここで有効の場合は送信する
@@ -1728,8 +1727,7 @@ namespace OMRON
 					// the device sees the same gap before each frame.
 					Thread.Sleep(5);
 					this.Port.Write(res, 0, res.Length);
-					now = DateTime.Now;
-					m_dtLast = now;
+					m_dtLast = DateTime.Now;
 				}
 				catch (System.Exception)
 				{
@@ -1786,11 +1784,8 @@ namespace OMRON
 			long lTemp;
 			bool bSend;
 
-			DateTime dt;
-			
 			// 起動したときが、前回送信時間
-			DateTime now = DateTime.Now;
-			m_dtLast = now;
+			m_dtLast = DateTime.Now;
 			
 			RecvData = new ArrayList();
 			// Created signalled, so the first WaitOne returns at once. Producers (SendAdd,
@@ -1875,8 +1870,7 @@ namespace OMRON
 					lTemp = (long) Math.Ceiling((double)m_WaiteSec - (DateTime.Now - this.m_dtLast).TotalMilliseconds);
 					if (lTemp <= 0)
 					{
-						now = DateTime.Now;
-						m_dtLast = now;
+						m_dtLast = DateTime.Now;
 						
 						Debug.WriteLine(string.Format("WaiteSec({0}) end.", m_WaiteSec));
 						m_WaiteSec = 0;
@@ -1947,8 +1941,7 @@ namespace OMRON
 								}
 							}
 
-							dt = DateTime.Now;
-							m_dtLast = dt;
+							m_dtLast = DateTime.Now;
 
 							snd.RetryCount++;
 							snd.LastSendTime = m_dtLast;
@@ -1962,8 +1955,7 @@ namespace OMRON
 							// (OpenGetState or the last firmware step) sits behind this entry and
 							// becomes the new head.
 							m_SyncSendList.Remove(snd);
-							dt = DateTime.Now;
-							m_dtLast = dt;
+							m_dtLast = DateTime.Now;
 						}
 
 						continue;
