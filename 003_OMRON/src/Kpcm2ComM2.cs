@@ -239,7 +239,7 @@ namespace OMRON
 			new Kpcm2CmdM2(ECmdTypeM2.ReadCtrl, "  01"),									// 1
 			new Kpcm2CmdM2(ECmdTypeM2.ModeChange, "0B00"),									// 2
 			new Kpcm2CmdM2(ECmdTypeM2.ReadCtrl, "0201"),									// 3
-			new Kpcm2CmdM2(ECmdTypeM2.WriteGeneral, "00",   0x810000, (int)BLOCK, 0),		// 4
+			new Kpcm2CmdM2(ECmdTypeM2.WriteGeneral, "00",   0x810000, BLOCK, 0),		// 4
 			new Kpcm2CmdM2(ECmdTypeM2.Operation, "10"),										// 5
 			new Kpcm2CmdM2(ECmdTypeM2.Operation, "11"),										// 6
 			new Kpcm2CmdM2(ECmdTypeM2.ReadCtrl, "0001"),									// 7
@@ -1867,7 +1867,7 @@ namespace OMRON
 					// Remaining wait = m_WaiteSec minus time since the last send or receive; e.g.
 					// 5000 ms with 1200 ms elapsed gives 3800 ms. While this is positive nothing
 					// from the list is sent, and the loop only keeps reading the port.
-					lTemp = (long) Math.Ceiling((double)m_WaiteSec - (DateTime.Now - this.m_dtLast).TotalMilliseconds);
+					lTemp = (long) Math.Ceiling(m_WaiteSec - (DateTime.Now - this.m_dtLast).TotalMilliseconds);
 					if (lTemp <= 0)
 					{
 						m_dtLast = DateTime.Now;
