@@ -17,7 +17,7 @@ namespace Tests
 			public override string TitleText { get { return "Page" + m_No; } }
 			public override string PrevBtnText { get { return m_No == 1 ? null : "Back" + m_No; } }
 			public override string NextBtnText { get { return "Next" + m_No; } }
-			public void Go(int no) { raise_Notify(this, ENotifyType.ChangeDisp, no); }
+			public void Go(int no) { OnNotify(this, ENotifyType.DisplayChange, no); }
 		}
 
 		class Form1 : WizardForm

@@ -9,7 +9,7 @@ namespace ExCtrls
 	public class WizardControl : UserControl
 	{
 		/// <summary>
-		/// ページからウィザードへの通知の種類です。ページごとに異なる呼び名は同じ値の別名です。
+		/// ページからウィザードへの通知の種類です。
 		/// </summary>
 		public enum ENotifyType
 		{
@@ -25,16 +25,6 @@ namespace ExCtrls
 			UPDATE_TITLE,
 			ENotifyProgress,
 			LedConnect,
-
-			Change = DisplayChange,
-			ChangeDisp = DisplayChange,
-			ChangeDispNo = DisplayChange,
-			REQUEST_MOVE = DisplayChange,
-			DISPLAY_CHANGE_REQUEST = DisplayChange,
-			ENotifyChangePageType = DisplayChange,
-			Command = NotifyCommand,
-			BTNCTRL = NextBtnEnableChange,
-			ENotifyBackAndNextBtn = UPDATE_BUTTON_STATE,
 		}
 
 		public delegate void NotifyEventHandler(object sender, ENotifyType type, object obj);
@@ -80,10 +70,10 @@ namespace ExCtrls
 		{
 			m_DispNo = no;
 			base.Show();
-			raise_Notify(this, ENotifyType.PrevBtnTextChange, null);
-			raise_Notify(this, ENotifyType.NextBtnTextChange, null);
-			raise_Notify(this, ENotifyType.PrevBtnEnableChange, true);
-			raise_Notify(this, ENotifyType.NextBtnEnableChange, true);
+			OnNotify(this, ENotifyType.PrevBtnTextChange, null);
+			OnNotify(this, ENotifyType.NextBtnTextChange, null);
+			OnNotify(this, ENotifyType.PrevBtnEnableChange, true);
+			OnNotify(this, ENotifyType.NextBtnEnableChange, true);
 		}
 
 		public virtual string TitleText
@@ -116,7 +106,7 @@ namespace ExCtrls
 		{
 		}
 
-		protected void raise_Notify(object sender, ENotifyType type, object obj)
+		protected void OnNotify(object sender, ENotifyType type, object obj)
 		{
 			NotifyEventHandler handler = Notify;
 			if (handler == null)
@@ -130,11 +120,6 @@ namespace ExCtrls
 				return;
 			}
 			handler(sender, type, obj);
-		}
-
-		protected void OnNotify(object sender, ENotifyType type, object obj)
-		{
-			raise_Notify(sender, type, obj);
 		}
 	}
 }

@@ -124,7 +124,7 @@ namespace OMRON
         /// </summary>
         public override void PrevBtnClick()
         {
-            raise_Notify(this, ENotifyType.REQUEST_MOVE, Kpcm2.Mode == EMode.User ? EDispNo.UserMenu : EDispNo.MainteMenu);
+            OnNotify(this, ENotifyType.DisplayChange, Kpcm2.Mode == EMode.User ? EDispNo.UserMenu : EDispNo.MainteMenu);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace OMRON
                 ResMng.ShowMsg(EMsgType.Error, ResMng.Resource.GetString("USR_BkImgChg_FileError"));
                 return;
             }
-            raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.ChangeImagePreview);
+            OnNotify(this, ENotifyType.DisplayChange, EDispNo.ChangeImagePreview);
         }
 
         /// <summary>

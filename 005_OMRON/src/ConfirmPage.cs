@@ -562,11 +562,11 @@ namespace OMRON
             switch (this.DispNo)
             {
                 case (int)EDispNo.DataSaveConfirm:
-                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.Change, EDispNo.DataSaveFileSelect);
+                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.DisplayChange, EDispNo.DataSaveFileSelect);
                     break;
 
                 case (int)EDispNo.SettingConfirm:
-                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.Change, EDispNo.SettingMenu);
+                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.DisplayChange, EDispNo.SettingMenu);
                     break;
 
                 default:
@@ -582,11 +582,11 @@ namespace OMRON
             switch (this.DispNo)
             {
                 case (int)EDispNo.DataSaveConfirm:
-                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.Change, EDispNo.DataSaveProgress);
+                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.DisplayChange, EDispNo.DataSaveProgress);
                     break;
 
                 case (int)EDispNo.SettingConfirm:
-                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.Change, EDispNo.SettingProgress);
+                    this.Notify(this, ExCtrls.WizardControl.ENotifyType.DisplayChange, EDispNo.SettingProgress);
                     break;
 
                 default:

@@ -242,11 +242,11 @@ namespace OMRON
         {
             if (Kpcm2.Mode == EMode.User)
             {
-                raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.UserMenu);
+                OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
             }
             else
             {
-                raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.MainteMenu);
+                OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
             }
         }
 
@@ -266,7 +266,7 @@ namespace OMRON
                 // The form is disabled before the notify and Open so no second click can start
                 // another connection; something outside this page has to enable it again.
                 FindForm().Enabled = false;
-                raise_Notify(this, ENotifyType.Command, ENotifyCommand.ConnectStart);
+                OnNotify(this, ENotifyType.NotifyCommand, ENotifyCommand.ConnectStart);
                 Kpcm2.ComM2.Open();
             }
             else
@@ -280,7 +280,7 @@ namespace OMRON
                 Kpcm2.ComD2.PortName = (cmbD2.SelectedItem as ItemData).Value;
 
                 FindForm().Enabled = false;
-                raise_Notify(this, ENotifyType.Command, ENotifyCommand.ConnectStart);
+                OnNotify(this, ENotifyType.NotifyCommand, ENotifyCommand.ConnectStart);
                 Kpcm2.ComD2.Open();
             }
         }

@@ -334,7 +334,7 @@ namespace OMRON
             switch (DispNo - BASE_NO)
             {
                 case (int)EDispNo.DataSaveFileSelect:
-                    OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.DataSave);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.DataSave);
                     break;
                 case (int)EDispNo.MainteMenu:
                     break;
@@ -343,7 +343,7 @@ namespace OMRON
                 case (int)EDispNo.UpdateSelect:
                     // Going back from any select screen returns to the maintenance menu through
                     // the host.
-                    OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.MainteMenu);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
                     break;
                 case (int)EDispNo.BackupConfirm:
                     // Going back from a confirm screen only redraws this page's select screen.
@@ -373,7 +373,7 @@ namespace OMRON
                     if (CheckSelectData())
                     {
                         SaveData();
-                        OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.DataSaveConfirm);
+                        OnNotify(this, ENotifyType.DisplayChange, EDispNo.DataSaveConfirm);
                     }
                     else
                     {
@@ -396,7 +396,7 @@ namespace OMRON
                 case (int)EDispNo.BackupConfirm:
                     // A confirm screen has no check of its own. The data was already validated and
                     // stored when the select screen moved forward.
-                    OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.BackupProgress);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.BackupProgress);
                     break;
                 case (int)EDispNo.RestoreSelect:
                     if (CheckSelectData())
@@ -410,7 +410,7 @@ namespace OMRON
                     }
                     break;
                 case (int)EDispNo.RestoreConfirm:
-                    OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.RestoreProgress);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.RestoreProgress);
                     break;
                 case (int)EDispNo.UpdateSelect:
                     if (CheckSelectData())
@@ -424,7 +424,7 @@ namespace OMRON
                     }
                     break;
                 case (int)EDispNo.UpdateConfirm:
-                    OnNotify(this, ENotifyType.ENotifyChangePageType, EDispNo.UpdateProgress);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.UpdateProgress);
                     break;
             }
         }
@@ -936,7 +936,7 @@ namespace OMRON
             // The host is told only after DispNo and the controls are updated, so it reads the new
             // progress state and button texts.
             OnNotify(this, ENotifyType.ENotifyProgress, null);
-            OnNotify(this, ENotifyType.ENotifyBackAndNextBtn, null);
+            OnNotify(this, ENotifyType.UPDATE_BUTTON_STATE, null);
         }
 
         /// <summary>

@@ -139,7 +139,7 @@ namespace OMRON
             switch (DispNo)
             {
                 case (int)EDispNo.InitializeSelect:
-                    raise_Notify(this, ENotifyType.DISPLAY_CHANGE_REQUEST, EDispNo.MainteMenu);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
                     break;
 
                 case (int)EDispNo.InitializeConfirm:
@@ -256,7 +256,7 @@ namespace OMRON
             // This pairs with the disable in NextBtnClick. The form must be enabled again before
             // moving to the menu, or the user is left with a locked window.
             ParentForm.Enabled = true;
-            raise_Notify(this, ENotifyType.DISPLAY_CHANGE_REQUEST, EDispNo.MainteMenu);
+            OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
         }
 
         /// <summary>
@@ -337,8 +337,8 @@ namespace OMRON
 
             // These notifications go out last, so the host reads the new title and button state
             // for the screen just set.
-            raise_Notify(this, ENotifyType.UPDATE_TITLE, null);
-            raise_Notify(this, ENotifyType.UPDATE_BUTTON_STATE, null);
+            OnNotify(this, ENotifyType.UPDATE_TITLE, null);
+            OnNotify(this, ENotifyType.UPDATE_BUTTON_STATE, null);
         }
 
         #endregion

@@ -243,7 +243,7 @@ namespace OMRON
 					else
 					{
 						// 未接続の場合は接続種類選択画面
-						raise_Notify( this, ENotifyType.REQUEST_MOVE, EDispNo.ConnectSelect );
+						OnNotify( this, ENotifyType.DisplayChange, EDispNo.ConnectSelect );
 					}
 					break;
 				}
@@ -274,7 +274,7 @@ namespace OMRON
 					else
 					{
 						// 未接続の場合は接続種類選択画面
-						raise_Notify( this, ENotifyType.REQUEST_MOVE, EDispNo.ConnectSelect );
+						OnNotify( this, ENotifyType.DisplayChange, EDispNo.ConnectSelect );
 					}
 					break;
 				}
@@ -293,7 +293,7 @@ namespace OMRON
 				case ( int )EDispNo.MainteMenu:
 				{
 					//アプリケーションの終了
-					raise_Notify( this, ENotifyType.REQUEST_MOVE, -1 );
+					OnNotify( this, ENotifyType.DisplayChange, -1 );
 					break;
 				}
 			}

@@ -283,7 +283,7 @@ namespace OMRON
                 case (int)EDispNo.DataSave:
                 {
                     // ユーザーメニュー画面に遷移
-                    raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.UserMenu);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
                     // Back always returns to the user menu, and the selection already written to
                     // DataSave is kept.
                     break;
@@ -301,8 +301,8 @@ namespace OMRON
                 case (int)EDispNo.DataSave:
                 {
                     // 定期データ保存ファイル選択画面に遷移
-                    raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.DataSaveFileSelect);
-                    // The BTNCTRL notices enable Next only while DataSave is not None.
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.DataSaveFileSelect);
+                    // The NextBtnEnableChange notices enable Next only while DataSave is not None.
                     break;
                 }
             }
@@ -346,7 +346,7 @@ namespace OMRON
             }
 
             // 次へボタン制御
-            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.None));
+            OnNotify(this, ENotifyType.NextBtnEnableChange, (Kpcm2.D2.DataSave != DataSaveType.None));
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace OMRON
             }
 
             // 次へボタン制御
-            raise_Notify(this, ENotifyType.BTNCTRL, (Kpcm2.D2.DataSave != DataSaveType.None));
+            OnNotify(this, ENotifyType.NextBtnEnableChange, (Kpcm2.D2.DataSave != DataSaveType.None));
         }
 
         #endregion

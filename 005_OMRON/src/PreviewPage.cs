@@ -222,7 +222,7 @@ namespace OMRON
         public override void PrevBtnClick()
         {
             // 背景画像変更画面
-            raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.ChangeImageBack);
+            OnNotify(this, ENotifyType.DisplayChange, EDispNo.ChangeImageBack);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace OMRON
         public override void NextBtnClick()
         {
             // 背景画像変更進捗画面
-            raise_Notify(this, ENotifyType.REQUEST_MOVE, EDispNo.ChangeImageProgress);
+            OnNotify(this, ENotifyType.DisplayChange, EDispNo.ChangeImageProgress);
         }
         #endregion
 

@@ -157,9 +157,9 @@ namespace OMRON
                     if (!Kpcm2.ExecUpdateImage())
                     {
                         if (Kpcm2.Mode == EMode.User)
-                            base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.UserMenu);
+                            base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
                         else
-                            base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.MainteMenu);
+                            base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
                     }
                     else
                     {
@@ -176,9 +176,9 @@ namespace OMRON
                     if (!Kpcm2.ExecSetSetting())
                     {
                         if (Kpcm2.Mode == EMode.User)
-                            base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.UserMenu);
+                            base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
                         else
-                            base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.MainteMenu);
+                            base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
                     }
                     else
                     {
@@ -284,7 +284,7 @@ namespace OMRON
                     MessageBox.Show(strMsg, "", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                     // 完了メッセージを出した後に画面を戻す。
-                    base.raise_Notify(this, ENotifyType.ChangeDispNo, dispNo);
+                    base.OnNotify(this, ENotifyType.DisplayChange, dispNo);
                     // The close button is re-enabled only after the job finishes. On a failure
                     // path the earlier SetControlBox(false) is never undone here.
                     SetControlBox(true);
@@ -372,9 +372,9 @@ namespace OMRON
             {
                 SetControlBox(true);
                 if (Kpcm2.Mode == EMode.User)
-                    base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.UserMenu);
+                    base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
                 else
-                    base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.MainteMenu);
+                    base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
 
                 return true;
             }

@@ -504,9 +504,9 @@ namespace OMRON
         private void ChangeToMenu()
         {
             if (Kpcm2.Mode == EMode.User)
-                base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.UserMenu);
+                base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
             else
-                base.raise_Notify(this, ENotifyType.ChangeDispNo, EDispNo.MainteMenu);
+                base.OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
 
             SetControlBox(true);
         }

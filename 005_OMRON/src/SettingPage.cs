@@ -151,12 +151,12 @@ namespace OMRON
                 if (Kpcm2.Mode == EMode.User)
                 {
                     //ユーザメニュー画面へ
-                    raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.UserMenu);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.UserMenu);
                 }
                 else
                 {
                     //管理者メニュー画面へ
-                    raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.MainteMenu);
+                    OnNotify(this, ENotifyType.DisplayChange, EDispNo.MainteMenu);
                 }
             }
         }
@@ -172,7 +172,7 @@ namespace OMRON
                 }
                 // 変更反映確認画面へ
                 m_bToConfirm = true;
-                raise_Notify(this, ENotifyType.ChangeDisp, EDispNo.SettingConfirm);
+                OnNotify(this, ENotifyType.DisplayChange, EDispNo.SettingConfirm);
             }
         }
 
@@ -215,7 +215,7 @@ namespace OMRON
             {
                 return true;
             }
-            raise_Notify(this, ENotifyType.LedConnect, false);
+            OnNotify(this, ENotifyType.LedConnect, false);
             string unit;
             if (Kpcm2.SelectUnit == EUnitType.D2)
             {

@@ -20,7 +20,7 @@ namespace OMRON
         SettingCh = 11,
     };
     /// <summary>
-    /// Values are passed as display numbers in ChangeDisp notifications and compared with DispNo,
+    /// Values are passed as display numbers in DisplayChange notifications and compared with DispNo,
     /// so renumbering changes which page answers IsDisplay.
     /// </summary>
     public enum EDispNo
