@@ -98,7 +98,7 @@ namespace Tests
 			Assert.Equal(block, setting.GetData());
 			Assert.Equal(114 * 256 + 113, setting.Units[0]);
 
-			setting.set_Units(0, 3145);
+			setting.SetUnits(0, 3145);
 			setting[23] = 2;
 			byte[] changed = setting.GetData();
 			Assert.Equal(new byte[] { 0x49, 0x0C }, changed.Skip(13).Take(2));

@@ -82,7 +82,7 @@ namespace Tests
 				Assert.Equal(1, written[20 + 5]);
 
 				// Opened again from the menu, the page reads the unit again and shows what it now holds.
-				data.D2.Setting.set_Lcds(0, 0);
+				data.D2.Setting.SetLcds(0, 0);
 				int reads = bench.Requests.Count(r => r.Contains("0x71"));
 				menu.btnMenu3.PerformClick();
 				DataGridView lcd = Panel(page, 1);

@@ -117,14 +117,14 @@ namespace OMRON
         {
             get { return m_Backups; }
         }
-        public DataSelectFile get_Backups( int idx )
+        public DataSelectFile GetBackups( int idx )
         {
             // The index is asserted in debug builds only. Out of range, or negative, it throws
             // IndexOutOfRangeException.
             Debug.Assert( m_Backups.Length > idx );
             return m_Backups[idx];
         }
-        public void set_Backups( int idx, DataSelectFile value )
+        public void SetBackups( int idx, DataSelectFile value )
         {
             Debug.Assert( m_Backups.Length > idx );
             m_Backups[idx] = value;
@@ -136,12 +136,12 @@ namespace OMRON
         {
             get { return m_Restores; }
         }
-        public DataSelectFile get_Restores( int idx )
+        public DataSelectFile GetRestores( int idx )
         {
             Debug.Assert( m_Restores.Length > idx );
             return m_Restores[idx];
         }
-        public void set_Restores( int idx, DataSelectFile value )
+        public void SetRestores( int idx, DataSelectFile value )
         {
             Debug.Assert( m_Restores.Length > idx );
             m_Restores[idx] = value;
@@ -153,12 +153,12 @@ namespace OMRON
         {
             get { return m_Updates; }
         }
-        public DataSelectFile get_Updates( int idx )
+        public DataSelectFile GetUpdates( int idx )
         {
             Debug.Assert( m_Updates.Length > idx );
             return m_Updates[idx];
         }
-        public void set_Updates( int idx, DataSelectFile value )
+        public void SetUpdates( int idx, DataSelectFile value )
         {
             Debug.Assert( m_Updates.Length > idx );
             m_Updates[idx] = value;

@@ -45,23 +45,23 @@ namespace OMRON
 
         // プロパティ
         // LCD
-        public int get_Lcds( int idx ) {
+        public int GetLcds( int idx ) {
             // Only the upper bound is asserted, and only in debug builds. A negative index, or a
             // bad index in a release build, throws the array's IndexOutOfRangeException.
             Debug.Assert( m_Lcds.Length > idx );
             return m_Lcds[idx];
         }
-        public void set_Lcds( int idx, int value ) {
+        public void SetLcds( int idx, int value ) {
             Debug.Assert( m_Lcds.Length > idx );
             m_Lcds[idx] = value;
         }
 
         // 表示系統
-        public int get_Displays( int idx ) {
+        public int GetDisplays( int idx ) {
             Debug.Assert( m_Displays.Length > idx );
             return m_Displays[idx];
         }
-        public void set_Displays( int idx, int value ) {
+        public void SetDisplays( int idx, int value ) {
             Debug.Assert( m_Displays.Length > idx );
             m_Displays[idx] = value;
         }
@@ -75,31 +75,31 @@ namespace OMRON
             }
         }
 
-        public int get_PowerSaves( int idx ) {
+        public int GetPowerSaves( int idx ) {
             Debug.Assert( m_PowerSaves.Length > idx );
             return m_PowerSaves[idx];
         }
-        public void set_PowerSaves( int idx, int value ) {
+        public void SetPowerSaves( int idx, int value ) {
             Debug.Assert( m_PowerSaves.Length > idx );
             m_PowerSaves[idx] = value;
         }
 
-        public int get_Units( int idx ) {
+        public int GetUnits( int idx ) {
             Debug.Assert( m_Units.Length > idx );
             return m_Units[idx];
         }
-        public void set_Units( int idx, int value ) {
+        public void SetUnits( int idx, int value ) {
             Debug.Assert( m_Units.Length > idx );
             m_Units[idx] = value;
         }
 
 
         // グラフ最大・最小値・警報動作設定
-        public int get_Graphs( int idx ) {
+        public int GetGraphs( int idx ) {
             Debug.Assert( m_Graphs.Length > idx );
             return m_Graphs[idx];
         }
-        public void set_Graphs( int idx, int value ) {
+        public void SetGraphs( int idx, int value ) {
             Debug.Assert( m_Graphs.Length > idx );
             m_Graphs[idx] = value;
         }

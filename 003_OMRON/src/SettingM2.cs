@@ -46,20 +46,20 @@ namespace OMRON
         }
 
         // インデクサ
-        public NodeData get_PowerCons( int idx ) {
+        public NodeData GetPowerCons( int idx ) {
             Debug.Assert( m_PowerCons.Length > idx );
             return m_PowerCons[idx];
         }
-        public void set_PowerCons( int idx, NodeData value ) {
+        public void SetPowerCons( int idx, NodeData value ) {
             Debug.Assert( m_PowerCons.Length > idx );
             m_PowerCons[idx] = value;
         }
 
-        public NodeData get_DispUnits( int idx ) {
+        public NodeData GetDispUnits( int idx ) {
             Debug.Assert( m_DispUnits.Length > idx );
             return m_DispUnits[idx];
         }
-        public void set_DispUnits( int idx, NodeData value ) {
+        public void SetDispUnits( int idx, NodeData value ) {
             Debug.Assert( m_DispUnits.Length > idx );
             m_DispUnits[idx] = value;
         }

@@ -367,11 +367,11 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetLcd_Item1"),
-                            ItemLists.LCD1Items, Kpcm2.D2.Setting.get_Lcds(0));
+                            ItemLists.LCD1Items, Kpcm2.D2.Setting.GetLcds(0));
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetLcd_Item2"),
-                            ItemLists.LCD2Items, Kpcm2.D2.Setting.get_Lcds(1));
+                            ItemLists.LCD2Items, Kpcm2.D2.Setting.GetLcds(1));
                         SetComboBoxRow(2, ResMng.Resource.GetString("CMN_D2_SetLcd_Item3"),
-                            ItemLists.LCD3Items, Kpcm2.D2.Setting.get_Lcds(2));
+                            ItemLists.LCD3Items, Kpcm2.D2.Setting.GetLcds(2));
 
                         break;
                     #endregion
@@ -393,9 +393,9 @@ namespace OMRON
                         // One display array is split across screens: indexes 0 and 1 on the
                         // control display screen, 2 and 3 here, and 4 and 5 on the event screen.
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetDisp_Item1"),
-                            ItemLists.Disp1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Num));
+                            ItemLists.Disp1Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.Num));
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetDisp_Item2"),
-                            ItemLists.Disp2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.OpenMode));
+                            ItemLists.Disp2Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.OpenMode));
 
                         break;
                     #endregion
@@ -405,9 +405,9 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetEvent_Item1"),
-                            ItemLists.Event1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Event1));
+                            ItemLists.Event1Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.Event1));
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetEvent_Item2"),
-                            ItemLists.Event2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.Event2));
+                            ItemLists.Event2Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.Event2));
 
                         break;
                     #endregion
@@ -419,13 +419,13 @@ namespace OMRON
                         // Unlike the other rows, graph values are shifted down by one before
                         // display, so stored 1 is passed as 0.
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetGraph_Item1"),
-                            ItemLists.Graph1Items, Kpcm2.D2.Setting.get_Graphs(0) - 1);
+                            ItemLists.Graph1Items, Kpcm2.D2.Setting.GetGraphs(0) - 1);
 
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetGraph_Item2"),
-                            ItemLists.Graph2Items, Kpcm2.D2.Setting.get_Graphs(1) - 1);
+                            ItemLists.Graph2Items, Kpcm2.D2.Setting.GetGraphs(1) - 1);
 
                         SetComboBoxRow(2, ResMng.Resource.GetString("CMN_D2_SetGraph_Item3"),
-                            ItemLists.Graph3Items, Kpcm2.D2.Setting.get_Graphs(2) - 1);
+                            ItemLists.Graph3Items, Kpcm2.D2.Setting.GetGraphs(2) - 1);
 
                         break;
                     #endregion
@@ -435,12 +435,12 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetPSave_Item1"),
-                             ItemLists.PwrSave1Items, Kpcm2.D2.Setting.get_PowerSaves((int)EPowerSave.Mode));
+                             ItemLists.PwrSave1Items, Kpcm2.D2.Setting.GetPowerSaves((int)EPowerSave.Mode));
 
                         // The second power-saving value is an integer from 0 to 9999 with no
                         // decimals.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.get_PowerSaves((int)EPowerSave.Time));
+                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.GetPowerSaves((int)EPowerSave.Time));
 
                         break;
                     #endregion
@@ -452,12 +452,12 @@ namespace OMRON
                         // Stored 1234 shows as 123.4, and the range 0..999.9 matches stored
                         // 0..9999.
                         SetNumUpDownRow(0, ResMng.Resource.GetString("CMN_D2_SetUnit_Item1"), 0, (decimal)999.9, 1,
-                            (decimal)Kpcm2.D2.Setting.get_Units((int)EUnit.PS) / PS_SCALE);
+                            (decimal)Kpcm2.D2.Setting.GetUnits((int)EUnit.PS) / PS_SCALE);
 
                         // The stored value is divided by 1000 and shown with three decimals.
                         // Stored 1234 shows as 1.234.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetUnit_Item2"), 0, (decimal)9.999, 3,
-                            (decimal)Kpcm2.D2.Setting.get_Units((int)EUnit.UUM) / UUM_SCALE);
+                            (decimal)Kpcm2.D2.Setting.GetUnits((int)EUnit.UUM) / UUM_SCALE);
 
                         break;
                     #endregion
@@ -478,20 +478,20 @@ namespace OMRON
 
                         // Only a stored Connect of exactly 1 shows as checked; every other value
                         // shows unchecked.
-                        SetConnectNoRow(0, ResMng.Resource.GetString("MNT_M2_SetPwc_Item1"), Kpcm2.M2.Setting.get_PowerCons(0).Connect == 1,
-                            Kpcm2.M2.Setting.get_PowerCons(0).UnitNo);
+                        SetConnectNoRow(0, ResMng.Resource.GetString("MNT_M2_SetPwc_Item1"), Kpcm2.M2.Setting.GetPowerCons(0).Connect == 1,
+                            Kpcm2.M2.Setting.GetPowerCons(0).UnitNo);
 
-                        SetConnectNoRow(1, ResMng.Resource.GetString("MNT_M2_SetPwc_Item2"), Kpcm2.M2.Setting.get_PowerCons(1).Connect == 1,
-                            Kpcm2.M2.Setting.get_PowerCons(1).UnitNo);
+                        SetConnectNoRow(1, ResMng.Resource.GetString("MNT_M2_SetPwc_Item2"), Kpcm2.M2.Setting.GetPowerCons(1).Connect == 1,
+                            Kpcm2.M2.Setting.GetPowerCons(1).UnitNo);
 
-                        SetConnectNoRow(2, ResMng.Resource.GetString("MNT_M2_SetPwc_Item3"), Kpcm2.M2.Setting.get_PowerCons(2).Connect == 1,
-                            Kpcm2.M2.Setting.get_PowerCons(2).UnitNo);
+                        SetConnectNoRow(2, ResMng.Resource.GetString("MNT_M2_SetPwc_Item3"), Kpcm2.M2.Setting.GetPowerCons(2).Connect == 1,
+                            Kpcm2.M2.Setting.GetPowerCons(2).UnitNo);
 
-                        SetConnectNoRow(3, ResMng.Resource.GetString("MNT_M2_SetPwc_Item4"), Kpcm2.M2.Setting.get_PowerCons(3).Connect == 1,
-                            Kpcm2.M2.Setting.get_PowerCons(3).UnitNo);
+                        SetConnectNoRow(3, ResMng.Resource.GetString("MNT_M2_SetPwc_Item4"), Kpcm2.M2.Setting.GetPowerCons(3).Connect == 1,
+                            Kpcm2.M2.Setting.GetPowerCons(3).UnitNo);
 
-                        SetConnectNoRow(4, ResMng.Resource.GetString("MNT_M2_SetPwc_Item5"), Kpcm2.M2.Setting.get_PowerCons(4).Connect == 1,
-                            Kpcm2.M2.Setting.get_PowerCons(4).UnitNo);
+                        SetConnectNoRow(4, ResMng.Resource.GetString("MNT_M2_SetPwc_Item5"), Kpcm2.M2.Setting.GetPowerCons(4).Connect == 1,
+                            Kpcm2.M2.Setting.GetPowerCons(4).UnitNo);
                         break;
                     #endregion
 
@@ -504,16 +504,16 @@ namespace OMRON
                         }
 
                         this.AddColumnConnectNoText();
-                        SetConnectNoRowText(0, ResMng.Resource.GetString("MNT_M2_SetDisp_Item1"), Kpcm2.M2.Setting.get_DispUnits(0).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(0).UnitNo, Kpcm2.M2.Setting.DispIDs[0]);
-                        SetConnectNoRowText(1, ResMng.Resource.GetString("MNT_M2_SetDisp_Item2"), Kpcm2.M2.Setting.get_DispUnits(1).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(1).UnitNo, Kpcm2.M2.Setting.DispIDs[1]);
-                        SetConnectNoRowText(2, ResMng.Resource.GetString("MNT_M2_SetDisp_Item3"), Kpcm2.M2.Setting.get_DispUnits(2).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(2).UnitNo, Kpcm2.M2.Setting.DispIDs[2]);
-                        SetConnectNoRowText(3, ResMng.Resource.GetString("MNT_M2_SetDisp_Item4"), Kpcm2.M2.Setting.get_DispUnits(3).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(3).UnitNo, Kpcm2.M2.Setting.DispIDs[3]);
-                        SetConnectNoRowText(4, ResMng.Resource.GetString("MNT_M2_SetDisp_Item5"), Kpcm2.M2.Setting.get_DispUnits(4).Connect,
-                            Kpcm2.M2.Setting.get_DispUnits(4).UnitNo, Kpcm2.M2.Setting.DispIDs[4]);
+                        SetConnectNoRowText(0, ResMng.Resource.GetString("MNT_M2_SetDisp_Item1"), Kpcm2.M2.Setting.GetDispUnits(0).Connect,
+                            Kpcm2.M2.Setting.GetDispUnits(0).UnitNo, Kpcm2.M2.Setting.DispIDs[0]);
+                        SetConnectNoRowText(1, ResMng.Resource.GetString("MNT_M2_SetDisp_Item2"), Kpcm2.M2.Setting.GetDispUnits(1).Connect,
+                            Kpcm2.M2.Setting.GetDispUnits(1).UnitNo, Kpcm2.M2.Setting.DispIDs[1]);
+                        SetConnectNoRowText(2, ResMng.Resource.GetString("MNT_M2_SetDisp_Item3"), Kpcm2.M2.Setting.GetDispUnits(2).Connect,
+                            Kpcm2.M2.Setting.GetDispUnits(2).UnitNo, Kpcm2.M2.Setting.DispIDs[2]);
+                        SetConnectNoRowText(3, ResMng.Resource.GetString("MNT_M2_SetDisp_Item4"), Kpcm2.M2.Setting.GetDispUnits(3).Connect,
+                            Kpcm2.M2.Setting.GetDispUnits(3).UnitNo, Kpcm2.M2.Setting.DispIDs[3]);
+                        SetConnectNoRowText(4, ResMng.Resource.GetString("MNT_M2_SetDisp_Item5"), Kpcm2.M2.Setting.GetDispUnits(4).Connect,
+                            Kpcm2.M2.Setting.GetDispUnits(4).UnitNo, Kpcm2.M2.Setting.DispIDs[4]);
                         break;
                     #endregion
 
@@ -531,10 +531,10 @@ namespace OMRON
                         this.AddColumnCombine();
 
                         SetComboBoxRow(0, ResMng.Resource.GetString("CMN_D2_SetCtrlDisp_Item1"),
-                            ItemLists.CtrlDisp1Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.ControlLed1));
+                            ItemLists.CtrlDisp1Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.ControlLed1));
 
                         SetComboBoxRow(1, ResMng.Resource.GetString("CMN_D2_SetCtrlDisp_Item2"),
-                            ItemLists.CtrlDisp2Items, Kpcm2.D2.Setting.get_Displays((int)EDisplay.ControlLed2));
+                            ItemLists.CtrlDisp2Items, Kpcm2.D2.Setting.GetDisplays((int)EDisplay.ControlLed2));
 
                         break;
                     #endregion
@@ -875,45 +875,45 @@ namespace OMRON
             switch (base.DispNo)
             {
                 case (int)SetNo.D2_SetLcd:
-                    d2.set_Lcds(row, (int)value);
+                    d2.SetLcds(row, (int)value);
                     break;
                 case (int)SetNo.D2_SetBuzzer:
                     d2.Buzzer = (int)value;
                     break;
                 case (int)SetNo.D2_SetDisp:
-                    d2.set_Displays((int)EDisplay.Num + row, (int)value);
+                    d2.SetDisplays((int)EDisplay.Num + row, (int)value);
                     break;
                 case (int)SetNo.D2_SetEvent:
-                    d2.set_Displays((int)EDisplay.Event1 + row, (int)value);
+                    d2.SetDisplays((int)EDisplay.Event1 + row, (int)value);
                     break;
                 case (int)SetNo.D2_SetGraph:
-                    d2.set_Graphs(row, (int)value + 1);
+                    d2.SetGraphs(row, (int)value + 1);
                     break;
                 case (int)SetNo.D2_SetPSave:
-                    d2.set_PowerSaves(row, Convert.ToInt32(value));
+                    d2.SetPowerSaves(row, Convert.ToInt32(value));
                     break;
                 case (int)SetNo.D2_SetUnit:
                     // 表示値を 10 倍（1 行目）または 1000 倍（2 行目）して保存する
-                    d2.set_Units(row, (int)Math.Round(Convert.ToDecimal(value) * (row == 0 ? 10 : 1000)));
+                    d2.SetUnits(row, (int)Math.Round(Convert.ToDecimal(value) * (row == 0 ? 10 : 1000)));
                     break;
                 case (int)SetNo.D2_SetCtrlDisp:
-                    d2.set_Displays((int)EDisplay.ControlLed1 + row, (int)value);
+                    d2.SetDisplays((int)EDisplay.ControlLed1 + row, (int)value);
                     break;
                 case (int)SetNo.M2_SetPwr:
                     if (col == colConnect)
                     {
-                        m2.get_PowerCons(row).Connect = (bool)value ? 1 : 0;
+                        m2.GetPowerCons(row).Connect = (bool)value ? 1 : 0;
                     }
                     else if (col == colUnitNo)
                     {
-                        m2.get_PowerCons(row).UnitNo = int.Parse(value.ToString());
+                        m2.GetPowerCons(row).UnitNo = int.Parse(value.ToString());
                     }
                     break;
                 case (int)SetNo.M2_SetDisp:
                     if (col == colCmbConnect)
                     {
                         // 接続の種類でユニット番号の範囲が変わるので行を作り直す
-                        NodeData node = m2.get_DispUnits(row);
+                        NodeData node = m2.GetDispUnits(row);
                         node.Connect = colCmbConnect.Items.IndexOf(value);
                         m_bRefreshRow = true;
                         SetConnectNoRowText(row, dgvData.Rows[row].Cells[colTitle.Index].Value as string, node.Connect, node.UnitNo, m2.DispIDs[row]);
@@ -923,7 +923,7 @@ namespace OMRON
                     }
                     else if (col == colUnitNo)
                     {
-                        m2.get_DispUnits(row).UnitNo = int.Parse(value.ToString());
+                        m2.GetDispUnits(row).UnitNo = int.Parse(value.ToString());
                     }
                     else if (col == colIdentNum)
                     {

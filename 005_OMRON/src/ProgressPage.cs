@@ -256,39 +256,39 @@ namespace OMRON
                 // A row is shown only if its item was selected. Row 3 exists only for update;
                 // backup and restore hide it.
                 case EDispNo.BackupProgress:
-                    prgbItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
-                    lblPrgItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
-                    lblItem1.Visible = aUnit.get_Backups((int)EBackup.SelValue).Select;
-                    prgbItem2.Visible = aUnit.get_Backups((int)EBackup.Data).Select;
-                    lblPrgItem2.Visible = aUnit.get_Backups((int)EBackup.Data).Select;
-                    lblItem2.Visible = aUnit.get_Backups((int)EBackup.Data).Select;
+                    prgbItem1.Visible = aUnit.GetBackups((int)EBackup.SelValue).Select;
+                    lblPrgItem1.Visible = aUnit.GetBackups((int)EBackup.SelValue).Select;
+                    lblItem1.Visible = aUnit.GetBackups((int)EBackup.SelValue).Select;
+                    prgbItem2.Visible = aUnit.GetBackups((int)EBackup.Data).Select;
+                    lblPrgItem2.Visible = aUnit.GetBackups((int)EBackup.Data).Select;
+                    lblItem2.Visible = aUnit.GetBackups((int)EBackup.Data).Select;
                     prgbItem3.Visible = false;
                     lblPrgItem3.Visible = false;
                     lblItem3.Visible = false;
                     break;
 
                 case EDispNo.RestoreProgress:
-                    prgbItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
-                    lblPrgItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
-                    lblItem1.Visible = aUnit.get_Restores((int)EResotre.SelValue).Select;
-                    prgbItem2.Visible = aUnit.get_Restores((int)EResotre.Data).Select;
-                    lblPrgItem2.Visible = aUnit.get_Restores((int)EResotre.Data).Select;
-                    lblItem2.Visible = aUnit.get_Restores((int)EResotre.Data).Select;
+                    prgbItem1.Visible = aUnit.GetRestores((int)EResotre.SelValue).Select;
+                    lblPrgItem1.Visible = aUnit.GetRestores((int)EResotre.SelValue).Select;
+                    lblItem1.Visible = aUnit.GetRestores((int)EResotre.SelValue).Select;
+                    prgbItem2.Visible = aUnit.GetRestores((int)EResotre.Data).Select;
+                    lblPrgItem2.Visible = aUnit.GetRestores((int)EResotre.Data).Select;
+                    lblItem2.Visible = aUnit.GetRestores((int)EResotre.Data).Select;
                     prgbItem3.Visible = false;
                     lblPrgItem3.Visible = false;
                     lblItem3.Visible = false;
                     break;
 
                 case EDispNo.UpdateProgress:
-                    prgbItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
-                    lblPrgItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
-                    lblItem1.Visible = aUnit.get_Updates((int)EUpdate.SelValue).Select;
-                    prgbItem2.Visible = aUnit.get_Updates((int)EUpdate.Data).Select;
-                    lblPrgItem2.Visible = aUnit.get_Updates((int)EUpdate.Data).Select;
-                    lblItem2.Visible = aUnit.get_Updates((int)EUpdate.Data).Select;
-                    prgbItem3.Visible = aUnit.get_Updates((int)EUpdate.ImagePath).Select;
-                    lblPrgItem3.Visible = aUnit.get_Updates((int)EUpdate.ImagePath).Select;
-                    lblItem3.Visible = aUnit.get_Updates((int)EUpdate.ImagePath).Select;
+                    prgbItem1.Visible = aUnit.GetUpdates((int)EUpdate.SelValue).Select;
+                    lblPrgItem1.Visible = aUnit.GetUpdates((int)EUpdate.SelValue).Select;
+                    lblItem1.Visible = aUnit.GetUpdates((int)EUpdate.SelValue).Select;
+                    prgbItem2.Visible = aUnit.GetUpdates((int)EUpdate.Data).Select;
+                    lblPrgItem2.Visible = aUnit.GetUpdates((int)EUpdate.Data).Select;
+                    lblItem2.Visible = aUnit.GetUpdates((int)EUpdate.Data).Select;
+                    prgbItem3.Visible = aUnit.GetUpdates((int)EUpdate.ImagePath).Select;
+                    lblPrgItem3.Visible = aUnit.GetUpdates((int)EUpdate.ImagePath).Select;
+                    lblItem3.Visible = aUnit.GetUpdates((int)EUpdate.ImagePath).Select;
                     break;
             }
 
@@ -302,15 +302,15 @@ namespace OMRON
                         // that row and feeds progress to the next one. Example: with M2 update and
                         // SelValue selected, the bars start at 0/100/100, and only row 1 tracks
                         // progress.
-                        prgbItem1.Value = Kpcm2.M2.get_Updates((int)EUpdate.SelValue).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.M2.GetUpdates((int)EUpdate.SelValue).Select ? 0 : 100;
                         prgbItem2.Value = 100;
                         prgbItem3.Value = 100;
                     }
                     else
                     {
-                        prgbItem1.Value = Kpcm2.D2.get_Updates((int)EUpdate.SelValue).Select ? 0 : 100;
-                        prgbItem2.Value = Kpcm2.D2.get_Updates((int)EUpdate.Data).Select ? 0 : 100;
-                        prgbItem3.Value = Kpcm2.D2.get_Updates((int)EUpdate.ImagePath).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.D2.GetUpdates((int)EUpdate.SelValue).Select ? 0 : 100;
+                        prgbItem2.Value = Kpcm2.D2.GetUpdates((int)EUpdate.Data).Select ? 0 : 100;
+                        prgbItem3.Value = Kpcm2.D2.GetUpdates((int)EUpdate.ImagePath).Select ? 0 : 100;
                     }
 
                     // If the update does not start, the page returns to the menu. ChangeToMenu
@@ -331,14 +331,14 @@ namespace OMRON
                 case EDispNo.RestoreProgress:
                     if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
-                        prgbItem1.Value = Kpcm2.M2.get_Restores((int)EResotre.SelValue).Select ? 0 : 100;
-                        prgbItem2.Value = Kpcm2.M2.get_Restores((int)EResotre.Data).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.M2.GetRestores((int)EResotre.SelValue).Select ? 0 : 100;
+                        prgbItem2.Value = Kpcm2.M2.GetRestores((int)EResotre.Data).Select ? 0 : 100;
                         prgbItem3.Value = 100;
                     }
                     else
                     {
-                        prgbItem1.Value = Kpcm2.D2.get_Restores((int)EResotre.SelValue).Select ? 0 : 100;
-                        prgbItem2.Value = Kpcm2.D2.get_Restores((int)EResotre.Data).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.D2.GetRestores((int)EResotre.SelValue).Select ? 0 : 100;
+                        prgbItem2.Value = Kpcm2.D2.GetRestores((int)EResotre.Data).Select ? 0 : 100;
                         prgbItem3.Value = 100;
                     }
 
@@ -355,14 +355,14 @@ namespace OMRON
                 case EDispNo.BackupProgress:
                     if (Kpcm2.SelectUnit == EUnitType.M2)
                     {
-                        prgbItem1.Value = Kpcm2.M2.get_Backups((int)EBackup.SelValue).Select ? 0 : 100;
-                        prgbItem2.Value = Kpcm2.M2.get_Backups((int)EBackup.Data).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.M2.GetBackups((int)EBackup.SelValue).Select ? 0 : 100;
+                        prgbItem2.Value = Kpcm2.M2.GetBackups((int)EBackup.Data).Select ? 0 : 100;
                         prgbItem3.Value = 100;
                     }
                     else
                     {
-                        prgbItem1.Value = Kpcm2.D2.get_Backups((int)EBackup.SelValue).Select ? 0 : 100;
-                        prgbItem2.Value = Kpcm2.D2.get_Backups((int)EBackup.Data).Select ? 0 : 100;
+                        prgbItem1.Value = Kpcm2.D2.GetBackups((int)EBackup.SelValue).Select ? 0 : 100;
+                        prgbItem2.Value = Kpcm2.D2.GetBackups((int)EBackup.Data).Select ? 0 : 100;
                         prgbItem3.Value = 100;
                     }
 

@@ -258,7 +258,7 @@ namespace OMRON
             // unused and takes no part in the duplicate check.
             for (int i = 0; i < (int)EPwc.Num; i++)
             {
-                NodeData cons = set.get_PowerCons(i);
+                NodeData cons = set.GetPowerCons(i);
                 if (cons.Connect != 0)
                 {
                     // A repeated unit number ends the scan at once, so at most one warning is
@@ -284,7 +284,7 @@ namespace OMRON
             // any other connection type are skipped.
             for (int i = 0; i < 5; i++)
             {
-                NodeData node = set.get_DispUnits(i);
+                NodeData node = set.GetDispUnits(i);
                 if (node.Connect == (int) ECommConnect.emCommConnect_COMMON_MAH)
                 {
                     if (listDispUnits.Contains(node.UnitNo))
