@@ -137,8 +137,7 @@ namespace ExCtrls
             }
         }
 
-        [SpecialName]
-        protected void raise_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        protected void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // Copying to a local keeps a concurrent remove from nulling the delegate between the
             // check and the call.
@@ -165,8 +164,7 @@ namespace ExCtrls
             }
         }
 
-        [SpecialName]
-        protected void raise_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
+        protected void OnErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
             SerialErrorReceivedEventHandler eh = m_ErrorReceived;
             if (eh!=null)
