@@ -149,7 +149,7 @@ namespace OMRON
         private Kpcm2ComNotifyEventHandler m_evNotify;
         
         private bool    m_bOpen;       // $B%j!<%I%^%$%H%9%$%C%A(B
-        private int     m_WaiteSec;         // $B%3%^%s%IAw?.8e$NBT$A;~4V(B
+        private int     m_WaitMsec;         // $B%3%^%s%IAw?.8e$NBT$A;~4V(B
         private int     m_ReopenRetryCount; // $B@\B3%j%H%i%$2s?t(B
         private System.DateTime m_dtLast; // $B:G8e$KAw?.$7$?;~4V(B
         private AutoResetEvent m_Event;    // $B:FAu?.BT$A$N%$%Y%s%H(B
@@ -517,7 +517,7 @@ namespace OMRON
 		public void Reopen(System.Boolean bEcho) {
 			Port.Close();
 			m_ReopenRetryCount = ReopenRetryTimes;
-			m_WaiteSec = ReopenFirstInterval;
+			m_WaitMsec = ReopenFirstInterval;
 			if (bEcho) {
 				SendAdd(ECommand.Echo, 0, CreateCommand(ECommand.Echo, ECHOTEXT, 32), null, ReopenInterval);
 			}
@@ -556,7 +556,7 @@ namespace OMRON
             m_SyncSendList = ArrayList.Synchronized(list);
 
             m_bOpen = false;
-            m_WaiteSec = 0;
+            m_WaitMsec = 0;
         }
         //
         //  $BAw?.9=B$BN$NE83+(B
@@ -1644,13 +1644,13 @@ namespace OMRON
                     // While a reopen delay is pending, nothing is sent or reopened. The loop
                     // sleeps until the delay has elapsed since m_dtLast, unless the event is
                     // signaled first.
-                    if (m_WaiteSec != 0) {
+                    if (m_WaitMsec != 0) {
                         TimeSpan ts = DateTime.Now - m_dtLast;
-                        long wait = (long)Math.Ceiling(m_WaiteSec - ts.TotalMilliseconds);
+                        long wait = (long)Math.Ceiling(m_WaitMsec - ts.TotalMilliseconds);
                         if (wait <= 0L) {
                             m_dtLast = DateTime.Now;
-                            System.Diagnostics.Debug.WriteLine(string.Format("WaiteSec({0}) end.", m_WaiteSec));
-                            m_WaiteSec = 0;
+                            System.Diagnostics.Debug.WriteLine(string.Format("WaitMsec({0}) end.", m_WaitMsec));
+                            m_WaitMsec = 0;
                         } else {
                             m_Event.WaitOne((int)wait, false);
                         }
@@ -1670,7 +1670,7 @@ namespace OMRON
                             			OnNotify(EKpcm2ComNotifyType.Error, 0, null);
                             			break;
                             		}
-                            		m_WaiteSec = ReopenInterval;
+                            		m_WaitMsec = ReopenInterval;
                            			System.Diagnostics.Debug.WriteLine("SendWorker_DoWork:" + exception2.Message);
                             	}
                             }

@@ -32,7 +32,7 @@ namespace OMRON
 		private bool m_bOpen;
 
 		// Mainスレッドの待機時間
-		private int m_WaiteSec;
+		private int m_WaitMsec;
 
 		// リトライ回数
 		private int m_GetStateRetryCount;
@@ -544,7 +544,7 @@ namespace OMRON
 
 			// 通信初期値
 			m_RcvMode = ERecvMode.WaitSlave;
-			m_WaiteSec = WaitTimeRecvEventReq;
+			m_WaitMsec = WaitTimeRecvEventReq;
 			m_GetStateRetryCount = 0;
 
 			// 初期コマンド送信
@@ -1472,7 +1472,7 @@ namespace OMRON
 				// 待機延長コマンド(モード切替)
 				else if (type == ECmdTypeM2.ModeChange)
 				{
-					m_WaiteSec = WaitTimeRecvEventReq;
+					m_WaitMsec = WaitTimeRecvEventReq;
 				}
 				// 待機延長(書き換え命令)
 				else if (type == ECmdTypeM2.Operation)
@@ -1482,7 +1482,7 @@ namespace OMRON
 					if (FirmUpdateCmds[index1].Kind == "11")
 					{
 						// コマンド送信後はMainスレッドの待機を延ばしてスレーブからの要求を待つ
-						m_WaiteSec = WaitTimeRecvEventReq;
+						m_WaitMsec = WaitTimeRecvEventReq;
 						m_RcvMode = ERecvMode.WaitSlave;
 						m_GetStateRetryCount = 0;
 					}
@@ -1573,7 +1573,7 @@ namespace OMRON
 					if (iRet < GetStateRetryTimes)
 					{
 						// 通信が確立しない場合は、再送まで15秒待つ
-						m_WaiteSec = WaitTimeRetryGetState;
+						m_WaitMsec = WaitTimeRetryGetState;
 						m_RcvMode = ERecvMode.WaitSlave;
 						SendOpenGetState();
 					}
@@ -1595,7 +1595,7 @@ namespace OMRON
 						m_GetStateRetryCount = iRet;
 						if (iRet < GetStateRetryTimes)
 						{
-							m_WaiteSec = WaitTimeRetryGetState;
+							m_WaitMsec = WaitTimeRetryGetState;
 							m_RcvMode = ERecvMode.WaitSlave;
 
 							i = snd.Num1;
@@ -1735,7 +1735,7 @@ namespace OMRON
 
 				// After EventRes the loop waits a further 1000 ms before sending from the list
 				// again, and goes back to Normal mode so replies are matched again.
-				m_WaiteSec = WaitTimeSendEventRes;
+				m_WaitMsec = WaitTimeSendEventRes;
 				m_RcvMode = ERecvMode.Normal;
 			}
 		}
@@ -1862,18 +1862,18 @@ namespace OMRON
 
 				// ここからは送信用--------------------------
 				// Mainスレッドが待ってほしい時間
-				if (m_WaiteSec != 0)
+				if (m_WaitMsec != 0)
 				{
-					// Remaining wait = m_WaiteSec minus time since the last send or receive; e.g.
+					// Remaining wait = m_WaitMsec minus time since the last send or receive; e.g.
 					// 5000 ms with 1200 ms elapsed gives 3800 ms. While this is positive nothing
 					// from the list is sent, and the loop only keeps reading the port.
-					lTemp = (long) Math.Ceiling(m_WaiteSec - (DateTime.Now - this.m_dtLast).TotalMilliseconds);
+					lTemp = (long) Math.Ceiling(m_WaitMsec - (DateTime.Now - this.m_dtLast).TotalMilliseconds);
 					if (lTemp <= 0)
 					{
 						m_dtLast = DateTime.Now;
 						
-						Debug.WriteLine(string.Format("WaiteSec({0}) end.", m_WaiteSec));
-						m_WaiteSec = 0;
+						Debug.WriteLine(string.Format("WaitMsec({0}) end.", m_WaitMsec));
+						m_WaitMsec = 0;
 
 						// リストの送信を行う
 						if (m_RcvMode == ERecvMode.WaitSlave)

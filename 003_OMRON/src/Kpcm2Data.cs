@@ -399,9 +399,9 @@ namespace OMRON
                 if (m_M2.Updates[0].Select)
                 {
                     byte[] buf = BinaryFileRead(m_M2.Updates[0].FileName, ResMng.Resource.GetString("MNT_M2_Update_Item1_Type"));
-                    // M2 firmware is sent as hex text, not raw bytes. BytesToAskii passes null
+                    // M2 firmware is sent as hex text, not raw bytes. BytesToAscii passes null
                     // through, so the check below also covers a failed file read.
-                    buf = BytesToAskii(buf);
+                    buf = BytesToAscii(buf);
                     if (buf == null)
                         return false;
                     m_ComM2.SendFirmUpdate(buf);
@@ -742,7 +742,7 @@ namespace OMRON
         /// to a multiple of 4 with '0' characters. For example, {0x1A, 0xFF} rounds up to 4 bytes
         /// and becomes the 8 characters "1AFF0000". Null input gives null.
         /// </summary>
-        private byte[] BytesToAskii(byte[] src_datas)
+        private byte[] BytesToAscii(byte[] src_datas)
         {
             byte[] dest_datas = null;
             if (src_datas == null)

@@ -20,10 +20,6 @@ namespace OMRON
 			m_SettingM2 = new SettingM2();
 		}
 		
-		private void fp()
-		{
-		}
-		
 		
 		public SettingM2 Setting
 		{
