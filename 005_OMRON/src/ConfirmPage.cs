@@ -251,7 +251,7 @@ namespace OMRON
                         this.lblCon1.Text += string.Format(
                             "　{0}：{1}\n",
                             ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            D2Set.PowerSaves[(int)EPowerSave.Time]);
+                            D2Set.PowerSaves[(int)EPowerSave.BasePower]);
 
                         this.lblCon1.Text += "\n";
                         #endregion

@@ -440,7 +440,7 @@ namespace OMRON
                         // The second power-saving value is an integer from 0 to 9999 with no
                         // decimals.
                         SetNumUpDownRow(1, ResMng.Resource.GetString("CMN_D2_SetPSave_Item2"),
-                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.GetPowerSaves((int)EPowerSave.Time));
+                            MIN_BASE_POWER, MAX_BASE_POWER, 0, Kpcm2.D2.Setting.GetPowerSaves((int)EPowerSave.BasePower));
 
                         break;
                     #endregion

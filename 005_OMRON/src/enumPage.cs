@@ -115,7 +115,7 @@ namespace OMRON
     public enum EPowerSave
     {
         Mode = 0,
-        Time = 1,
+        BasePower = 1,
     }
     /// <summary>
     /// SettingD2 の単位設定（Units）の添字
