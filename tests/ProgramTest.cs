@@ -11,7 +11,7 @@ namespace Tests
 	[Collection("UI")]
 	public class ProgramTest
 	{
-		private static readonly string Bin = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ProgramTest).Assembly.CodeBase).LocalPath), "../../../../004_OMRON/bin/Debug/net48"));
+		private static readonly string Bin = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ProgramTest).Assembly.CodeBase).LocalPath), "../../../../OMRON/Maintenance/bin/Debug/net48"));
 
 		private static Process Start(string dir)
 		{
