@@ -597,13 +597,13 @@ namespace OMRON
         //  $BC1=c%3%^%s%I$NAw?.9=B$BN$NE83+(B
         //
         private byte[] CreateCommand(ECommand code) {
-            byte[] array = new byte[4];
-            array[0] = STX;
-            array[1] = (byte)code;
+            byte[] cmd = new byte[4];
+            cmd[0] = STX;
+            cmd[1] = (byte)code;
 
-            array[2] = ETX;
-            array[array.Length - 1] = GetBcc(array);
-            return array;
+            cmd[2] = ETX;
+            cmd[cmd.Length - 1] = GetBcc(cmd);
+            return cmd;
         }
 
         private byte[] CreateCommand(ECommand code, byte addr, byte[] data) {
@@ -631,23 +631,23 @@ namespace OMRON
         }
 
         private byte[] CreateCommand(ECommand code, byte addr, byte len) {
-            byte[] array = new byte[6];
+            byte[] cmd = new byte[6];
 
-            array[0] = STX;
-            array[1] = (byte)code;
-            array[2] = addr;
-            array[3] = len;
+            cmd[0] = STX;
+            cmd[1] = (byte)code;
+            cmd[2] = addr;
+            cmd[3] = len;
 
-            array[4] = ETX;
-            array[array.Length - 1] = GetBcc(array);
+            cmd[4] = ETX;
+            cmd[cmd.Length - 1] = GetBcc(cmd);
 
-            return array;
+            return cmd;
         }
         //
         //  GetDara$BAw?.9=B$BN$E83+(B
         //
         private byte[] CreateCommand(ECommand code, EGetDataType type, ushort count) {
-            byte[] array = new byte[9];
+            byte[] cmd = new byte[9];
 
             uint address = GetDataRanges[(int)type, 0] + 0xE20000;
             uint Length = GetDataRanges[(int)type, 1];
@@ -664,59 +664,59 @@ namespace OMRON
                 len = (Size - count) * Length;
             }
             
-            array[0] = STX;
-            array[1] = (byte)code;
+            cmd[0] = STX;
+            cmd[1] = (byte)code;
             // $B<hF@%G!<%?3+;OHV(B
-            array[2] = (byte)start;
-            array[3] = (byte)(start >> 8);
-            array[4] = (byte)(start >> 16);
-            array[5] = (byte)(start >> 24);
+            cmd[2] = (byte)start;
+            cmd[3] = (byte)(start >> 8);
+            cmd[4] = (byte)(start >> 16);
+            cmd[5] = (byte)(start >> 24);
 
-            array[6] = (byte)len;
-            array[7] = ETX;
-            array[array.Length - 1] = GetBcc(array);
-            return array;
+            cmd[6] = (byte)len;
+            cmd[7] = ETX;
+            cmd[cmd.Length - 1] = GetBcc(cmd);
+            return cmd;
         }
 
         private byte[] CreateCommand(ECommand code, byte[] data) {
-            byte[] array = new byte[data.Length + 4];
+            byte[] cmd = new byte[data.Length + 4];
 
-            array[0] = STX;
-            array[1] = (byte)code;
+            cmd[0] = STX;
+            cmd[1] = (byte)code;
 
-            System.Array.Copy(data, 0, array, 2, data.Length);
+            System.Array.Copy(data, 0, cmd, 2, data.Length);
 
-            array[data.Length + 2] = ETX;
-            array[array.Length - 1] = GetBcc(array);
+            cmd[data.Length + 2] = ETX;
+            cmd[cmd.Length - 1] = GetBcc(cmd);
 
-            return array;
+            return cmd;
         }
         
         private byte[] CreateCommand(ECommand code, ushort data) {
-            byte[] array = new byte[6];
+            byte[] cmd = new byte[6];
 
-            array[0] = STX;
-            array[1] = (byte)code;
-            array[2] = (byte)data;
-            array[3] = (byte)(data >> 8);
+            cmd[0] = STX;
+            cmd[1] = (byte)code;
+            cmd[2] = (byte)data;
+            cmd[3] = (byte)(data >> 8);
 
-            array[4] = ETX;
-            array[array.Length - 1] = GetBcc(array);
-            return array;
+            cmd[4] = ETX;
+            cmd[cmd.Length - 1] = GetBcc(cmd);
+            return cmd;
         }
         //
         //  $BJ8;zNs(BAw?.9=B$BN$E83+(B
         //
         private byte[] CreateCommand(ECommand code, string data, int len) {
-            byte[] array = new byte[len];
+            byte[] bytes = new byte[len];
             
             int byteCount = Encoding.ASCII.GetByteCount(data);
             if (byteCount < len) {
                 data = data + new string(' ', len - byteCount);
             }
-            Encoding.ASCII.GetBytes(data, 0, data.Length, array, 0);
+            Encoding.ASCII.GetBytes(data, 0, data.Length, bytes, 0);
             
-            return CreateCommand(code, array);
+            return CreateCommand(code, bytes);
         }
         //
         //  BCC$B$N:n@.(B
