@@ -224,7 +224,7 @@ namespace OMRON
             }
         }
 
-        protected void raise_Notify(object sender, EKpcm2ComNotifyType type, int code, object obj) {
+        protected void RaiseNotify(object sender, EKpcm2ComNotifyType type, int code, object obj) {
             // Copied to a local so an unsubscribe on another thread cannot null the delegate
             // between the check and the call.
             Kpcm2ComNotifyEventHandler handler = m_evNotify;
@@ -332,7 +332,7 @@ namespace OMRON
                 Port.DiscardInBuffer();
                 Port.DiscardOutBuffer();
             } catch (Exception) {
-                raise_Notify(this, EKpcm2ComNotifyType.Error, 0, null);
+                RaiseNotify(this, EKpcm2ComNotifyType.Error, 0, null);
                 return;
             }
             // Captured here so Notify handlers run on the caller's context. It has to be set
@@ -370,7 +370,7 @@ namespace OMRON
 
                 if (m_bOpen) {
                     m_bOpen = false;
-                    raise_Notify(this, EKpcm2ComNotifyType.Close, 0, null);
+                    RaiseNotify(this, EKpcm2ComNotifyType.Close, 0, null);
                 }
             }
         }
@@ -1375,7 +1375,7 @@ namespace OMRON
 
 		private void SendSyncNotify(object state) {
 			Kpcm2ComD2.SyncState syncState = state as Kpcm2ComD2.SyncState;
-			raise_Notify(this, syncState.Type, syncState.Code, syncState.State);
+			RaiseNotify(this, syncState.Type, syncState.Code, syncState.State);
 		}
 
         /// <summary>
@@ -1753,7 +1753,7 @@ namespace OMRON
         private void SendWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
             if (m_bOpen) {
                 m_bOpen = false;
-                raise_Notify(this, EKpcm2ComNotifyType.Close, 0, null);
+                RaiseNotify(this, EKpcm2ComNotifyType.Close, 0, null);
             }
         }
         

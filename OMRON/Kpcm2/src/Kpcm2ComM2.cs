@@ -534,7 +534,7 @@ namespace OMRON
 			{
 				// On failure Error is raised straight away on the caller's thread and the worker
 				// is not started.
-				this.raise_Notify(this, EKpcm2ComNotifyType.Error, 0, null);
+				this.RaiseNotify(this, EKpcm2ComNotifyType.Error, 0, null);
 				return;
 			}
 
@@ -574,7 +574,7 @@ namespace OMRON
 				if (m_bOpen)
 				{
 					m_bOpen = false;
-					this.raise_Notify(this, EKpcm2ComNotifyType.Close, 0, null);
+					this.RaiseNotify(this, EKpcm2ComNotifyType.Close, 0, null);
 				}
 			}
 		}
@@ -676,7 +676,7 @@ namespace OMRON
 			}
 		}
 		
-		protected void raise_Notify(Object sender, EKpcm2ComNotifyType type, int code, Object obj)
+		protected void RaiseNotify(Object sender, EKpcm2ComNotifyType type, int code, Object obj)
 		{
 			Kpcm2ComNotifyEventHandler notify = m_NotifyHandler;
 			if (notify == null)
@@ -1549,7 +1549,7 @@ namespace OMRON
 		private void SendSyncNotify(Object state)
 		{
 			SyncState ss = state as SyncState;
-			this.raise_Notify(this, ss.Type, ss.Code, ss.State);
+			this.RaiseNotify(this, ss.Type, ss.Code, ss.State);
 		}
 
 		#endregion
@@ -2014,7 +2014,7 @@ namespace OMRON
 			if (m_bOpen)
 			{
 				m_bOpen = false;
-				this.raise_Notify(this, EKpcm2ComNotifyType.Close, 0, null);
+				this.RaiseNotify(this, EKpcm2ComNotifyType.Close, 0, null);
 			}
 		}
 
