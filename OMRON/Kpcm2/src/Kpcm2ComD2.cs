@@ -332,7 +332,7 @@ namespace OMRON
                 Port.DiscardInBuffer();
                 Port.DiscardOutBuffer();
             } catch (Exception) {
-                RaiseNotify(this, EKpcm2ComNotifyType.Error, 0, null);
+                RaiseNotify(this, EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.OpenError, null);
                 return;
             }
             // Captured here so Notify handlers run on the caller's context. It has to be set
@@ -1667,7 +1667,7 @@ namespace OMRON
                             		if (m_ReopenRetryCount == 0) {
                             			m_bOpen = false;
                             			m_SyncSendList.Clear();
-                            			OnNotify(EKpcm2ComNotifyType.Error, 0, null);
+                            			OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.OpenError, null);
                             			break;
                             		}
                             		m_WaitMsec = ReopenInterval;
@@ -1694,16 +1694,16 @@ namespace OMRON
                             		continue;
                             	}
                             	// After three sends without a valid response the item is dropped.
-                            	// With the link established this is a per-command error (code 2).
+                            	// With the link established this is a per-command error (SendError).
                             	// Otherwise, for example when the opening echo gets no answer, the
                             	// worker ends.
                             	if (retryCount >= RetryTimes) {
                             		m_SyncSendList.Remove(snd);
                             		if (m_bOpen) {
-                            			OnNotify(EKpcm2ComNotifyType.Error, 2, snd);
+                            			OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, snd);
                             			continue;
                             		}
-                            		OnNotify(EKpcm2ComNotifyType.Error, 0, null);
+                            		OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.OpenError, null);
                             		break;
                             	}
                             	try {
@@ -1711,7 +1711,7 @@ namespace OMRON
                             		Port.Write(data, 0, data.Length);
                             	} catch (Exception) {
                             		if (snd.RetryCount == RetryTimes) {
-                            			OnNotify(EKpcm2ComNotifyType.Error, 2, snd);
+                            			OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, snd);
                             		}
                             	}
                                 m_dtLast = DateTime.Now;

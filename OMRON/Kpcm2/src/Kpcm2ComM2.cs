@@ -534,7 +534,7 @@ namespace OMRON
 			{
 				// On failure Error is raised straight away on the caller's thread and the worker
 				// is not started.
-				this.RaiseNotify(this, EKpcm2ComNotifyType.Error, 0, null);
+				this.RaiseNotify(this, EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.OpenError, null);
 				return;
 			}
 
@@ -1583,7 +1583,7 @@ namespace OMRON
 						// cancels. The loop then ends, sends "0300" and closes the port.
 						Close();
 
-						this.OnNotify(EKpcm2ComNotifyType.Error, 0, null);
+						this.OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.OpenError, null);
 					}
 					break;
 
@@ -1608,17 +1608,17 @@ namespace OMRON
 						else
 						{
 							Close();
-							this.OnNotify(EKpcm2ComNotifyType.Error, 2, snd.Command);
+							this.OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, snd.Command);
 						}
 					}
 					else
 					{
-						this.OnNotify(EKpcm2ComNotifyType.Error, 2, snd.Command);
+						this.OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, snd.Command);
 					}
 					break;
 
 				default:
-					this.OnNotify(EKpcm2ComNotifyType.Error, 2, snd.Command);
+					this.OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, snd.Command);
 					break;
 			}
 		}
@@ -1937,7 +1937,7 @@ namespace OMRON
 							{
 								if (snd.RetryCount == RetryTimes)
 								{
-									this.OnNotify(EKpcm2ComNotifyType.Error, 2, null);
+									this.OnNotify(EKpcm2ComNotifyType.Error, (int)EKpcm2ComErrorCode.SendError, null);
 								}
 							}
 
