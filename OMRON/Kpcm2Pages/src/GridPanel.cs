@@ -20,6 +20,12 @@ namespace OMRON
         private Container components = null;
 
         /// <summary>
+        /// 単位設定の表示値と保存値の倍率（1 行目 PS、2 行目 UUM）
+        /// </summary>
+        private const int PS_SCALE = 10;
+        private const int UUM_SCALE = 1000;
+
+        /// <summary>
         /// コンストラクタ
         /// </summary>
         public GridPanel()
@@ -343,9 +349,6 @@ namespace OMRON
             {
                 const int MAX_BASE_POWER = 9999;
                 const int MIN_BASE_POWER = 0;
-
-                const int PS_SCALE = 10;
-                const int UUM_SCALE = 1000;
 
                 // The grid is rebuilt from scratch on every call. Rows are dropped first, then the
                 // shared column objects are removed so each screen can re-add only the columns it
@@ -894,7 +897,7 @@ namespace OMRON
                     break;
                 case (int)SetNo.D2_SetUnit:
                     // 表示値を 10 倍（1 行目）または 1000 倍（2 行目）して保存する
-                    d2.SetUnits(row, (int)Math.Round(Convert.ToDecimal(value) * (row == 0 ? 10 : 1000)));
+                    d2.SetUnits(row, (int)Math.Round(Convert.ToDecimal(value) * (row == 0 ? PS_SCALE : UUM_SCALE)));
                     break;
                 case (int)SetNo.D2_SetCtrlDisp:
                     d2.SetDisplays((int)EDisplay.ControlLed1 + row, (int)value);
